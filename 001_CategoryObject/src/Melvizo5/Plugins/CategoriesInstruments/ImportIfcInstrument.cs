@@ -1,0 +1,34 @@
+namespace categories.Instruments
+{
+    using telrara.Buses;
+    using telrara.Executors;
+    using telrara.Instruments;
+
+    /// <summary>
+    /// Класс инструмента для импорта из IFC файла.
+    /// </summary>
+    public class ImportIfcInstrument : CPushButtonInstrument
+    {
+        #region Методы
+        /// <summary>
+        /// Инициализация
+        /// </summary>
+        public override void initialize()
+        {
+            base.initialize();
+
+            addComponentName("mnuImportIfc");
+            setCheckCursor(false);
+        }
+        /// <summary>
+        /// Выбор инструмента
+        /// </summary>
+        public override void select()
+        {
+            base.select();
+
+            MessageBus.sendQuery(new CQuery(QueryType.IMPORT_IFC));
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using telrara.Objects;
+
+
+namespace telrara.Data
+{
+    /// <summary>
+    /// Интерфейс источника данных.
+    /// </summary>
+    public interface IDataSource : IObject
+    {
+        string DataSourceId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace telrara.Modules
+{
+    /// <summary>
+    /// Базовый интерфейс модуля TELRARA. 
+    /// </summary>
+    public interface ITelraraModule
+    {
+        void initialize();
+    }
+}

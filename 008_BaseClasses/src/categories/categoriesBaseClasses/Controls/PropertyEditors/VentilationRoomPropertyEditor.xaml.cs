@@ -1,0 +1,31 @@
+using categories.BaseClasses;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using telrara.Controls.PropertyEditors;
+using telrara.Model;
+using telrara.Objects;
+using telrara.Properties;
+
+namespace categories.Controls.PropertyEditors
+{
+    /// <summary>
+    /// Interaction logic for VentilationRoomPropertyEditor.xaml
+    /// </summary>
+    public partial class VentilationRoomPropertyEditor : UserControl, IPropertyEditor
+    {
+        public VentilationRoomPropertyEditor()
+        {
+            InitializeComponent();
+            DataContext = this;
+        }
+
+        #region IPropertyEditor
+
+        public IProperty?   LinkedProperty          { get; set; }
+        public String       PropertyName            => this.LinkedProperty == null ? string.Empty: LinkedProperty.DisplayName!;
+        public Double       WidthEditField          => LinkedProperty == null ? -1: LinkedProperty.WidthEditField;
+
+        #endregion
+    }
+}
