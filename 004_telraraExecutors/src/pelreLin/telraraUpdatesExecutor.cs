@@ -3,7 +3,7 @@ namespace telrara.Executors
     /// <summary>
     /// Класс выполнения автоматической проверки и загрузки обновлений.
     /// </summary>
-    public class telraraUpdatesExecutor : telrara.CExecutor
+    public class telraraUpdatesExecutor : CExecutor
     {
         /// <summary>
         /// Инициализирует объект.
@@ -12,14 +12,14 @@ namespace telrara.Executors
         {
             base.initialize();
 
-            addOperationCode(telrara.CQueryOperationCode.UPDATES_LOAD);
+            addOperationCode((int)telrara.Info.QueryCode.CHECK_UPDATES);
         }
 
         /// <summary>
         /// Выполняет запрос.
         /// </summary>
         /// <param name="query">Запрос на выполнение.</param>
-        public override void execute(telrara.IQuery query)
+        public override void execute(IQuery query)
         {
             if (query == null) return;
 
@@ -145,7 +145,7 @@ namespace telrara.Executors
             }, System.Threading.Tasks.TaskScheduler.Default);
 
             // Шлем запрос на показ индикатора процесса загрузки обновлений
-            telrara.Buses.MessageBus.sendQuery(telrara.CQueryOperationCode.INDETERMINATE_PROGRESS_START);
+            telrara.Buses.MessageBus.sendQuery((int)telrara.Info.QueryCode.SET_LONG_OPERATION_START);
         }//showNeedUpdateMessage()
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace telrara.Executors
         void onDownloadFinished(string url)
         {
             // Шлем запрос на скрытие индикатора процесса загрузки обновлений
-            telrara.Buses.MessageBus.sendQuery(telrara.CQueryOperationCode.INDETERMINATE_PROGRESS_FINISH);
+            telrara.Buses.MessageBus.sendQuery((int)telrara.Info.QueryCode.SET_LONG_OPERATION_END);
 
             if (string.IsNullOrWhiteSpace(url)) return;
 
@@ -271,7 +271,7 @@ namespace telrara.Executors
                 progressInfo.Timeout = 0;
 
             // Запускаем оповещение о прогрессе
-            telrara.Buses.MessageBus.sendMessage(telrara.CMessageOperationCode.SHOW_MODAL_PROGRESS, progressInfo);
+            telrara.Buses.MessageBus.sendMessage((int)telrara.Info.MessageCode.SHOW_PROGRESS, progressInfo);
         }//updateProgress()
     }
 }

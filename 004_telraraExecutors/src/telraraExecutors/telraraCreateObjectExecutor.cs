@@ -2,6 +2,7 @@ using System;
 
 using telrara.Objects;
 using telrara.Data;
+using telrara.Info;
 
 namespace telrara.Executors
 {
@@ -12,7 +13,7 @@ namespace telrara.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(OperationCodes.CREATE_OBJECT);
+            addOperationCode((int)QueryCode.CREATE_OBJECT);
 
             _objectFactory = new CObjectFactory();
             _objectFactory.initialize();

@@ -2,6 +2,7 @@ using System;
 
 using telrara.Buses;
 using telrara.Data;
+using telrara.Info;
 using telrara.Helpers;
 using telrara.Objects;
 using telrara.Properties;
@@ -13,7 +14,7 @@ namespace telrara.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(OperationCodes.NEW_PROJECT);
+            addOperationCode((int)QueryCode.NEW_PROJECT);
         }
 
         public override void execute(IQuery query)
@@ -25,21 +26,21 @@ namespace telrara.Executors
                 ParameterBus.setParameter("ProjectFileName", string.Empty);
                 ParameterBus.setParameter("ProjectName", Resources.NewProject);
 
-                CQuery resetModeQuery = new CQuery(OperationCodes.RESET_MODEL);
-                MessageBus.sendMessage(MessageCodes.EXECUTE_COMMAND, resetModeQuery);
+                CQuery resetModeQuery = new CQuery((int)QueryCode.CLEAR_MODEL);
+                MessageBus.sendMessage((int)MessageCode.QUERY, resetModeQuery);
 
-                CQuery resetDataQuery = new CQuery(OperationCodes.RESET_DATA);
-                MessageBus.sendMessage(MessageCodes.EXECUTE_COMMAND, resetDataQuery);
+                CQuery resetDataQuery = new CQuery((int)QueryCode.REMOVE_ALL_RECORDS);
+                MessageBus.sendMessage((int)MessageCode.QUERY, resetDataQuery);
 
-                CQuery loadAllDataQuery = new CQuery(OperationCodes.REFRESH_DATA);
-                MessageBus.sendMessage(MessageCodes.EXECUTE_COMMAND, loadAllDataQuery);
+                CQuery loadAllDataQuery = new CQuery((int)QueryCode.CREATE_DEFAULT_OBJECTS);
+                MessageBus.sendMessage((int)MessageCode.QUERY, loadAllDataQuery);
 
                 ParameterBus.setParameter("IsModelChanged", false);
                 _model.Cursor.Object = _model.getFirstObject<IObject>();                               
-                MessageBus.sendMessage(MessageCodes.NOTIFY_PROJECT_OPENED);
-                MessageBus.sendMessage(MessageCodes.UPDATE_WINDOW_TITLE);
+                MessageBus.sendMessage((int)MessageCode.PROJECT_OPEN_FINISHED);
+                MessageBus.sendMessage((int)MessageCode.UPDATE_WINDOW_TITLE);
                 
-                MessageBus.sendQuery(OperationCodes.RESET_UNDO_REDO_STACKS);
+                MessageBus.sendQuery((int)QueryCode.RESET_UNDO_REDO_STACKS);
             });
         }
     }

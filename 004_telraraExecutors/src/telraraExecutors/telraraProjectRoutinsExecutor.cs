@@ -7,6 +7,7 @@ using System.Windows;
 
 using telrara.Objects;
 using telrara.Data;
+using telrara.Info;
 using telrara.Buses;
 using telrara.Utils;
 using telrara.Helpers;
@@ -23,10 +24,10 @@ namespace telrara.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(OperationCodes.SAVE_PROJECT);
-            addOperationCode(OperationCodes.SAVE_AS_PROJECT);
-            addOperationCode(OperationCodes.OPEN_PROJECT);
-            addOperationCode(OperationCodes.CHECK_MODEL_CHANGES_SAVED);
+            addOperationCode((int)QueryCode.SAVE_PROJECT);
+            addOperationCode((int)QueryCode.SAVE_AS_PROJECT);
+            addOperationCode((int)QueryCode.OPEN_PROJECT);
+            addOperationCode((int)QueryCode.CHECK_MODEL_CHANGES_SAVED);
         }
 
         public override void execute(IQuery query)
@@ -35,16 +36,16 @@ namespace telrara.Executors
 
             switch (query.OperationCode)
             {
-                case OperationCodes.SAVE_PROJECT:
+                case (int)QueryCode.SAVE_PROJECT:
                     saveProject(query);
                     break;
-                case OperationCodes.SAVE_AS_PROJECT:
+                case (int)QueryCode.SAVE_AS_PROJECT:
                     saveAsProject(query);
                     break;
-                case OperationCodes.OPEN_PROJECT:
+                case (int)QueryCode.OPEN_PROJECT:
                     openProject(query);
                     break;
-                case OperationCodes.CHECK_MODEL_CHANGES_SAVED:
+                case (int)QueryCode.CHECK_MODEL_CHANGES_SAVED:
                     checkModelChangesSaved(query);
                     break;
             }
@@ -52,7 +53,7 @@ namespace telrara.Executors
 
         private void saveProject(IQuery query)
         {
-            MessageBus.sendMessage(MessageCodes.SELECT_OBJECT_IN_GUI, null);
+            MessageBus.sendMessage((int)MessageCode.SELECT_OBJECT_IN_GUI, null);
 
             string FullFileName = ParameterBus.getParameter<string>("ProjectFileName", string.Empty);
             if (string.IsNullOrWhiteSpace(FullFileName))
@@ -74,7 +75,7 @@ namespace telrara.Executors
 
         private void saveAsProject(IQuery query)
         {
-            MessageBus.sendMessage(MessageCodes.SELECT_OBJECT_IN_GUI, null);
+            MessageBus.sendMessage((int)MessageCode.SELECT_OBJECT_IN_GUI, null);
 
             string FileExtension = ParameterBus.getParameter<string>("ProjectFileExtension", "xml");
             string LastSaveFileName = ParameterBus.getParameter<string>("ProjectFileName", string.Empty);
@@ -146,7 +147,7 @@ namespace telrara.Executors
 
         private void saveProject(string fileName, bool IsAutoSaveProject)
         {
-            MessageBus.sendQuery(OperationCodes.SHOW_LONG_OPERATION);
+            MessageBus.sendQuery((int)QueryCode.SET_LONG_OPERATION_START);
 
             runInBackground(() => 
             { 
@@ -156,27 +157,27 @@ namespace telrara.Executors
 
         private void onSaveCallback()
         {
-            MessageBus.sendQuery(OperationCodes.HIDE_LONG_OPERATION);
+            MessageBus.sendQuery((int)QueryCode.SET_LONG_OPERATION_END);
             updateLastFileList();
             Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
             {
-                MessageBus.sendMessage(MessageCodes.UPDATE_WINDOW_TITLE);
+                MessageBus.sendMessage((int)MessageCode.UPDATE_WINDOW_TITLE);
             }));
-            MessageBus.sendMessage(MessageCodes.NOTIFY_PROJECT_SAVED);
+            MessageBus.sendMessage((int)MessageCode.PROJECT_SAVE_FINISHED);
         }
 
 
         private void openProject(String fileName)
         {
-            MessageBus.sendQuery(OperationCodes.RESET_MODEL);
-            MessageBus.sendQuery(OperationCodes.RESET_DATA);
+            MessageBus.sendQuery((int)QueryCode.CLEAR_MODEL);
+            MessageBus.sendQuery((int)QueryCode.REMOVE_ALL_RECORDS);
 
             Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
             {
-                MessageBus.sendMessage(MessageCodes.UPDATE_WINDOW_TITLE);
+                MessageBus.sendMessage((int)MessageCode.UPDATE_WINDOW_TITLE);
             }));
 
-            MessageBus.sendQuery(OperationCodes.SHOW_LONG_OPERATION);
+            MessageBus.sendQuery((int)QueryCode.SET_LONG_OPERATION_START);
             ParameterBus.setParameter("IS_LONG_OPERATION_PROCESSING", true);
 
             runInBackground(() => { openProjectAction(fileName); }, onOpenCallback);
@@ -184,17 +185,17 @@ namespace telrara.Executors
 
         private void onOpenCallback()
         {
-            MessageBus.sendQuery(OperationCodes.HIDE_LONG_OPERATION);
+            MessageBus.sendQuery((int)QueryCode.SET_LONG_OPERATION_END);
             ParameterBus.setParameter("IS_LONG_OPERATION_PROCESSING", false);
             updateLastFileList();
-            MessageBus.sendMessage(MessageCodes.NOTIFY_PROJECT_OPENED);
+            MessageBus.sendMessage((int)MessageCode.PROJECT_OPEN_FINISHED);
             Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
             {
-                MessageBus.sendMessage(MessageCodes.UPDATE_WINDOW_TITLE);
+                MessageBus.sendMessage((int)MessageCode.UPDATE_WINDOW_TITLE);
             }));
 
 
-            MessageBus.sendQuery(OperationCodes.RESET_UNDO_REDO_STACKS);
+            MessageBus.sendQuery((int)QueryCode.RESET_UNDO_REDO_STACKS);
 
             System.GC.Collect();
         }
@@ -277,7 +278,7 @@ namespace telrara.Executors
                 File.Delete(tempFileName);
 
                 // Загружаем записи
-                CQuery loadDataQuery = new CQuery(OperationCodes.GET_ALL_DATA);
+                CQuery loadDataQuery = new CQuery((int)QueryCode.GET_ALL_DATA);
                 MessageBus.sendQuery(loadDataQuery);
                 Dictionary<string, List<IDataRecord>> Data = loadDataQuery.getParameter<Dictionary<string, List<IDataRecord>>>("Data");
 
@@ -492,7 +493,7 @@ namespace telrara.Executors
                 }
 
                 // Устанавливаем текущим первый объект
-                MessageBus.sendQuery(OperationCodes.FIRST_OBJECT);
+                MessageBus.sendQuery((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
 
                 extractResources(fileName);
 
@@ -504,7 +505,7 @@ namespace telrara.Executors
                 ParameterBus.setParameter("ProjectName", shortFileName);
 
                 // Загружаем записи
-                MessageBus.sendQuery(OperationCodes.LOAD_ALL_DATA);
+                MessageBus.sendQuery((int)QueryCode.EXECUTE_AFTER_LOAD);
 
                 Dictionary<string, List<IDataRecord>> Data = new Dictionary<string, List<IDataRecord>>();
 
@@ -543,7 +544,7 @@ namespace telrara.Executors
                     }
                 }
 
-                CQuery setDataQuery = new CQuery(OperationCodes.INIT_DATA);
+                CQuery setDataQuery = new CQuery((int)QueryCode.SET_ALL_DATA);
                 setDataQuery.setParameter("Data", Data);
                 MessageBus.sendQuery(setDataQuery);
 
@@ -686,7 +687,7 @@ namespace telrara.Executors
 
                     if (result == MessageBoxResult.Yes)
                     {
-                        CQuery saveProjectQuery = new CQuery(OperationCodes.SAVE_PROJECT);
+                        CQuery saveProjectQuery = new CQuery((int)QueryCode.SAVE_PROJECT);
                         MessageBus.sendQuery(saveProjectQuery);
                         IsOperationCancelled = saveProjectQuery.getParameter("IsOperationCancelled", false);
 
@@ -760,7 +761,7 @@ namespace telrara.Executors
                 progressInfo.Timeout = 0;
             }
 
-            MessageBus.sendMessage(MessageCodes.UPDATE_PROGRESS, progressInfo);
+            MessageBus.sendMessage((int)MessageCode.SHOW_PROGRESS, progressInfo);
         }
 
         private Dictionary<string, string> getProjectInfo()

@@ -2,6 +2,7 @@ using telrara.Buses;
 using telrara.Common;
 using telrara.Executors;
 using telrara.Helpers;
+using telrara.Info;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Properties;
@@ -66,15 +67,15 @@ namespace telrara.Controllers
                 string query_data_filename = cmds[1];
                 if (!string.IsNullOrWhiteSpace(query_data_filename) && File.Exists(query_data_filename))
                 {
-                    CQuery query_open = new CQuery((int)EQueryCommand.EC_FILE_OPEN_DEFAULT);
+                    CQuery query_open = new CQuery((int)QueryCode.OPEN_PROJECT);
                     query_open.setParameter("FileName", query_data_filename);
                     MessageBus.sendQuery(query_open);
                     return;
                 }
             }
 
-            CQuery query = new CQuery((int)EQueryCommand.EC_FILE_NEW_DEFAULT);
-            MessageBus.sendMessageAsync((int)EMessageType.ET_NEED_SWITCH_TO_VIEW, query);
+            CQuery query = new CQuery((int)QueryCode.NEW_PROJECT);
+            MessageBus.sendMessageAsync((int)MessageCode.QUERY, query);
         }
 
         public virtual IModel CreateModel()

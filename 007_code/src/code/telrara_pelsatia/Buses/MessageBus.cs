@@ -66,6 +66,16 @@ namespace telrara.Buses
         }
 
         /// <summary>
+        /// Обработка сообщения без аргумента в том потоке, где отправили сообщение.
+        /// </summary>
+        public static void sendMessage(int messageCode) => sendMessage(messageCode, null);
+
+        /// <summary>
+        /// Контекст основного потока (null, пока он не установлен).
+        /// </summary>
+        public static SynchronizationContext? MainContext => _mainContext;
+
+        /// <summary>
         /// Отправить сообщение в основной поток WPF без ожидания завершения обработки.
         /// Используется из фоновых потоков, для которых выполняемый обработчик требует WPF-контекста
         /// (например, обновление представлений композитора). В основном потоке сообщение обрабатывается сразу.

@@ -38,5 +38,7 @@ namespace telrara.Info
         UPDATE_INCIDENTS_TREE_VIEW,         // Обновление дерева дефектов
         ON_AFTER_MODEL_CLEAR,               // Обработчик очистки модели
         SET_MEMENTO,
+        UPDATE_WINDOW_TITLE,                // Обновить заголовок главного окна
+        SELECT_OBJECT_IN_GUI,               // Выделить объект в интерфейсе (null - снять выделение)
     }
 }

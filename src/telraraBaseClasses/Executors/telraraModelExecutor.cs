@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using telrara.Buses;
+using telrara.Data;
+using telrara.Info;
+using telrara.Model;
+using telrara.Objects;
+
+namespace telrara.Executors
+{
+    /// <summary>
+    /// Запросы к модели и к записям данных проекта, которые посылают последовательности «новый проект» и «открыть проект»:
+    /// очистка модели, текущий объект, восстановление ссылок после загрузки, записи данных, стеки отмены.
+    /// </summary>
+    public class telraraModelExecutor : CExecutor
+    {
+        private Dictionary<string, List<IDataRecord>> _data = new Dictionary<string, List<IDataRecord>>();
+
+        public override void initialize()
+        {
+            base.initialize();
+            addOperationCode((int)QueryCode.CLEAR_MODEL);
+            addOperationCode((int)QueryCode.REMOVE_ALL_RECORDS);
+            addOperationCode((int)QueryCode.GET_ALL_DATA);
+            addOperationCode((int)QueryCode.SET_ALL_DATA);
+            addOperationCode((int)QueryCode.EXECUTE_AFTER_LOAD);
+            addOperationCode((int)QueryCode.SET_CURRENT_OBJECT);
+            addOperationCode((int)QueryCode.GET_CURRENT_OBJECT);
+            addOperationCode((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
+        }
+
+        public override void execute(IQuery query)
+        {
+            if (query == null) return;
+            switch ((QueryCode)query.OperationCode)
+            {
+                case QueryCode.CLEAR_MODEL:
+                    _model.Cursor.Object = null;
+                    _model.clear();
+                    MessageBus.sendMessage((int)MessageCode.ON_AFTER_MODEL_CLEAR);
+                    break;
+                case QueryCode.REMOVE_ALL_RECORDS:
+                    _data = new Dictionary<string, List<IDataRecord>>();
+                    break;
+                case QueryCode.GET_ALL_DATA:
+                    query.setParameter("Data", _data);
+                    break;
+                case QueryCode.SET_ALL_DATA:
+                    _data = query.getParameter("Data", _data) ?? new Dictionary<string, List<IDataRecord>>();
+                    break;
+                case QueryCode.EXECUTE_AFTER_LOAD:
+                    _model.restorePointers();
+                    _model.executeAfterLoad();
+                    break;
+                case QueryCode.SET_CURRENT_OBJECT:
+                    _model.Cursor.Object = query.getParameter<IObject>("Object");
+                    break;
+                case QueryCode.GET_CURRENT_OBJECT:
+                    query.setParameter("Object", _model.Cursor.Object);
+                    break;
+                case QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT:
+                    List<IObject> objects = _model.getAllObjects();
+                    _model.Cursor.Object = objects.FirstOrDefault(o => o.isDefaultSelectedObject()) ?? objects.FirstOrDefault();
+                    break;
+            }
+        }
+    }
+}
