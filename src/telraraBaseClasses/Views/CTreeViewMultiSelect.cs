@@ -5,22 +5,21 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Threading;
 
 using telrara.Buses;
-using telrara.Executors;
 using telrara.Info;
 using telrara.Objects;
 using telrara.Utils.Tree;
 
+using TreeViewMultiSelect;
 using TreeViewMultiSelect.ViewModel;
 
 namespace telrara.Views
 {
     /// <summary>
-    /// Дерево объектов модели с множественным выделением (Ctrl+щелчок), поиском по имени,
-    /// контекстным меню (запрос с параметром "Menu") и перетаскиванием (формат "telraraObjectFormat").
+    /// Дерево объектов модели с множественным выделением, поиском по имени, контекстным меню
+    /// (запрос с параметром "Menu") и перетаскиванием (формат "telraraObjectFormat").
     /// </summary>
     public abstract class CTreeViewMultiSelect : CView
     {
@@ -31,11 +30,11 @@ namespace telrara.Views
         private readonly Dictionary<IObject, TreeItemViewModel> _items = new Dictionary<IObject, TreeItemViewModel>();
         private readonly HashSet<IObject> _expanded = new HashSet<IObject>();
         private readonly List<IObject> _selected = new List<IObject>();
-        private TreeView _tree;
+        private MultiSelectTreeView _tree;
         private string _filter = string.Empty;
         private int _contextMenuQueryCode;
         private Point _dragStart;
-        private bool _isUpdatePending;
+        private bool _isUpdatePending, _isShowingSelection, _wasBuilt;
 
         public override void initialize()
         {
@@ -59,22 +58,18 @@ namespace telrara.Views
 
         public override void linkWithControl(object control)
         {
-            if (control is TreeView tree)
+            if (control is MultiSelectTreeView tree)
             {
                 _tree = tree;
                 _tree.ItemsSource = _roots;
-                _tree.AllowDrop = true;
-                _tree.SelectedItemChanged += (s, e) => { if (e.NewValue is TreeItemViewModel item && !isCtrl()) select(item.Tag, false); };
-                _tree.PreviewMouseLeftButtonDown += onMouseDown;
-                _tree.PreviewMouseRightButtonDown += (s, e) => { if (itemAt(e.OriginalSource) is TreeItemViewModel item && !_selected.Contains(item.Tag)) select(item.Tag, false); };
+                _tree.SelectionChanged += (s, e) => onSelectionChanged();
+                _tree.PreviewMouseLeftButtonDown += (s, e) => _dragStart = e.GetPosition(_tree);
                 _tree.PreviewMouseMove += onMouseMove;
-                _tree.DragOver += onDragOver;
                 _tree.Drop += onTrvDrop;
                 _tree.ContextMenu = new ContextMenu();
                 _tree.ContextMenuOpening += (s, e) =>
                 {
-                    if (_contextMenuQueryCode == 0) { e.Handled = true; return; }
-                    MessageBus.sendQuery(_contextMenuQueryCode, "Menu", _tree.ContextMenu);
+                    if (_contextMenuQueryCode != 0) MessageBus.sendQuery(_contextMenuQueryCode, "Menu", _tree.ContextMenu);
                     if (_tree.ContextMenu.Items.Count == 0) e.Handled = true;
                 };
             }
@@ -91,7 +86,6 @@ namespace telrara.Views
 
         protected virtual void onTrvDrop(object sender, DragEventArgs e)
         {
-            foreach (TreeItemViewModel item in _items.Values) item.InsertSelectionMarkerPosition = VerticalAlignment.Center;
         }
 
         protected virtual IComparer<CTreeItem> GetTreeNodeObjectComparer()
@@ -137,9 +131,9 @@ namespace telrara.Views
             if (_model == null) return;
 
             List<IObject> objects = _model.getAllObjects().Where(isShown).ToList();
+            var shown = new HashSet<IObject>(objects);
             var children = new Dictionary<IObject, List<IObject>>();
             var roots = new List<IObject>();
-            var shown = new HashSet<IObject>(objects);
             foreach (IObject obj in objects)
             {
                 IObject parent = obj.getParent();
@@ -152,100 +146,69 @@ namespace telrara.Views
                 }
             }
 
-            foreach (TreeItemViewModel item in createItems(roots, children)) _roots.Add(item);
+            createItems(roots, children, null);
+            _wasBuilt = true;
             showSelection(_selected.ToList());
         }
 
-        private List<TreeItemViewModel> createItems(List<IObject> objects, Dictionary<IObject, List<IObject>> children)
+        private bool createItems(List<IObject> objects, Dictionary<IObject, List<IObject>> children, TreeItemViewModel parent)
         {
             IComparer<CTreeItem> comparer = GetTreeNodeObjectComparer();
             if (comparer != null)
                 objects = objects.Select(o => new CTreeItem(o)).OrderBy(i => i, comparer).Select(i => (IObject)i.LinkedObject).ToList();
 
-            var result = new List<TreeItemViewModel>();
+            bool any = false;
             foreach (IObject obj in objects)
             {
-                List<TreeItemViewModel> items = children.TryGetValue(obj, out List<IObject> list) ? createItems(list, children) : new List<TreeItemViewModel>();
+                var item = new TreeItemViewModel(obj.ObviousName, obj, parent);
+                bool hasChildren = children.TryGetValue(obj, out List<IObject> list) && createItems(list, children, item);
                 bool matches = string.IsNullOrEmpty(_filter) || (obj.ObviousName ?? string.Empty).IndexOf(_filter, StringComparison.CurrentCultureIgnoreCase) >= 0;
-                if (!matches && items.Count == 0) continue;
-
-                var item = new TreeItemViewModel
+                if (!matches && !hasChildren)
                 {
-                    Header = obj.ObviousName,
-                    Tag = obj,
-                    IsEnabled = !(obj is IDeactivatableObject deactivatable) || deactivatable.IsEnabled,
-                    IsExpanded = !string.IsNullOrEmpty(_filter) || (_expanded.Contains(obj) || (obj.IsTreeNodeExpandByDefault && !_items.Any())),
-                };
-                foreach (TreeItemViewModel child in items) item.Children.Add(child);
+                    parent?.Children.Remove(item);
+                    continue;
+                }
+                if (parent == null) _roots.Add(item);
+                item.IsExpanded = !string.IsNullOrEmpty(_filter) || _expanded.Contains(obj) || (obj.IsTreeNodeExpandByDefault && !_wasBuilt);
                 _items[obj] = item;
-                result.Add(item);
+                any = true;
             }
-            return result;
+            return any;
         }
 
         private void showSelection(List<IObject> objects)
         {
             _selected.Clear();
-            foreach (TreeItemViewModel item in _items.Values) item.IsSelected = false;
-            foreach (IObject obj in objects)
-            {
-                if (!_items.TryGetValue(obj, out TreeItemViewModel item)) continue;
-                _selected.Add(obj);
-                item.IsSelected = true;
+            _selected.AddRange(objects.Where(_items.ContainsKey));
+            foreach (IObject obj in _selected)
                 for (IObject parent = obj.getParent(); parent != null; parent = parent.getParent())
                     if (_items.TryGetValue(parent, out TreeItemViewModel parentItem)) parentItem.IsExpanded = true;
-            }
+            _isShowingSelection = true;
+            _tree.SelectItems(_selected.Select(o => _items[o]).ToList());
+            _isShowingSelection = false;
         }
 
         /// <summary>
-        /// Выделить объект (с Ctrl - добавить к выделению или убрать из него) и сделать выделение текущим объектом модели.
+        /// Выделение в дереве становится текущим объектом модели (несколько объектов - группой).
         /// </summary>
-        private void select(IObject obj, bool toggle)
+        private void onSelectionChanged()
         {
-            if (obj == null || _model == null) return;
-            List<IObject> objects = toggle ? _selected.ToList() : new List<IObject>();
-            if (toggle && objects.Contains(obj)) objects.Remove(obj); else objects.Add(obj);
-            showSelection(objects);
-            IObject cursor = objects.Count > 1 ? new CGroupObject(objects) : objects.FirstOrDefault();
+            if (_isShowingSelection || _model == null) return;
+            List<IObject> objects = _tree.SelectedItems.Select(i => (IObject)i.Tag).ToList();
+            _selected.Clear();
+            _selected.AddRange(objects);
+            if (objects.Count == 0) return;
+            IObject cursor = objects.Count > 1 ? new CGroupObject(objects) : objects[0];
             if (cursor != getCurrentObject()) MessageBus.sendQuery((int)QueryCode.SET_CURRENT_OBJECT, "Object", cursor);
-        }
-
-        private static bool isCtrl()
-        {
-            return (Keyboard.Modifiers & ModifierKeys.Control) != 0;
-        }
-
-        private static TreeItemViewModel itemAt(object source)
-        {
-            return (source as FrameworkElement)?.DataContext as TreeItemViewModel;
-        }
-
-        private void onMouseDown(object sender, MouseButtonEventArgs e)
-        {
-            _dragStart = e.GetPosition(_tree);
-            if (itemAt(e.OriginalSource) is not TreeItemViewModel item) return;
-            select(item.Tag, isCtrl());
-            e.Handled = isCtrl();
         }
 
         private void onMouseMove(object sender, MouseEventArgs e)
         {
-            if (e.LeftButton != MouseButtonState.Pressed || _selected.Count == 0) return;
+            if (e.LeftButton != MouseButtonState.Pressed || _selected.Count == 0 || !_selected.All(CanDragObject)) return;
             Vector offset = e.GetPosition(_tree) - _dragStart;
             if (Math.Abs(offset.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(offset.Y) < SystemParameters.MinimumVerticalDragDistance) return;
-            if (itemAt(e.OriginalSource) == null || !_selected.All(CanDragObject)) return;
             IObject dragged = _selected.Count > 1 ? new CGroupObject(_selected.ToList()) : _selected[0];
             DragDrop.DoDragDrop(_tree, new DataObject(DragFormat, dragged), DragDropEffects.Move);
-        }
-
-        private void onDragOver(object sender, DragEventArgs e)
-        {
-            foreach (TreeItemViewModel other in _items.Values) other.InsertSelectionMarkerPosition = VerticalAlignment.Center;
-            e.Effects = DragDropEffects.None;
-            if (!e.Data.GetDataPresent(DragFormat) || !(e.OriginalSource is FrameworkElement element) || itemAt(element) is not TreeItemViewModel item) return;
-            e.Effects = DragDropEffects.Move;
-            item.InsertSelectionMarkerPosition = e.GetPosition(element).Y > element.ActualHeight / 2 ? VerticalAlignment.Bottom : VerticalAlignment.Top;
-            e.Handled = true;
         }
     }
 }
