@@ -13,7 +13,7 @@ namespace telrara.Instruments
             base.initialize();
             addComponentName("mnuUndo");
             addComponentName("btnUndo");
-            setToolTip("Undo");
+            setToolTip("Отменить");
             setHotKeyToolTip("Ctrl+Z");
         }
 
@@ -31,7 +31,7 @@ namespace telrara.Instruments
             base.initialize();
             addComponentName("mnuRedo");
             addComponentName("btnRedo");
-            setToolTip("Redo");
+            setToolTip("Повторить");
             setHotKeyToolTip("Ctrl+Y");
         }
 

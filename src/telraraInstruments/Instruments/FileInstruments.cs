@@ -29,7 +29,7 @@ namespace telrara.Instruments
             base.initialize();
             addComponentName("mnuNewProject");
             addComponentName("btnNewProject");
-            setToolTip("NewProject");
+            setToolTip("Создать проект");
             setHotKeyToolTip("Ctrl+N");
         }
 
@@ -47,7 +47,7 @@ namespace telrara.Instruments
             base.initialize();
             addComponentName("mnuOpenProject");
             addComponentName("btnOpenProject");
-            setToolTip("OpenProject");
+            setToolTip("Открыть проект");
             setHotKeyToolTip("Ctrl+O");
         }
 
@@ -65,7 +65,7 @@ namespace telrara.Instruments
             base.initialize();
             addComponentName("mnuSaveProject");
             addComponentName("btnSaveProject");
-            setToolTip("SaveProject");
+            setToolTip("Сохранить проект");
             setHotKeyToolTip("Ctrl+S");
         }
 
@@ -82,7 +82,7 @@ namespace telrara.Instruments
         {
             base.initialize();
             addComponentName("mnuSaveAsProject");
-            setToolTip("SaveAsProject");
+            setToolTip("Сохранить проект как");
             setHotKeyToolTip("Ctrl+Shift+S");
         }
 
@@ -99,7 +99,7 @@ namespace telrara.Instruments
         {
             base.initialize();
             addComponentName("mnuExit");
-            setToolTip("Exit");
+            setToolTip("Выход");
         }
 
         public override void select()

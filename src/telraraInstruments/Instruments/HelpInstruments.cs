@@ -15,7 +15,7 @@ namespace telrara.Instruments
         {
             base.initialize();
             addComponentName("mnuAbout");
-            setToolTip("About");
+            setToolTip("О программе");
         }
 
         public override void select()
