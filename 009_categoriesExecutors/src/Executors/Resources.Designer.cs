@@ -1,4 +1,4 @@
-namespace categories.Executors {
+namespace categories.Executors.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -26,7 +26,7 @@ namespace categories.Executors {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("categories.Executors.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("categories.Executors.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -47,6 +47,34 @@ namespace categories.Executors {
             }
         }
         
+        internal static string BuildingsCategoriesIntro {
+            get {
+                return ResourceManager.GetString("BuildingsCategoriesIntro", resourceCulture);
+            }
+        }
+        
+        internal static string ClassesFZIntro {
+            get {
+                return ResourceManager.GetString("ClassesFZIntro", resourceCulture);
+            }
+        }
+        
+        internal static string ClassesPUEIntro {
+            get {
+                return ResourceManager.GetString("ClassesPUEIntro", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Byte[].
+        /// </summary>
+        internal static byte[] FireCatCert {
+            get {
+                object obj = ResourceManager.GetObject("FireCatCert", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Продолжить выделение объектов недоступно. .
         /// </summary>
@@ -56,13 +84,31 @@ namespace categories.Executors {
             }
         }
         
+        internal static string OutdoorsCategoriesIntro {
+            get {
+                return ResourceManager.GetString("OutdoorsCategoriesIntro", resourceCulture);
+            }
+        }
+        
+        internal static string RoomsAndBuildingsIntro {
+            get {
+                return ResourceManager.GetString("RoomsAndBuildingsIntro", resourceCulture);
+            }
+        }
+        
+        internal static string RoomsCategoriesIntro {
+            get {
+                return ResourceManager.GetString("RoomsCategoriesIntro", resourceCulture);
+            }
+        }
+        
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
-        internal static System.Drawing.Bitmap Svid {
+        internal static byte[] Svid {
             get {
                 object obj = ResourceManager.GetObject("Svid", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ((byte[])(obj));
             }
         }
     }

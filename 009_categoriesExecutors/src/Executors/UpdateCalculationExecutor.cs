@@ -149,7 +149,7 @@ namespace categories.Executors
                                                                            orderby x ascending
                                                                            select x);
 
-                MessageBox.Show("Полный объём во всех аппаратах не может быть меньше, чем объём одного аппарата, см.:" + "\n" + names + ".", Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show("Полный объём во всех аппаратах не может быть меньше, чем объём одного аппарата, см.:" + "\n" + names + ".", telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
 
@@ -176,7 +176,7 @@ namespace categories.Executors
                                                                            orderby x ascending
                                                                            select x);
 
-                MessageBox.Show("Полная масса пыли во всех аппаратах не может быть меньше массы пыли в одном аппарате, см.:" + "\n" + names + ".", Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show("Полная масса пыли во всех аппаратах не может быть меньше массы пыли в одном аппарате, см.:" + "\n" + names + ".", telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
 
@@ -208,7 +208,7 @@ namespace categories.Executors
                     message += "\n" + badRoom.getParent().Name + ". " + badRoom.Name;
                 }
 
-                MessageBox.Show(message, Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(message, telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
 
@@ -236,7 +236,7 @@ namespace categories.Executors
                 if (isHaveLinkToRoot(room, room, links))
                 {
                     string message = room.Name + " -> " + string.Join(" -> ", from r in links select r.Name);
-                    MessageBox.Show("Среди помещений, обслуживаемых венткамерами, обнаружена циклическая ссылка: " + "\n" + message, Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show("Среди помещений, обслуживаемых венткамерами, обнаружена циклическая ссылка: " + "\n" + message, telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
                 }
             }

@@ -1841,6 +1841,18 @@ namespace categories.Properties {
             }
         }
         
+        public static string Property_02_Input {
+            get {
+                return ResourceManager.GetString("Property_02_Input", resourceCulture);
+            }
+        }
+        
+        public static string Property_03_Calc {
+            get {
+                return ResourceManager.GetString("Property_03_Calc", resourceCulture);
+            }
+        }
+        
         public static string Q_criteria {
             get {
                 return ResourceManager.GetString("Q_criteria", resourceCulture);
