@@ -113,7 +113,7 @@ namespace categories.Objects
             if (_CoverLowLevel > _Height)
                 _CoverLowLevel = _Height;
 
-            bool isCategoryByUser = (CategoryByUser != TRoomCategory.rc_null);
+            bool isCategoryByUser = (CategoryByUser != TRoomCategory.rcUnknown);
             bool isVentilationRoom = RoomFeatureExtentions.IsVentilationRoom(RoomFeature);
 
             // temperature
@@ -123,7 +123,7 @@ namespace categories.Objects
 
             IProperty pHaveAutomaticSystem = getProperty("HaveAutomaticSystem");
             if (pHaveAutomaticSystem != null)
-                pHaveAutomaticSystem.IsVisible = !(CategoryByUser == TRoomCategory.rc_Unavailable);
+                pHaveAutomaticSystem.IsVisible = !(CategoryByUser == TRoomCategory.rcUnavailable);
 
             IProperty pHaveAutomaticVentilation = getProperty("HaveAutomaticVentilation");
             if (pHaveAutomaticVentilation != null)
@@ -165,7 +165,7 @@ namespace categories.Objects
             if (pRoomListOfServedRooms != null)
                 pRoomListOfServedRooms.IsVisible = !isCategoryByUser & isVentilationRoom;
 
-            bool isExhaustRoom = !isCategoryByUser && RoomFeature == RoomFeature.Exhaust;
+            bool isExhaustRoom = !isCategoryByUser && RoomFeature == RoomFeature.Ventilation;
 
             IProperty pVentEjectorsOutdoorAir = getProperty("VentEjectorsOutdoorAir");
             if (pVentEjectorsOutdoorAir != null)
@@ -187,7 +187,7 @@ namespace categories.Objects
             if (pVentServesDomesticRooms != null)
                 pVentServesDomesticRooms.IsVisible = isExhaustRoom;
 
-            bool isSupplyRoom = !isCategoryByUser && RoomFeature == RoomFeature.Supply;
+            bool isSupplyRoom = !isCategoryByUser && RoomFeature == RoomFeature.SupplyVentilation;
 
             IProperty pSupplyOilUnits = getProperty("SupplyOilUnits");
             if (pSupplyOilUnits != null)
@@ -220,7 +220,7 @@ namespace categories.Objects
 
                 IProperty pAirVelocityByUser = getProperty("AirVelocityByUser");
                 if (pAirVelocityByUser != null)
-                    pAirVelocityByUser.IsVisible = pAirVelocityOption.IsVisible && AirVelocityOption == AirVelocityOption.User;
+                    pAirVelocityByUser.IsVisible = pAirVelocityOption.IsVisible && AirVelocityOption == AirVelocityOption.ByUser;
 
             }
 
@@ -238,10 +238,10 @@ namespace categories.Objects
                 return;
 
             // Скрываем свойство длины при прямом задании категории
-            if (CategoryByUser != TRoomCategory.rc_null ||
+            if (CategoryByUser != TRoomCategory.rcUnknown ||
                 RoomFeatureExtentions.IsVentilationRoom(RoomFeature))
                 pVisibilityL.IsVisible = pVisibilityW.IsVisible = false;
-            else if (HaveAutomaticVentilation && AirVelocityOption == AirVelocityOption.Auto)
+            else if (HaveAutomaticVentilation && AirVelocityOption == AirVelocityOption.Calculated)
                 pVisibilityL.IsVisible = pVisibilityW.IsVisible = true;
             else
             {
@@ -360,7 +360,7 @@ namespace categories.Objects
         } // A_hour
 
         private KeyValuePair<string, int> _AirVelocityOption =
-            new KeyValuePair<string, int>(AirVelocityOption.Auto.ToLocalizedString(), (int)AirVelocityOption.Auto);
+            new KeyValuePair<string, int>(AirVelocityOption.Calculated.ToLocalizedString(), (int)AirVelocityOption.Calculated);
         public AirVelocityOption AirVelocityOption
         {
             get => (AirVelocityOption) _AirVelocityOption.Value;
@@ -375,7 +375,7 @@ namespace categories.Objects
 
         public double GetAirVelocity(StringBuilder log = null)
         {
-            if (AirVelocityOption == AirVelocityOption.User)
+            if (AirVelocityOption == AirVelocityOption.ByUser)
             {
                 log?.AddParagraph(
                     $"Скорость воздушного потока в помещении ${this.StrF("AirVelocityByUser")}$.");
@@ -604,8 +604,8 @@ namespace categories.Objects
         {
             this.Category = CategoryByUser;
             //2017-11-15
-            ClassPUE = (Category == TRoomCategory.rc_Unavailable) ? TClassPUE.nClpNone : TClassPUE.nClpND;
-            ClassFZ = (Category == TRoomCategory.rc_Unavailable) ? TClassFZ.nClfa : TClassFZ.nClND; 
+            ClassPUE = (Category == TRoomCategory.rcUnavailable) ? TClassPUE.cpNone : TClassPUE.cpUnknown;
+            ClassFZ = (Category == TRoomCategory.rcUnavailable) ? TClassFZ.czNone : TClassFZ.czUnknown; 
             this.IsEnabled = this._IsEnabled;
             this.UpdatePropertiesCondition(false);
             MessageBus.sendMessage(MessageType.RoomCategoryUpdated, this);
@@ -728,14 +728,14 @@ namespace categories.Objects
             {
                 switch (RoomFeature)
                 {
-                    case RoomFeature.Exhaust:
+                    case RoomFeature.Ventilation:
                         return !(VentEjectorsOutdoorAir ||
                             VentEjectorsFromRooms ||
                             VentLocalSuction ||
                             VentServesDomesticRooms) ||
                             VentEjectorsFromRooms ||
                             (VentLocalSuction && !VentWetDustCollectors);
-                    case RoomFeature.Supply:
+                    case RoomFeature.SupplyVentilation:
                         return SupplyRecirculation &&
                                 !SupplyRecirculationSafeAir ||
                                 SupplyExhaustUnits ||
@@ -752,17 +752,17 @@ namespace categories.Objects
         public void UpdateCategory()
         {
             // Расчёт категории
-            if (CategoryByUser == TRoomCategory.rc_null)
+            if (CategoryByUser == TRoomCategory.rcUnknown)
             {
                 _latexCategory.AddSubSection("Определение категории помещения");
 
-                if (RoomFeature == RoomFeature.Exhaust)
+                if (RoomFeature == RoomFeature.Ventilation)
                 {
                     // Способы вентиляции
                     CalculateCategoryOfVentilationRoom();
                     return;
                 }
-                else if (RoomFeature == RoomFeature.Supply)
+                else if (RoomFeature == RoomFeature.SupplyVentilation)
                 {
                     CalculateCategoryOfSupplyVentilationRoom();
                     return;
@@ -797,7 +797,7 @@ namespace categories.Objects
                             double distance = getDistanceFrom(item.getId());
                             if (distance == Double.MaxValue)
                             {
-                                Category = TRoomCategory.rc_null;
+                                Category = TRoomCategory.rcUnknown;
                                 _latexCategory.AddParagraph("Для определения категории помещения недостаточно данных.");
                                 throw new PlaceDistanceNotDefinedException(item);
                             }
@@ -812,7 +812,7 @@ namespace categories.Objects
                         }
                     }
 
-                    if (Category == TRoomCategory.rc_null)
+                    if (Category == TRoomCategory.rcUnknown)
                     {
                         _latexCategory.AddParagraph("Для определения категории помещения недостаточно данных.");
                         return;
@@ -992,8 +992,8 @@ namespace categories.Objects
 
                         _latexCategory.AddParagraph(conditionsList.Last() + ".");
 
-                        if (RoomFeature != RoomFeature.Circuit && 
-                            RoomFeature != RoomFeature.ExhaustAlt)
+                        if (RoomFeature != RoomFeature.CarParking && 
+                            RoomFeature != RoomFeature.CarService)
                         {
                             _latexCategory.AddParagraph(Resources.roomIsNotA);
                             _latexCategory.AddParagraph(Resources.roomIsNotB);
@@ -1066,9 +1066,9 @@ namespace categories.Objects
                     } // foreach(ICustomChart)
                 }
             }
-            else if (this.CategoryByUser == TRoomCategory.rc_Unavailable)
+            else if (this.CategoryByUser == TRoomCategory.rcUnavailable)
             {
-                this.Category = TRoomCategory.rc_Unavailable;
+                this.Category = TRoomCategory.rcUnavailable;
                 _latexCategory.AddSubSection("Определение категории помещения");
 
                 _latexCategory.AddParagraph(
@@ -1179,7 +1179,7 @@ namespace categories.Objects
                 AddServedRoomsTable(_latexCategory, roomList, 
                     "Категория помещения", r => r.Category.ToLocalizedString());
 
-                if (roomList.Any(r => r.Category == TRoomCategory.rc_null))
+                if (roomList.Any(r => r.Category == TRoomCategory.rcUnknown))
                 {
                     _latexCategory.AddParagraph("Для определения категории помещения недостаточно данных.");
                     return;
@@ -1191,9 +1191,9 @@ namespace categories.Objects
                     rooms.Add(roomList.Any(r => r.Category == TRoomCategory.rcA) ?
                         TRoomCategory.rcA : TRoomCategory.rcB);
 
-                var maxRoomcat = roomList.Select(r => r.Category).DefaultIfEmpty(TRoomCategory.rc_Unavailable).Max();
+                var maxRoomcat = roomList.Select(r => r.Category).DefaultIfEmpty(TRoomCategory.rcUnavailable).Max();
 
-                if (maxRoomcat == TRoomCategory.rc_Unavailable)
+                if (maxRoomcat == TRoomCategory.rcUnavailable)
                 {
                     if (!VentServesDomesticRooms)
                         _latexCategory.AddParagraph("Обслуживаемые помещения не подлежат категорированию по" +
@@ -1273,15 +1273,15 @@ namespace categories.Objects
                 AddServedRoomsTable(_latexCategory, roomList,
                     "Категория помещения", r => r.Category.ToLocalizedString());
 
-                if (roomList.Any(r => r.Category == TRoomCategory.rc_null))
+                if (roomList.Any(r => r.Category == TRoomCategory.rcUnknown))
                 {
                     _latexCategory.AddParagraph("Для определения категории помещения недостаточно данных.");
                     return;
                 }
 
-                var maxRoomcat = roomList.Select(r => r.Category).DefaultIfEmpty(TRoomCategory.rc_Unavailable).Max();
+                var maxRoomcat = roomList.Select(r => r.Category).DefaultIfEmpty(TRoomCategory.rcUnavailable).Max();
 
-                rooms.Add(maxRoomcat == TRoomCategory.rc_Unavailable ? TRoomCategory.rcD : maxRoomcat);    
+                rooms.Add(maxRoomcat == TRoomCategory.rcUnavailable ? TRoomCategory.rcD : maxRoomcat);    
             }
 
             if (rooms.Count == 0)
@@ -1321,18 +1321,18 @@ namespace categories.Objects
             if (CategoryByUser == TRoomCategory.rcD ||
                 CategoryByUser == TRoomCategory.rcG)
             {
-                ClassPUE = TClassPUE.nClpNone;
+                ClassPUE = TClassPUE.cpNone;
                 _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
                 return;
             }
-            else if (CategoryByUser == TRoomCategory.rc_Unavailable)
+            else if (CategoryByUser == TRoomCategory.rcUnavailable)
             {
-                ClassPUE = TClassPUE.nClpNone;
+                ClassPUE = TClassPUE.cpNone;
                 _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
                 return;
             }
 
-            if (CategoryByUser == TRoomCategory.rc_null && RoomFeatureExtentions.IsVentilationRoom(RoomFeature))
+            if (CategoryByUser == TRoomCategory.rcUnknown && RoomFeatureExtentions.IsVentilationRoom(RoomFeature))
             {
                 CalculateClassPUEOfVentilationRoom();
                 return;
@@ -1354,18 +1354,18 @@ namespace categories.Objects
                 list.ToDictionary(x => x, x => x.GetAllEnabledSingleLoadings());
             IEnumerable<ISingleSubstanceLoading> loadings = loadingGroups.Values.SelectMany(d => d.Keys);
 
-            if (!loadings.Any(l => l.ClassPUE == TClassPUE.nClpND))
+            if (!loadings.Any(l => l.ClassPUE == TClassPUE.cpUnknown))
             {
-                ClassPUE = loadings.Select(l => l.ClassPUE).DefaultIfEmpty(TClassPUE.nClpND).Max();
+                ClassPUE = loadings.Select(l => l.ClassPUE).DefaultIfEmpty(TClassPUE.cpUnknown).Max();
                 foreach (var loadingGroup in loadingGroups)
                 {
-                    if (loadingGroup.Value.Keys.Any(l => (l.ClassPUE == TClassPUE.nClp10 || l.ClassPUE == TClassPUE.nClp10x) &&
+                    if (loadingGroup.Value.Keys.Any(l => (l.ClassPUE == TClassPUE.cpV1b_Hydrogen || l.ClassPUE == TClassPUE.cpV1b_Laboratory) &&
                         l is IExplosionLoading expl && expl.isInGroupDP)
-                        && ClassPUE < TClassPUE.nClp13)
+                        && ClassPUE < TClassPUE.cpV1a)
                     {
                         if (GroupSum(loadingGroup.Value, x => x.CloudVolume) > 0.05 * Vsv)
                         {
-                            ClassPUE = TClassPUE.nClp13;
+                            ClassPUE = TClassPUE.cpV1a;
                             _isClassPUEUpgradedByGroupSum = true;
                         }
                     }
@@ -1375,14 +1375,14 @@ namespace categories.Objects
 
         private bool IsServedRoomsListUsedForZoneClass(List<IRoom> rooms)
         {
-            return rooms.Any() && (RoomFeature == RoomFeature.Exhaust || IsServedRoomsListRequired);
+            return rooms.Any() && (RoomFeature == RoomFeature.Ventilation || IsServedRoomsListRequired);
         }
 
         private void CalculateClassPUEOfVentilationRoom()
         {
             if (Category == TRoomCategory.rcD || Category == TRoomCategory.rcG)
             {
-                ClassPUE = TClassPUE.nClp5;
+                ClassPUE = TClassPUE.cpP2a;
                 _latexClassPUE.AddParagraph("В помещении для вентиляционного оборудования обращаются твёрдые" +
                     " горючие вещества и материалы (горючая изоляция кабелей и электродвигателей вентиляторов)," +
                     " взрывоопасные смеси не образуются -- согласно п.~7.4.4 ПУЭ класс зоны П-IIа.");
@@ -1391,12 +1391,12 @@ namespace categories.Objects
 
             List<TClassPUE> zoneClasses = new List<TClassPUE>();
 
-            if (RoomFeature == RoomFeature.Supply && SupplyOilUnits)
+            if (RoomFeature == RoomFeature.SupplyVentilation && SupplyOilUnits)
             {
                 _latexClassPUE.AddParagraph("В помещении размещены установки (фильтры и др.) с маслом вместимостью" +
                     " 75~л и более (горючая жидкость) -- согласно п.~7.4.3" +
                     " ПУЭ класс зоны П-I.");
-                zoneClasses.Add(TClassPUE.nClp7);
+                zoneClasses.Add(TClassPUE.cpP1);
             }
 
             var roomList = GetServedRooms();
@@ -1408,7 +1408,7 @@ namespace categories.Objects
                 AddServedRoomsTable(_latexClassPUE, roomList,
                     "Класс зоны по ПУЭ", r => r.ClassPUE.ToLocalizedString());
 
-                if (roomList.Any(r => r.ClassPUE == TClassPUE.nClpND))
+                if (roomList.Any(r => r.ClassPUE == TClassPUE.cpUnknown))
                 {
                     _latexClassPUE.AddParagraph(Resources.ClassPUE_Unknown);
                     return;
@@ -1455,18 +1455,18 @@ namespace categories.Objects
 
             if (CategoryByUser == TRoomCategory.rcD)
             {
-                ClassFZ = TClassFZ.nClfa;
+                ClassFZ = TClassFZ.czNone;
                 _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
                 return;
             }
-            else if (CategoryByUser == TRoomCategory.rc_Unavailable)
+            else if (CategoryByUser == TRoomCategory.rcUnavailable)
             {
-                ClassFZ = TClassFZ.nClfa;
+                ClassFZ = TClassFZ.czNone;
                 _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
                 return;
             }
 
-            if (CategoryByUser == TRoomCategory.rc_null && RoomFeatureExtentions.IsVentilationRoom(RoomFeature))
+            if (CategoryByUser == TRoomCategory.rcUnknown && RoomFeatureExtentions.IsVentilationRoom(RoomFeature))
             {
                 CalculateClassFZOfVentilationRoom();
                 return;
@@ -1487,13 +1487,13 @@ namespace categories.Objects
             Dictionary<CPlacement, Dictionary<ISingleSubstanceLoading, int>> loadingGroups =
                 list.ToDictionary(x => x, x => x.GetAllEnabledSingleLoadings());
 
-            if (loadingGroups.Values.Any(d => d.Keys.Any(x => x.ClassFZ == TClassFZ.nClND)))
+            if (loadingGroups.Values.Any(d => d.Keys.Any(x => x.ClassFZ == TClassFZ.czUnknown)))
             {
                 return;
             }
             else
             {
-                if (CategoryByUser == TRoomCategory.rc_null)
+                if (CategoryByUser == TRoomCategory.rcUnknown)
                 {
                     using (var table = _latexClassFZ.NewTable("", 4))
                     {
@@ -1535,13 +1535,13 @@ namespace categories.Objects
 
                 foreach (var loadingGroup in loadingGroups)
                 {
-                    if (loadingGroup.Value.Keys.Any(l => (l.ClassFZ == TClassFZ.nClf51 || l.ClassFZ == TClassFZ.nClf52) &&
+                    if (loadingGroup.Value.Keys.Any(l => (l.ClassFZ == TClassFZ.cz2b_Hydrogen || l.ClassFZ == TClassFZ.cz2b_Laboratory) &&
                         l is IExplosionLoading expl && expl.isInGroupDP)
-                        && ClassFZ < TClassFZ.nClf61)
+                        && ClassFZ < TClassFZ.cz2a)
                     {
                         if (GroupSum(loadingGroup.Value, expl => expl.dP) > 5)
                         {
-                            ClassFZ = TClassFZ.nClf61;
+                            ClassFZ = TClassFZ.cz2a;
                             _isClassFZUpgradedByGroupSum = true;
                         }
                     }
@@ -1592,7 +1592,7 @@ namespace categories.Objects
         {
             if (Category == TRoomCategory.rcD || Category == TRoomCategory.rcG)
             {
-                ClassFZ = TClassFZ.nClf31;
+                ClassFZ = TClassFZ.czP2a;
                 _latexClassFZ.AddParagraph("В помещении для вентиляционного оборудования обращаются твёрдые" +
                     " горючие вещества и материалы (горючая изоляция кабелей и электродвигателей вентиляторов)," +
                     " взрывоопасные смеси не образуются -- согласно ст.~18 ФЗ №~123 класс зоны П-IIа.");
@@ -1601,12 +1601,12 @@ namespace categories.Objects
 
             List<TClassFZ> zoneClasses = new List<TClassFZ>();
 
-            if (RoomFeature == RoomFeature.Supply && SupplyOilUnits)
+            if (RoomFeature == RoomFeature.SupplyVentilation && SupplyOilUnits)
             {
                 _latexClassFZ.AddParagraph("В помещении размещены установки (фильтры и др.) с маслом вместимостью" +
                     " 75~л и более (горючая жидкость) -- согласно ст.~18 ФЗ №~123" +
                     " класс зоны П-I.");
-                zoneClasses.Add(TClassFZ.nClf33);
+                zoneClasses.Add(TClassFZ.czP1);
             }
 
             var roomList = GetServedRooms();
@@ -1618,7 +1618,7 @@ namespace categories.Objects
                 AddServedRoomsTable(_latexClassFZ, roomList,
                     "Класс зоны по ФЗ-123 (СП~423)", r => r.ClassFZ.ToLocalizedString());
 
-                if (roomList.Any(r => r.ClassFZ == TClassFZ.nClND))
+                if (roomList.Any(r => r.ClassFZ == TClassFZ.czUnknown))
                 {
                     _latexClassFZ.AddParagraph(Resources.ClassFZ_Unknown);
                     return;
@@ -1678,7 +1678,7 @@ namespace categories.Objects
                     return "rcG.png";
                 case TRoomCategory.rcD:
                     return "rcD.png";
-                case TRoomCategory.rc_null:
+                case TRoomCategory.rcUnknown:
                     if (_latexCategory.Length > 0)
                         return "RoomEx.png";
                     return "Room.png";
@@ -1691,11 +1691,11 @@ namespace categories.Objects
 
     public void Reset()
     {
-        if (CategoryByUser == TRoomCategory.rc_null)
+        if (CategoryByUser == TRoomCategory.rcUnknown)
         {
-            this.Category = TRoomCategory.rc_null;
-            this.ClassPUE = TClassPUE.nClpND;
-            this.ClassFZ = TClassFZ.nClND;
+            this.Category = TRoomCategory.rcUnknown;
+            this.ClassPUE = TClassPUE.cpUnknown;
+            this.ClassFZ = TClassFZ.czUnknown;
         } // Аккуратно с категорией (2016-06-17)
 
         _latexCategory.Clear();
@@ -1960,8 +1960,8 @@ namespace categories.Objects
         var prop6c = new CComboBoxProperty("AirVelocityOption", this, "_AirVelocityOption");
         prop6c.Category = "02_Calc";
         prop6c.DisplayName = Resources.AirVelocity;
-        prop6c.Items.Add(AirVelocityOption.Auto.ToLocalizedString(), (int)AirVelocityOption.Auto);
-        prop6c.Items.Add(AirVelocityOption.User.ToLocalizedString(), (int)AirVelocityOption.User);
+        prop6c.Items.Add(AirVelocityOption.Calculated.ToLocalizedString(), (int)AirVelocityOption.Calculated);
+        prop6c.Items.Add(AirVelocityOption.ByUser.ToLocalizedString(), (int)AirVelocityOption.ByUser);
         prop6c.isAffectsTheResult = true;
         prop6c.OnChange = x => this.UpdatePropertiesCondition();
         addProperty(prop6c);
@@ -1990,7 +1990,7 @@ namespace categories.Objects
         pr11a.Items.Add("В4", (int)TRoomCategory.rcV4);
         pr11a.Items.Add("Г", (int)TRoomCategory.rcG);
         pr11a.Items.Add("Д", (int)TRoomCategory.rcD);
-        pr11a.Items.Add(Resources.CategoryUnavailable, (int)TRoomCategory.rc_Unavailable);
+        pr11a.Items.Add(Resources.CategoryUnavailable, (int)TRoomCategory.rcUnavailable);
 
         pr11a.isAffectsTheResult = true;
         pr11a.OnChange = CategoryByUserUpdate;
@@ -2002,16 +2002,16 @@ namespace categories.Objects
         pr11b.WidthEditField = 200;
 
         pr11b.ToolTip = "Особенности определения категории помещения.";
-        pr11b.ToolTipEx = RoomFeature.Exhaust.GetToolTip() + "\n" +
-            RoomFeature.Supply.GetToolTip() + "\n" +
-            RoomFeature.ExhaustAlt.GetToolTip() + "\n" +
-            RoomFeature.Circuit.GetToolTip();
+        pr11b.ToolTipEx = RoomFeature.Ventilation.GetToolTip() + "\n" +
+            RoomFeature.SupplyVentilation.GetToolTip() + "\n" +
+            RoomFeature.CarService.GetToolTip() + "\n" +
+            RoomFeature.CarParking.GetToolTip();
 
         pr11b.Items.Add(RoomFeature.None.ToLocalizedString(), (int)RoomFeature.None);
-        pr11b.Items.Add(RoomFeature.Exhaust.ToLocalizedString(), (int)RoomFeature.Exhaust);
-        pr11b.Items.Add(RoomFeature.Supply.ToLocalizedString(), (int)RoomFeature.Supply);
-        pr11b.Items.Add(RoomFeature.ExhaustAlt.ToLocalizedString(), (int)RoomFeature.ExhaustAlt);
-        pr11b.Items.Add(RoomFeature.Circuit.ToLocalizedString(), (int)RoomFeature.Circuit);
+        pr11b.Items.Add(RoomFeature.Ventilation.ToLocalizedString(), (int)RoomFeature.Ventilation);
+        pr11b.Items.Add(RoomFeature.SupplyVentilation.ToLocalizedString(), (int)RoomFeature.SupplyVentilation);
+        pr11b.Items.Add(RoomFeature.CarService.ToLocalizedString(), (int)RoomFeature.CarService);
+        pr11b.Items.Add(RoomFeature.CarParking.ToLocalizedString(), (int)RoomFeature.CarParking);
         pr11b.isAffectsTheResult = true;
         pr11b.OnChange = x => this.UpdatePropertiesCondition(true); 
 
@@ -2271,7 +2271,7 @@ namespace categories.Objects
         {
             _IsEnabled = value;
             bool bEnableChilds = value && !RoomFeatureExtentions.IsVentilationRoom(RoomFeature)
-                && CategoryByUser == TRoomCategory.rc_null;
+                && CategoryByUser == TRoomCategory.rcUnknown;
             foreach (IDeactivatableObject c in getChildsCast<IDeactivatableObject>())
             {
                 // 2016-12-24, Чтобы подключение загружалось только при загрузке группы
