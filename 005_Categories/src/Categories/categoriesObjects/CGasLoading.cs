@@ -47,8 +47,8 @@ namespace categories.Objects
         protected bool _T_by_room = true;
         protected double _vaporVolume = double.NaN;
         protected KeyValuePair<String, int> _ClassPUESpecificity = new KeyValuePair<String, int>(categories.Properties.Resources.csNone, (int)TClassPUESpecificity.csNone);
-        protected KeyValuePair<String, int> _CalcZMethod = new KeyValuePair<String, int>(ECalcZMethod.Standard.ToLocalizedString(), (int)ECalcZMethod.Standard);
-        protected KeyValuePair<String, int> _QC = new KeyValuePair<String, int>("0,05", (int)TQsignificant.Q0_05);
+        protected KeyValuePair<String, int> _CalcZMethod = new KeyValuePair<String, int>(ECalcZMethod.ByAppD.ToLocalizedString(), (int)ECalcZMethod.ByAppD);
+        protected KeyValuePair<String, int> _QC = new KeyValuePair<String, int>("0,05", (int)EQC.qc_0_05);
         #endregion
 
         public CGasLoading()
@@ -305,8 +305,8 @@ namespace categories.Objects
                 OnChange = (o) => UpdatePropertiesCondition(),
                 isAffectsTheResult = true
             };
-            lbCalcZMethod.Items.Add(ECalcZMethod.Standard.ToLocalizedString(), (int)ECalcZMethod.Standard);
-            lbCalcZMethod.Items.Add(ECalcZMethod.Additional.ToLocalizedString(), (int)ECalcZMethod.Additional);
+            lbCalcZMethod.Items.Add(ECalcZMethod.ByAppD.ToLocalizedString(), (int)ECalcZMethod.ByAppD);
+            lbCalcZMethod.Items.Add(ECalcZMethod.ByTable.ToLocalizedString(), (int)ECalcZMethod.ByTable);
             addProperty(lbCalcZMethod);
 
             var lqC = new CComboBoxProperty(
@@ -318,12 +318,12 @@ namespace categories.Objects
                 ToolTip = categories.Properties.Resources.QCToolTip,
                 Items = new Dictionary<string, int>()
                 {
-                    {"0,1", (int)TQsignificant.Q0_1},
-                    {"0,05", (int)TQsignificant.Q0_05},
-                    {"0,01", (int)TQsignificant.Q0_01},
-                    {"0,003", (int)TQsignificant.Q0_003},
-                    {"0,001", (int)TQsignificant.Q0_001},
-                    {"0,000001", (int)TQsignificant.Q0_000001},
+                    {"0,1", (int)EQC.qc_0_1},
+                    {"0,05", (int)EQC.qc_0_05},
+                    {"0,01", (int)EQC.qc_0_01},
+                    {"0,003", (int)EQC.qc_0_003},
+                    {"0,001", (int)EQC.qc_0_001},
+                    {"0,000001", (int)EQC.qc_0_000001},
                 },
                 Category = "02_Calc",
                 isAffectsTheResult = true,
@@ -754,24 +754,24 @@ namespace categories.Objects
             StringBuilder xs = new StringBuilder();
 
             _roomV = room.GetAirVelocity(xs);
-            switch ((TQsignificant)_QC.Value)
+            switch ((EQC)_QC.Value)
             {
-                case TQsignificant.Q0_1:
+                case EQC.qc_0_1:
                     _delta = 1.29;
                     break;
-                case TQsignificant.Q0_05:
+                case EQC.qc_0_05:
                     _delta = (_roomV <= 0.079)? 1.38 : 1.37;
                     break;
-                case TQsignificant.Q0_01:
+                case EQC.qc_0_01:
                     _delta = (_roomV <= 0.079) ? 1.53 : 1.52;
                     break;
-                case TQsignificant.Q0_003:
+                case EQC.qc_0_003:
                     _delta = (_roomV <= 0.079) ? 1.63 : 1.62;
                     break;
-                case TQsignificant.Q0_001:
+                case EQC.qc_0_001:
                     _delta = 1.7;
                     break;
-                case TQsignificant.Q0_000001:
+                case EQC.qc_0_000001:
                     _delta = (_roomV <= 0.079)? 2.04 : 2.03;
                     break;
                 default:
@@ -901,7 +901,7 @@ namespace categories.Objects
 
             foreach (var xpipeline in xInPipelines)
             {
-                if (xpipeline.QValueOption == Properties.PropertyValueOption.CalculateValue)
+                if (xpipeline.QValueOption == Properties.PropertyValueOption.Calculated)
                 {
                     xpipeline.CalculateQ(_latexCategory);
                 }
@@ -1010,7 +1010,7 @@ namespace categories.Objects
 
             _latexCategory.AddParagraph("\\textbf{Расчёт коэффициента Z участия в горении горючего газа}");
 
-            if ((ECalcZMethod)_CalcZMethod.Value == ECalcZMethod.Additional)
+            if ((ECalcZMethod)_CalcZMethod.Value == ECalcZMethod.ByTable)
             {
                 _latexCategory.AddParagraph($"Коэффициент $Z$ принимается по таблице А.1 СП~12: $Z = {this.Str("Zresult")}$.");
             }
@@ -1054,7 +1054,7 @@ namespace categories.Objects
                 }
             }
 
-            if (xRoom.RoomFeature == RoomFeature.autoRoom)
+            if (xRoom.RoomFeature == RoomFeature.CarService)
             {
                 _latexCategory.AddParagraph("\\textbf{Расчёт допустимого объёма помещения}");
 
@@ -1083,18 +1083,18 @@ namespace categories.Objects
                     _latexCategory.AddParagraph($"– взрывозащищённым электрооборудованием, соответствующим зоне 2 класса;");
                     _latexCategory.AddParagraph($"– легкосбрасываемыми конструкциями из расчёта 0,05~м² на 1~м³ помещения.");
 
-                    ClassPUE = TClassPUE.PUEzone;
-                    ClassFZ = TClassFZ.FZ61;
+                    ClassPUE = TClassPUE.cpV1a;
+                    ClassFZ = TClassFZ.cz2a;
                 }
                 else
                 {
                     _latexCategory.AddParagraph($"Так как свободный объём помещения (${xRoom.StrF(nameof(xRoom.Vsv))}$) больше допустимого (${xstrVadm}$), мероприятия, перечисленные в п.6.12 СП~364.1311500, допускается не предусматривать.");
 
-                    ClassPUE = TClassPUE.PUEnone;
-                    ClassFZ = TClassFZ.FZNone;
+                    ClassPUE = TClassPUE.cpNone;
+                    ClassFZ = TClassFZ.czNone;
                 }
             }
-            else if (xRoom.RoomFeature == RoomFeature.autoLogisticRoom)
+            else if (xRoom.RoomFeature == RoomFeature.CarParking)
             {
                 _latexCategory.AddParagraph("\\textbf{Расчёт допустимого объёма помещения}");
 
@@ -1125,8 +1125,8 @@ namespace categories.Objects
                 {
                     _latexCategory.AddParagraph($"Так как свободный объём помещения (${xRoom.StrF(nameof(xRoom.Vsv))}$) не менее допустимого (${xstrVadm}$), помещение следует относить к пожароопасным категориям.");
                 }
-                ClassPUE = TClassPUE.PUEnone;
-                ClassFZ = TClassFZ.FZNone;
+                ClassPUE = TClassPUE.cpNone;
+                ClassFZ = TClassFZ.czNone;
             }
             else
             {
@@ -1179,9 +1179,9 @@ namespace categories.Objects
                     _latexCategory.AddParagraph("Горючий газ сжигается в качестве топлива.");
                 }
 
-                if (xRoom.CategoryByUser == CategoryByUser.A)
+                if (xRoom.CategoryByUser == TRoomCategory.rcUnknown)
                 {
-                    if (xRoom.RoomFeature == RoomFeature.ordinaryRoom || xRoom.RoomFeature == RoomFeature.autoLogisticRoom && ClassPUE == TClassPUE.PUEzone)
+                    if (xRoom.RoomFeature == RoomFeature.None || xRoom.RoomFeature == RoomFeature.CarParking && ClassPUE == TClassPUE.cpV1a)
                     {
                         _vaporVolume = m * _Zresult / _Rovapor;
                         _cloudVolume = _vaporVolume * 100 / Vapor.Clow;
@@ -1215,40 +1215,40 @@ namespace categories.Objects
         {
             if (IsUsedAsFuel)
             {
-                ClassPUE = TClassPUE.PUE1;
+                ClassPUE = TClassPUE.cpNone;
             }
             else
             {
                 IRoom room = placement.getObjectCast<IRoom>();
 
-                if (room.RoomFeature == RoomFeature.autoRoom || room.RoomFeature == RoomFeature.autoLogisticRoom)
+                if (room.RoomFeature == RoomFeature.CarService || room.RoomFeature == RoomFeature.CarParking)
                 {
                     // чтобы не переопределять, дополнительный класс Вг в экзе задан по умолчанию для гаражей и подразумевается, что он был подтвержден в ходе расчета
                     return;
                 }
 
-                if (ExplosionMixtureCondition == TExplosionMixtureCondition.emcNormal)
-                    ClassPUE = TClassPUE.PUE15a;
+                if (ExplosionMixtureCondition == TExplosionMixtureCondition.emcWorking)
+                    ClassPUE = TClassPUE.cpV1;
                 else 
                 if (ClassPUESpecificity.Value == (Int32)TClassPUESpecificity.csAmmiak)
-                    ClassPUE = TClassPUE.PUE8_Ammiak;
+                    ClassPUE = TClassPUE.cpV1b_Ammiak;
                 else
                 if (ClassPUESpecificity.Value == (Int32)TClassPUESpecificity.csHydrogen && _cloudVolume <= 0.05 * room.Vsv)
-                    ClassPUE = TClassPUE.PUE10_Hydrogen;
+                    ClassPUE = TClassPUE.cpV1b_Hydrogen;
                 else
                 if (ClassPUESpecificity.Value == (Int32)TClassPUESpecificity.csLaboratory && _cloudVolume <= 0.05 * room.Vsv)
                 {
                     if (_bWithExhaust)
                     {
-                        ClassPUE = TClassPUE.PUE2_Laboratory;
+                        ClassPUE = TClassPUE.cpNone_LaboratoryExhaust;
                     }
                     else
                     {
-                        ClassPUE = TClassPUE.PUE11_Laboratory;
+                        ClassPUE = TClassPUE.cpV1b_Laboratory;
                     }
                 }
                 else
-                    ClassPUE = TClassPUE.PUEzone;
+                    ClassPUE = TClassPUE.cpV1a;
 
                 _latexClassPUE.AddParagraph(this.ClassPUE.GetDescriptionInLatex());
             }
@@ -1258,38 +1258,38 @@ namespace categories.Objects
         {
             IRoom room = placement.getObjectCast<IRoom>();
 
-            if (room.RoomFeature == RoomFeature.autoRoom || room.RoomFeature == RoomFeature.autoLogisticRoom)
+            if (room.RoomFeature == RoomFeature.CarService || room.RoomFeature == RoomFeature.CarParking)
             {
                 // чтобы не переопределять, дополнительный класс Вг в экзе задан по умолчанию для гаражей и подразумевается, что он был подтвержден в ходе расчета
                 return;
             }
 
-            if (ExplosionMixtureCondition == TExplosionMixtureCondition.emcNormal)
+            if (ExplosionMixtureCondition == TExplosionMixtureCondition.emcWorking)
             {
-                ClassFZ = IsUsedAsFuel ? TClassFZ.FZ61 : TClassFZ.FZ81;
+                ClassFZ = IsUsedAsFuel ? TClassFZ.cz2a : TClassFZ.cz1a;
             }
             else if (ClassPUESpecificity.Value == (Int32)TClassPUESpecificity.csAmmiak)
             {
-                ClassFZ = TClassFZ.FZ50_Ammiak;
+                ClassFZ = TClassFZ.cz2b_Ammiak;
             }
             else if (ClassPUESpecificity.Value == (Int32)TClassPUESpecificity.csHydrogen && _dP <= 5)
             {
-                ClassFZ = TClassFZ.FZ51_Hydrogen;
+                ClassFZ = TClassFZ.cz2b_Hydrogen;
             }
             else if (ClassPUESpecificity.Value == (Int32)TClassPUESpecificity.csLaboratory && _dP <= 5)
             {
                 if (_bWithExhaust)
                 {
-                    ClassFZ = TClassFZ.FZ11_Laboratory;
+                    ClassFZ = TClassFZ.czNone_LaboratoryExhaust;
                 }
                 else
                 {
-                    ClassFZ = TClassFZ.FZ52_Laboratory;
+                    ClassFZ = TClassFZ.cz2b_Laboratory;
                 }
             }
             else
             {
-                ClassFZ = TClassFZ.FZ61;
+                ClassFZ = TClassFZ.cz2a;
             }
 
             _latexClassPUE.AddParagraph(this.ClassFZ.GetDescriptionInLatex());
@@ -1316,7 +1316,7 @@ namespace categories.Objects
             lswitchOffTime.IsVisible = SwitchOffMethod.Value != (int)TSwitchOffMethod.soNotDefined;
 
             var lqC = getProperty("QC");
-            lqC.IsVisible = (ECalcZMethod)_CalcZMethod.Value == ECalcZMethod.Standard;
+            lqC.IsVisible = (ECalcZMethod)_CalcZMethod.Value == ECalcZMethod.ByAppD;
 
             var xroom = getObjectCast<IRoom>();
             if (xroom == null)
@@ -1325,7 +1325,7 @@ namespace categories.Objects
                 return;
             }
 
-            var xIsAuto = (xroom.RoomFeature == RoomFeature.autoRoom || xroom.RoomFeature == RoomFeature.autoLogisticRoom);
+            var xIsAuto = (xroom.RoomFeature == RoomFeature.CarService || xroom.RoomFeature == RoomFeature.CarParking);
             _IsUsedAsFuel = _IsUsedAsFuel && !xIsAuto;
 
             var lIsUsedAsFuel = getProperty("IsUsedAsFuel");

@@ -210,9 +210,9 @@ namespace categories.Objects
                 isAffectsTheResult = true,
                 OnChange = x => UpdatePropertiesCondition(false)
             };
-            VaporPressureFormulaType.Items.Add(Resources.VaporPressureAntoine, (int)TVaporPressureFormulaType.VaporPressureAntoine);
-            VaporPressureFormulaType.Items.Add(Resources.VaporPressureSuchkov, (int)TVaporPressureFormulaType.VaporPressureSuchkov);
-            VaporPressureFormulaType.Items.Add(Resources.VaporPressureUser, (int)TVaporPressureFormulaType.VaporPressureUser);
+            VaporPressureFormulaType.Items.Add(Resources.VaporPressureAntoine, (int)TVaporPressureFormulaType.vpAntione);
+            VaporPressureFormulaType.Items.Add(Resources.VaporPressureSuchkov, (int)TVaporPressureFormulaType.vpSuchkov);
+            VaporPressureFormulaType.Items.Add(Resources.VaporPressureUser, (int)TVaporPressureFormulaType.vpUser);
             addProperty(VaporPressureFormulaType);
 
             CDoubleProperty Pn = new CDoubleProperty("Pn", this, "_Pn")
@@ -336,8 +336,8 @@ namespace categories.Objects
                 OnChange = x => UpdatePropertiesCondition(false),
                 isAffectsTheResult = true
             };
-            CalcZMethod.Items.Add(ECalcZMethodExtentions.ToLocalizedString(ECalcZMethod.Table), (int)ECalcZMethod.Table);
-            CalcZMethod.Items.Add(ECalcZMethodExtentions.ToLocalizedString(ECalcZMethod.GOST_2Q), (int)ECalcZMethod.GOST_2Q);
+            CalcZMethod.Items.Add(ECalcZMethodExtentions.ToLocalizedString(ECalcZMethod.ByAppD), (int)ECalcZMethod.ByAppD);
+            CalcZMethod.Items.Add(ECalcZMethodExtentions.ToLocalizedString(ECalcZMethod.ByTable), (int)ECalcZMethod.ByTable);
             addProperty(CalcZMethod);
 
             CComboBoxProperty QC = new CComboBoxProperty("QC", this, "_QC")
@@ -347,12 +347,12 @@ namespace categories.Objects
                 Category = "02_Calc",
                 isAffectsTheResult = true
             };
-            QC.Items.Add("0,1", (int)TQCmin.Q01);
-            QC.Items.Add("0,05", (int)TQCmin.Q005);
-            QC.Items.Add("0,01", (int)TQCmin.Q001);
-            QC.Items.Add("0,003", (int)TQCmin.Q0003);
-            QC.Items.Add("0,001", (int)TQCmin.Q0001);
-            QC.Items.Add("0,000001", (int)TQCmin.Q000001);
+            QC.Items.Add("0,1", (int)EQC.qc_0_1);
+            QC.Items.Add("0,05", (int)EQC.qc_0_05);
+            QC.Items.Add("0,01", (int)EQC.qc_0_01);
+            QC.Items.Add("0,003", (int)EQC.qc_0_003);
+            QC.Items.Add("0,001", (int)EQC.qc_0_001);
+            QC.Items.Add("0,000001", (int)EQC.qc_0_000001);
             addProperty(QC);
 
             CDoubleProperty Vapp = new CDoubleProperty("Vapp", this, "_Vapp")
@@ -651,7 +651,7 @@ namespace categories.Objects
 
         public ILiquid Liquid { get { return Substance as ILiquid; } }
 
-        private KeyValuePair<string, int> _VaporPressureFormulaType = new KeyValuePair<string, int>(Resources.VaporPressureAntoine, (int)TVaporPressureFormulaType.VaporPressureAntoine);
+        private KeyValuePair<string, int> _VaporPressureFormulaType = new KeyValuePair<string, int>(Resources.VaporPressureAntoine, (int)TVaporPressureFormulaType.vpAntione);
         public KeyValuePair<string, int> VaporPressureFormulaType
         {
             get { return _VaporPressureFormulaType; }
@@ -719,7 +719,7 @@ namespace categories.Objects
             {
                 return;
             }
-            getProperty("Pn").IsVisible = VaporPressureFormulaType.Value == (int)TVaporPressureFormulaType.VaporPressureUser;
+            getProperty("Pn").IsVisible = VaporPressureFormulaType.Value == (int)TVaporPressureFormulaType.vpUser;
             var room = getObjectCast<IRoom>();
             if(room == null)
             {
@@ -727,7 +727,7 @@ namespace categories.Objects
                 UpdatePropertiesConditionWhenInComposite(bWithChilds);
                 return;
             }
-            bool bRoomFZ = room.RoomFeature == RoomFeature.ForParking || room.RoomFeature == RoomFeature.ForRepair;
+            bool bRoomFZ = room.RoomFeature == RoomFeature.CarParking || room.RoomFeature == RoomFeature.CarService;
             _IsUsedAsFuel &= !bRoomFZ;
             getProperty("IsUsedAsFuel").IsVisible = !bRoomFZ;
             getProperty("isInGroupDP").IsVisible = !bRoomFZ;
@@ -751,7 +751,7 @@ namespace categories.Objects
                 getProperty("isCanBeAerosol").IsVisible = bWithSpraying && Utils.ExpressionValueOrTrueIfException(() => t < Liquid.Tvsp);
                 bool b = t <= room.T && (liquidTvspLess61 || bWithSpraying && isCanBeAerosol);
                 getProperty("CalcZMethod").IsVisible = b;
-                getProperty("QC").IsVisible = b && (_CalcZMethod.Value == (int)ECalcZMethod.Table);
+                getProperty("QC").IsVisible = b && (_CalcZMethod.Value == (int)ECalcZMethod.ByAppD);
             }
             catch (PropertyIsNotDefinedException)
             {
@@ -785,7 +785,7 @@ namespace categories.Objects
                 getProperty("isCanBeAerosol").IsVisible = bWithSpraying && Utils.ExpressionValueOrTrueIfException(() => t < Liquid.Tvsp);
                 bool b = liquidTvspLess61 || bWithSpraying && isCanBeAerosol;
                 getProperty("CalcZMethod").IsVisible = b;
-                getProperty("QC").IsVisible = b && (_CalcZMethod.Value == (int)ECalcZMethod.Table);
+                getProperty("QC").IsVisible = b && (_CalcZMethod.Value == (int)ECalcZMethod.ByAppD);
             }
             catch (PropertyIsNotDefinedException)
             {
@@ -871,9 +871,9 @@ namespace categories.Objects
             get { return _HotLiquidVaporingTime; }
         }
 
-        private KeyValuePair<string, int> _CalcZMethod = new KeyValuePair<string, int>(ECalcZMethodExtentions.ToLocalizedString(ECalcZMethod.Table), (int)ECalcZMethod.Table);
+        private KeyValuePair<string, int> _CalcZMethod = new KeyValuePair<string, int>(ECalcZMethodExtentions.ToLocalizedString(ECalcZMethod.ByAppD), (int)ECalcZMethod.ByAppD);
 
-        private KeyValuePair<string, int> _QC = new KeyValuePair<string, int>("0,05", (int)TQCmin.Q005);
+        private KeyValuePair<string, int> _QC = new KeyValuePair<string, int>("0,05", (int)EQC.qc_0_05);
 
         /// <summary>
         /// Расчёт объёма жидкости.
@@ -1009,10 +1009,10 @@ namespace categories.Objects
                     TVaporPressureFormulaType vpft = (TVaporPressureFormulaType)_VaporPressureFormulaType.Value;
                     switch (vpft)
                     {
-                        case TVaporPressureFormulaType.VaporPressureAntoine:
+                        case TVaporPressureFormulaType.vpAntione:
                             _Pn = Liquid.Pn_Antoine(t);
                             break;
-                        case TVaporPressureFormulaType.VaporPressureSuchkov:
+                        case TVaporPressureFormulaType.vpSuchkov:
                             _Pn = Liquid.Pn_Suchkov(t);
                             break;
                         default:
@@ -1126,10 +1126,10 @@ namespace categories.Objects
                                     TVaporPressureFormulaType vpft = (TVaporPressureFormulaType)_VaporPressureFormulaType.Value;
                                     switch (vpft)
                                     {
-                                        case TVaporPressureFormulaType.VaporPressureAntoine:
+                                        case TVaporPressureFormulaType.vpAntione:
                                             _Pn = Liquid.Pn_Antoine(t);
                                             break;
-                                        case TVaporPressureFormulaType.VaporPressureSuchkov:
+                                        case TVaporPressureFormulaType.vpSuchkov:
                                             _Pn = Liquid.Pn_Suchkov(t);
                                             break;
                                         default:
@@ -1259,7 +1259,7 @@ namespace categories.Objects
                 }
             }
 
-            if(_CalcZMethod.Value == (int)ECalcZMethod.GOST_2Q)
+            if(_CalcZMethod.Value == (int)ECalcZMethod.ByTable)
             {
                 return false;
             }
@@ -1321,25 +1321,25 @@ namespace categories.Objects
             double V0 = room.GetAirVelocity();
             double delta;
             string sdV0;
-            TQCmin qCmin = ((TQCmin)_QC.Value);
+            EQC qCmin = ((EQC)_QC.Value);
             switch (qCmin)
             {
-                case TQCmin.Q01:
+                case EQC.qc_0_1:
                     delta = V0 <= 0.079 ? 1.19 : 1.21;
                     break;
-                case TQCmin.Q005:
+                case EQC.qc_0_05:
                     delta = V0 <= 0.079 ? 1.25 : 1.27;
                     break;
-                case TQCmin.Q001:
+                case EQC.qc_0_01:
                     delta = V0 <= 0.079 ? 1.35 : 1.38;
                     break;
-                case TQCmin.Q0003:
+                case EQC.qc_0_003:
                     delta = V0 <= 0.079 ? 1.41 : 1.45;
                     break;
-                case TQCmin.Q0001:
+                case EQC.qc_0_001:
                     delta = V0 <= 0.079 ? 1.46 : 1.51;
                     break;
-                case TQCmin.Q000001:
+                case EQC.qc_0_000001:
                     delta = V0 <= 0.079 ? 1.68 : 1.75;
                     break;
                 default:
@@ -1473,12 +1473,12 @@ namespace categories.Objects
             Calc_Vsum();
             Calc_m(placement);
 
-            if (room.RoomFeature == RoomFeature.ForParking)
+            if (room.RoomFeature == RoomFeature.CarParking)
             {
                 _latexCategory.AddParagraph(@"Согласно п.~7.19 СП~551.1311500.2026, помещения хранения транспортных средств, работающих на бензине и дизельном топливе, гибридных и электромобилей следует относить к пожароопасным категориям.");
                 _dP = 0;
-                ClassPUE = TClassPUE.Non_Hazardous_Space;
-                ClassFZ = TClassFZ.non_Explosion_and_Fire_Hazardous_Space;
+                ClassPUE = TClassPUE.cpNone;
+                ClassFZ = TClassFZ.czNone;
                 return;
             }
 
@@ -1534,10 +1534,10 @@ namespace categories.Objects
             {
                 switch ((TVaporPressureFormulaType)_VaporPressureFormulaType.Value)
                 {
-                    case TVaporPressureFormulaType.VaporPressureAntoine:
+                    case TVaporPressureFormulaType.vpAntione:
                         Liquid.Pn_Antoine(t, _latexCategory);
                         break;
-                    case TVaporPressureFormulaType.VaporPressureSuchkov:
+                    case TVaporPressureFormulaType.vpSuchkov:
                         Liquid.Pn_Suchkov(t, _latexCategory);
                         break;
                 }
@@ -1547,7 +1547,7 @@ namespace categories.Objects
 
             switch (room.RoomFeature)
             {
-                case RoomFeature.ForRepair:
+                case RoomFeature.CarService:
                     _latexCategory.AddParagraph("\\textbf{Расчёт допустимого объёма помещения}");
 
                     _latexCategory.AddParagraph("Согласно п.6.11 СП~364.1311500, помещение для хранения и обслуживания автомобилей следует относить к пожароопасным категориям. При этом свободный объём помещения должен превышать допустимый.");
@@ -1573,14 +1573,14 @@ namespace categories.Objects
                         _latexCategory.AddParagraph("– электроснабжением аварийной вентиляции по первой категории надёжности;");
                         _latexCategory.AddParagraph("– взрывозащищённым электрооборудованием, соответствующим зоне 2 класса;");
                         _latexCategory.AddParagraph("– легкосбрасываемыми конструкциями из расчёта 0,05~м² на 1~м³ помещения.");
-                        ClassPUE = TClassPUE.Zone_2;
-                        ClassFZ = TClassFZ.Explosion_and_Fire_Hazardous_Space_With_Explosive_Hazardous_Area;
+                        ClassPUE = TClassPUE.cpV1a;
+                        ClassFZ = TClassFZ.cz2a;
                     }
                     else
                     {
                         _latexCategory.AddParagraph("Так как свободный объём помещения ($" + room.StrF("Vsv") + "$) больше допустимого ($" + sVdop + "$), мероприятия, перечисленные в п.6.12 СП~364.1311500, допускается не предусматривать.");
-                        ClassPUE = TClassPUE.Non_Hazardous_Space;
-                        ClassFZ = TClassFZ.non_Explosion_and_Fire_Hazardous_Space;
+                        ClassPUE = TClassPUE.cpNone;
+                        ClassFZ = TClassFZ.czNone;
                     }
                     break;
                 default:
@@ -1639,7 +1639,7 @@ namespace categories.Objects
 
 
                     // Определение объёма взрывоопасной смеси
-                    if (room.CategoryByUser == Category.AH && room.RoomFeature == RoomFeature.ForProduction)
+                    if (room.CategoryByUser == TRoomCategory.rcUnknown && room.RoomFeature == RoomFeature.None)
                     {
                         _latexCategory.AddParagraph(@"\textbf{Определение объёма взрывоопасной смеси}");
 
@@ -1683,27 +1683,27 @@ namespace categories.Objects
         {
             if (_IsUsedAsFuel)
             {
-                ClassPUE = TClassPUE.Zone_1;
+                ClassPUE = TClassPUE.cpNone;
                 return;
             }
             if(Liquid.Tvsp >= 61 && t < Liquid.Tvsp)
             {
-                ClassPUE = TClassPUE.Non_Hazardous_Space;
+                ClassPUE = TClassPUE.cpNone;
                 return;
             }
             var room = placement.getObjectCast<IRoom>();
-            if(room.RoomFeature == RoomFeature.ForParking || room.RoomFeature == RoomFeature.ForRepair)
+            if(room.RoomFeature == RoomFeature.CarParking || room.RoomFeature == RoomFeature.CarService)
             {
                 return;
             }
             if (_cloudVolume == 0)
             {
-                ClassPUE = TClassPUE.Non_Hazardous_Space;
+                ClassPUE = TClassPUE.cpNone;
             }
             else switch (ExplosionMixtureCondition)
                 {
-                    case TExplosionMixtureCondition.emcNormalWork:
-                        ClassPUE = TClassPUE.Class_I;
+                    case TExplosionMixtureCondition.emcWorking:
+                        ClassPUE = TClassPUE.cpV1;
                         break;
                     // Для выставки ClassPUE
                     default:
@@ -1711,16 +1711,16 @@ namespace categories.Objects
                         {
                             if (_bWithExhaust)
                             {
-                                ClassPUE = TClassPUE.NonClass_and_Zone_2;
+                                ClassPUE = TClassPUE.cpNone_LaboratoryExhaust;
                             }
                             else
                             {
-                                ClassPUE = TClassPUE.Non_Hazardous_Space_2;
+                                ClassPUE = TClassPUE.cpV1b_Laboratory;
                             }
                         }
                         else
                         {
-                            ClassPUE = TClassPUE.Zone_2;
+                            ClassPUE = TClassPUE.cpV1a;
                         }
                         break;
                 }
@@ -1730,30 +1730,30 @@ namespace categories.Objects
         public override void UpdateClassFZ(IPlacement placement)
         {
             var room = placement.getObjectCast<IRoom>();
-            if (room.RoomFeature == RoomFeature.ForParking || room.RoomFeature == RoomFeature.ForRepair)
+            if (room.RoomFeature == RoomFeature.CarParking || room.RoomFeature == RoomFeature.CarService)
             {
                 return;
             }
 
             if (Liquid.Tvsp >= 61 && t < Liquid.Tvsp)
             {
-                ClassFZ = TClassFZ.non_Explosion_and_Fire_Hazardous_Space;
+                ClassFZ = TClassFZ.czNone;
                 return;
             }
             if (_cloudVolume == 0)
             {
-                ClassFZ = TClassFZ.non_Explosion_and_Fire_Hazardous_Space;
+                ClassFZ = TClassFZ.czNone;
             }
             else switch (ExplosionMixtureCondition)
                 {
-                    case TExplosionMixtureCondition.emcNormalWork:
+                    case TExplosionMixtureCondition.emcWorking:
                         if (IsUsedAsFuel)
                         {
-                            ClassFZ = TClassFZ.Explosion_and_Fire_Hazardous_Space_With_Explosive_Hazardous_Area;
+                            ClassFZ = TClassFZ.cz2a;
                         }
                         else
                         {
-                            ClassFZ = TClassFZ.Explosion_and_Fire_Hazardous_Space;
+                            ClassFZ = TClassFZ.cz1a;
                         }
                         break;
                     // Для выставки ClassFZ
@@ -1762,16 +1762,16 @@ namespace categories.Objects
                         {
                             if (_bWithExhaust)
                             {
-                                ClassFZ = TClassFZ.non_Explosion_Fire_Hazardous_Space_With_Explosive_Hazardous_Area;
+                                ClassFZ = TClassFZ.czNone_LaboratoryExhaust;
                             }
                             else
                             {
-                                ClassFZ = TClassFZ.Fire_Hazardous_Space;
+                                ClassFZ = TClassFZ.cz2b_Laboratory;
                             }
                         }
                         else
                         {
-                            ClassFZ = TClassFZ.Explosion_and_Fire_Hazardous_Space_With_Explosive_Hazardous_Area;
+                            ClassFZ = TClassFZ.cz2a;
                         }
                         break;
                 }
