@@ -101,12 +101,12 @@ namespace categories.Objects
             VdustOption.Category = "02_Calc";
             VdustOption.Order = ++count * 10;
             VdustOption.isAffectsTheResult = true;
-            VdustOption.Items.Add(telrara.Properties.Resources.NoValue, (int)TVdustOption.None);
-            VdustOption.Items.Add(Resources.ceManual, (int)TVdustOption.Manual);
-            VdustOption.Items.Add(Resources.ByConeVolume, (int)TVdustOption.InCone);
+            VdustOption.Items.Add(telrara.Properties.Resources.NoValue, (int)TVdustOption.Unknown);
+            VdustOption.Items.Add(Resources.ceManual, (int)TVdustOption.ByUser);
+            VdustOption.Items.Add(Resources.ByConeVolume, (int)TVdustOption.ByCone);
             VdustOption.OnChange = (c) =>
             {
-                if (this.VdustOption == TVdustOption.InCone)
+                if (this.VdustOption == TVdustOption.ByCone)
                     OnConeHeightChanged();
                 UpdatePropertiesCondition(false);
             };
@@ -120,7 +120,7 @@ namespace categories.Objects
                 if (_VdustIsKnown)
                 {
 #pragma warning disable CS0612 // Тип или член устарел
-                    _VdustOption = new KeyValuePair<string, int>(Resources.ceManual, (int)TVdustOption.Manual);
+                    _VdustOption = new KeyValuePair<string, int>(Resources.ceManual, (int)TVdustOption.ByUser);
 #pragma warning restore CS0612 // Тип или член устарел
                 }
             };
@@ -161,8 +161,8 @@ namespace categories.Objects
             RhoOption.Category = "02_Calc";
             RhoOption.Order = ++count * 10;
             RhoOption.isAffectsTheResult = true;
-            RhoOption.Items.Add(Resources.ceManual, (int)TRhoOption.Manual);
-            RhoOption.Items.Add(Resources.Calculate, (int)TRhoOption.Calc);
+            RhoOption.Items.Add(Resources.ceManual, (int)TRhoOption.ByUser);
+            RhoOption.Items.Add(Resources.Calculate, (int)TRhoOption.ByDiagram);
             RhoOption.OnChange = (c) =>
             {
                 UpdatePropertiesCondition(false);
@@ -186,10 +186,10 @@ namespace categories.Objects
             // Выбор способа расчёта времени отключения
             CComboBoxProperty SwitchOffMethod = new CComboBoxProperty("SwitchOffMethod", this, "_SwitchOffMethod");
             SwitchOffMethod.DisplayName = Resources.SwitchOffMethod;
-            SwitchOffMethod.Items.Add(Resources.soNotDefined, (int)TSwitchOffMethod.NotDefined);
-            SwitchOffMethod.Items.Add(Resources.soManual, (int)TSwitchOffMethod.Manual);
-            SwitchOffMethod.Items.Add(Resources.soAutomatic120, (int)TSwitchOffMethod.Automatic120);
-            SwitchOffMethod.Items.Add(Resources.soAutomaticX, (int)TSwitchOffMethod.AutomaticX);
+            SwitchOffMethod.Items.Add(Resources.soNotDefined, (int)TSwitchOffMethod.soNotDefined);
+            SwitchOffMethod.Items.Add(Resources.soManual, (int)TSwitchOffMethod.soManual);
+            SwitchOffMethod.Items.Add(Resources.soAutomatic120, (int)TSwitchOffMethod.soAutomatic120);
+            SwitchOffMethod.Items.Add(Resources.soAutomaticX, (int)TSwitchOffMethod.soAutomaticX);
             SwitchOffMethod.Category = "02_Calc";
             SwitchOffMethod.Order = ++count * 10;
             SwitchOffMethod.isAffectsTheResult = true;
@@ -228,8 +228,8 @@ namespace categories.Objects
                 CalcEfMethod.Order = Ffire.Order + 1;
 
                 CalcEfMethod.Items.Clear();
-                CalcEfMethod.Items.Add(Resources.ceSolid, (int)TCalcEfMethod.Solid);
-                CalcEfMethod.Items.Add(Resources.ceManual, (int)TCalcEfMethod.Manual);
+                CalcEfMethod.Items.Add(Resources.ceSolid, (int)TCalcEfMethod.ceSolid);
+                CalcEfMethod.Items.Add(Resources.ceManual, (int)TCalcEfMethod.ceManual);
             }
 
             // Ef
@@ -313,11 +313,11 @@ namespace categories.Objects
             var SwitchOffTime = getProperty("SwitchOffTime");
             var SwitchOffMethod = (TSwitchOffMethod)((CComboBoxProperty)obj).getValue().Value;
 
-            if (SwitchOffMethod == TSwitchOffMethod.Manual)
+            if (SwitchOffMethod == TSwitchOffMethod.soManual)
                 SwitchOffTime.setValue(300); // Ручное отключение принимается 5 минут, т.е. 300 секунд;
-            else if (SwitchOffMethod == TSwitchOffMethod.Automatic120)
+            else if (SwitchOffMethod == TSwitchOffMethod.soAutomatic120)
                 SwitchOffTime.setValue(120); // В случае использования систем автоматического отключения принимается их быстродействие не более 2 мин, т.е. 120 секунд.
-            else if (SwitchOffMethod == TSwitchOffMethod.AutomaticX)
+            else if (SwitchOffMethod == TSwitchOffMethod.soAutomaticX)
                 SwitchOffTime.setValue(3);
 
             UpdatePropertiesCondition();
@@ -333,7 +333,7 @@ namespace categories.Objects
             {
                 var thisChilds = getChildsCast<IInPipeline>();
                 if (thisChilds.Any())
-                    if (SwitchOffMethod.Value == (int)TSwitchOffMethod.NotDefined)
+                    if (SwitchOffMethod.Value == (int)TSwitchOffMethod.soNotDefined)
                         throw new PropertyIsNotDefinedException(getProperty("SwitchOffMethod"));
 
                 return _SwitchOffTime; 
@@ -429,17 +429,17 @@ namespace categories.Objects
             {
                 switch (Category)
                 {
-                    case TOutdoorCategory.A:
+                    case TOutdoorCategory.ocA:
                         return "ocA.png";
-                    case TOutdoorCategory.B:
+                    case TOutdoorCategory.ocB:
                         return "ocB.png";
-                    case TOutdoorCategory.V:
+                    case TOutdoorCategory.ocV:
                         return "ocV.png";
-                    case TOutdoorCategory.G:
+                    case TOutdoorCategory.ocG:
                         return "ocG.png";
-                    case TOutdoorCategory.D:
+                    case TOutdoorCategory.ocD:
                         return "ocD.png";
-                    case TOutdoorCategory.NotByUser:
+                    case TOutdoorCategory.ocUnknown:
                         if (_latexCategory.Length > 0)
                             return "OutdoorInstallationDustEx.png"; // NOTE calculated
                         return "OutdoorInstallationDust.png"; // NOTE not calculated
@@ -453,20 +453,20 @@ namespace categories.Objects
         public override void UpdatePropertiesCondition(bool bWithChilds = false)
         {
             HidePropertiesIfUserDefinedCategory();
-            if (CategoryByUser == TOutdoorCategory.NotByUser)
+            if (CategoryByUser == TOutdoorCategory.ocUnknown)
             {
-                getProperty("Ef").IsReadOnly = CalcEfMethod.Value != (int)TCalcEfMethod.Manual;
-                getProperty("VdustConeHeight").IsVisible = VdustOption == TVdustOption.InCone;
+                getProperty("Ef").IsReadOnly = CalcEfMethod.Value != (int)TCalcEfMethod.ceManual;
+                getProperty("VdustConeHeight").IsVisible = VdustOption == TVdustOption.ByCone;
                 var Vdust = getProperty("Vdust");
                 if (Vdust != null)
                 {
-                    Vdust.IsVisible = VdustOption != TVdustOption.None;
-                    Vdust.IsReadOnly = VdustOption == TVdustOption.InCone;
+                    Vdust.IsVisible = VdustOption != TVdustOption.Unknown;
+                    Vdust.IsReadOnly = VdustOption == TVdustOption.ByCone;
                 }
-                getProperty("RhoOption").IsVisible = VdustOption != TVdustOption.None;
-                getProperty("ro").IsVisible = VdustOption != TVdustOption.None && RhoOption != TRhoOption.Calc;
-                getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod.Value != (int)TSwitchOffMethod.AutomaticX;
-                getProperty("SwitchOffTime").IsVisible = SwitchOffMethod.Value != (int)TSwitchOffMethod.NotDefined;
+                getProperty("RhoOption").IsVisible = VdustOption != TVdustOption.Unknown;
+                getProperty("ro").IsVisible = VdustOption != TVdustOption.Unknown && RhoOption != TRhoOption.ByDiagram;
+                getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod.Value != (int)TSwitchOffMethod.soAutomaticX;
+                getProperty("SwitchOffTime").IsVisible = SwitchOffMethod.Value != (int)TSwitchOffMethod.soNotDefined;
             }
             base.UpdatePropertiesCondition(bWithChilds);
         }
@@ -500,9 +500,9 @@ namespace categories.Objects
 
             StringBuilder Mav_subsection = new StringBuilder();
 
-            if (VdustOption != TVdustOption.None)
+            if (VdustOption != TVdustOption.Unknown)
             {
-                if (RhoOption == TRhoOption.Calc)
+                if (RhoOption == TRhoOption.ByDiagram)
                 {
                     LatexExtentions.AddParagraph(Mav_subsection,
                         @"Стехиометрическая концентрация горючей пыли в аэровзвеси определена следующим образом. Расход воздуха, необходимого для полного сгорания топлива, составляет 1,1~м³ на каждые 1000~ккал (4{,}184~МДж) выделенного тепла [Пейсахов~И.Л. Атлас диаграмм и номограмм по газопылевой технике. Металлургиздат, 1965. Диаграмма 9а]. Теплота сгорания пыли составляет $H_т = " + Dust.StrF("H")
@@ -548,7 +548,7 @@ namespace categories.Objects
                 t.AddRow(new string[] { "$M_{{вз}}$~–", "расчётная масса взвихрившейся пыли", "$" + this.StrF("Mvz") + "$" });
                 t.AddRow(new string[] { "$M_{{ав}}$~–", "расчётная масса пыли, поступившей в результате аварии", "$" + this.StrF("Mav") + "$" });
 
-                if (VdustOption != TVdustOption.None)
+                if (VdustOption != TVdustOption.Unknown)
                 {
                     t.AddRow(new string[] { "$V_{{ав}}$~–", "расчётный объём пылевоздушного облака, образованного при аварийной ситуации", "$" + this.StrF("Vdust") + "$" });
                     t.AddRow(new string[] { "$\\rho_{{ст}}$~–", "стехиометрическая концентрация горючей пыли в аэровзвеси", "$" + this.StrF("ro") + "$" });
@@ -580,7 +580,7 @@ namespace categories.Objects
                 t.AddRow(new string[] { "$T$~–", "расчётное время отключения трубопроводов", _qsum == 0.0 ? telrara.Properties.Resources.NoValue : "$" + this.StrF("SwitchOffTime") + "$" });
             }
 
-            if (VdustOption == TVdustOption.InCone)
+            if (VdustOption == TVdustOption.ByCone)
             {
                 LatexExtentions.AddParagraph(_latexCategory,
                     @"Объём пылевоздушного облака принят по объёму конуса с высотой и радиусом основания $H = R = " +
@@ -589,7 +589,7 @@ namespace categories.Objects
                     @"V_{ав} = \frac{1}{3} \pi R^2 H = 1{,}05 \cdot " + this.Str("VdustConeHeight") + @"^3 = " + this.StrF("Vdust") + @".");
             }
 
-            if (RhoOption == TRhoOption.Calc) _latexCategory.AppendLine(Mav_subsection.ToString());
+            if (RhoOption == TRhoOption.ByDiagram) _latexCategory.AppendLine(Mav_subsection.ToString());
         }
 
         public double Kfire
@@ -651,7 +651,7 @@ namespace categories.Objects
 
         public override void Calc_Ef()
         {
-            if (CalcEfMethod.Value == (int)TCalcEfMethod.Solid) _Ef = 40;
+            if (CalcEfMethod.Value == (int)TCalcEfMethod.ceSolid) _Ef = 40;
         }
 
         #region UpdateCategory
@@ -662,7 +662,7 @@ namespace categories.Objects
             
             switch (CategoryByUser)
             {
-                case TOutdoorCategory.NotByUser:
+                case TOutdoorCategory.ocUnknown:
                     {
                         LatexExtentions.AddParagraph(_latexCategory,
                             @"\textbf{Расчёт избыточного давления при сгорании пылевоздушных смесей в открытом пространстве}");
@@ -704,12 +704,12 @@ namespace categories.Objects
                         }
 
                         if (_dP > 5) {
-                            Category = TOutdoorCategory.B;
+                            Category = TOutdoorCategory.ocB;
                         }
                         else
                         {
                             Calc_QBurning();
-                            Category = _QBurning > 4 ? TOutdoorCategory.V : IsUsedAsFuel ? TOutdoorCategory.G : TOutdoorCategory.D;
+                            Category = _QBurning > 4 ? TOutdoorCategory.ocV : IsUsedAsFuel ? TOutdoorCategory.ocG : TOutdoorCategory.ocD;
                         }
 
 			LatexExtentions.AddParagraph(_latexCategory, Resources.OutdoorCriteria1);
@@ -726,7 +726,7 @@ namespace categories.Objects
                                 t.AddRow(new string[] { @"$q = " + this.StrF("QBurning") + @"$", Resources.Q_criteria, _QBurning > 4 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No });
                         }
 
-                        if (Category == TOutdoorCategory.G)
+                        if (Category == TOutdoorCategory.ocG)
                             LatexExtentions.AddParagraph(_latexCategory, Resources.OutdoorIsG);
                         else
                             LatexExtentions.AddParagraph(_latexCategory, 
@@ -735,10 +735,10 @@ namespace categories.Objects
 
                     }
                     break;
-                case TOutdoorCategory.G:
+                case TOutdoorCategory.ocG:
                     LatexExtentions.AddParagraph(_latexCategory, Resources.OutdoorIsG);
                     break;
-                case TOutdoorCategory.D:
+                case TOutdoorCategory.ocD:
                     LatexExtentions.AddParagraph(_latexCategory, Resources.OutdoorIsD);
                     break;
                 default:
@@ -755,14 +755,14 @@ namespace categories.Objects
         {
             LatexExtentions.AddSection(_latexClassPUE, "Определение класса зоны наружной установки по ПУЭ");
 
-            if (Category == TOutdoorCategory.D || Category == TOutdoorCategory.G || this.IsUsedAsFuel)
+            if (Category == TOutdoorCategory.ocD || Category == TOutdoorCategory.ocG || this.IsUsedAsFuel)
             {
-                ClassPUE = TClassPUE.P1;
+                ClassPUE = TClassPUE.cpNone;
                 LatexExtentions.AddParagraph(_latexClassPUE, Resources.ClassPUE_None);
             }
             else
             {
-                ClassPUE = TClassPUE.P3;
+                ClassPUE = TClassPUE.cpP3;
                 LatexExtentions.AddParagraph(_latexClassPUE, Resources.ClassPUE_P3);
             }
         }
