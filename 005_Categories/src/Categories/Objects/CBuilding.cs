@@ -234,7 +234,7 @@ namespace categories.Objects
 
 
       // Определение категории здания
-      Category = TBuildingCategory.WCL_None;
+      Category = TBuildingCategory.bcUnknown;
 
       if (cancellationToken.IsCancellationRequested) return;
       if (!IsNeedCalculateCategory) return;
@@ -259,7 +259,7 @@ namespace categories.Objects
         return;
       }
 
-      var unknowedCategoryRooms = allRooms.Where(r => r.Category == TRoomCategory.NDef);
+      var unknowedCategoryRooms = allRooms.Where(r => r.Category == TRoomCategory.rcUnknown);
       if (unknowedCategoryRooms.Any())
       {
         _latexCategory.AddParagraph("Для определения категории здания недостаточно данных.");
@@ -277,60 +277,60 @@ namespace categories.Objects
       }
 
       // Категория А
-      GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.WCA, out var roomsG_Square, out var roomsG_Rate, out var roomsG_HaveAS);
+      GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcA, out var roomsG_Square, out var roomsG_Rate, out var roomsG_HaveAS);
 
       if (roomsG_Rate > 0.05 || roomsG_Square > 200)
         if (roomsG_Rate > 0.25 || roomsG_Square > 1000 || !roomsG_HaveAS)
-          Category = TBuildingCategory.WCL_A;
+          Category = TBuildingCategory.bcA;
 
       // Категория Б
       var roomsAB_Square = 0.0;
-      if (Category == TBuildingCategory.WCL_None)
+      if (Category == TBuildingCategory.bcUnknown)
       {
-        GetRoomsOfCategoryInfo(r => r.Category >= TRoomCategory.WCB1, out var _roomsAB_Square, out var roomsAB_Rate, out var roomsAB_HaveAS);
+        GetRoomsOfCategoryInfo(r => r.Category >= TRoomCategory.rcB, out var _roomsAB_Square, out var roomsAB_Rate, out var roomsAB_HaveAS);
         roomsAB_Square = _roomsAB_Square;
 
         if (roomsAB_Rate > 0.05 || roomsAB_Square > 200)
           if (roomsAB_Rate > 0.25 || roomsAB_Square > 1000 || !roomsAB_HaveAS)
-            Category = TBuildingCategory.WCL_B;
+            Category = TBuildingCategory.bcB;
       }
 
       // Категория В
       var roomsV_Square = 0.0;
       var roomsV_Rate = 0.0;
       var roomsV_HaveAS = false;
-      if (Category == TBuildingCategory.WCL_None)
+      if (Category == TBuildingCategory.bcUnknown)
       {
-        GetRoomsOfCategoryInfo(r => r.Category >= TRoomCategory.WCB4, out var _roomsV_Square, out var _roomsV_Rate, out var _roomsV_HaveAS);
+        GetRoomsOfCategoryInfo(r => r.Category >= TRoomCategory.rcV3, out var _roomsV_Square, out var _roomsV_Rate, out var _roomsV_HaveAS);
         roomsV_Square = _roomsV_Square;
         roomsV_Rate = _roomsV_Rate;
         roomsV_HaveAS = _roomsV_HaveAS;
 
         if (roomsV_Rate > 0.05 && roomsAB_Square != 0 || roomsV_Rate > 0.1 && roomsAB_Square == 0)
           if (roomsV_Rate > 0.25 || roomsV_Square > 3500 || !roomsV_HaveAS)
-            Category = TBuildingCategory.WCL_V;
+            Category = TBuildingCategory.bcV;
       }
 
       // Категория Г
-      if (Category == TBuildingCategory.WCL_None)
+      if (Category == TBuildingCategory.bcUnknown)
       {
-        GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.WCV, out var roomsG1_Square, out var roomsG1_Rate, out var roomsG1_HaveAS);
+        GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcG, out var roomsG1_Square, out var roomsG1_Rate, out var roomsG1_HaveAS);
         var roomsVG_Square = roomsV_Square + roomsG1_Square;
         var roomsVG_Rate = roomsV_Rate + roomsG1_Rate;
 
         if (roomsVG_Rate > 0.05)
           if (roomsVG_Rate > 0.25 || roomsVG_Square > 5000 || !roomsV_HaveAS)
-            Category = TBuildingCategory.WCL_G;
+            Category = TBuildingCategory.bcG;
       }
 
       // Категория Д
-      if (Category == TBuildingCategory.WCL_None)
-        Category = TBuildingCategory.WCL_D;
+      if (Category == TBuildingCategory.bcUnknown)
+        Category = TBuildingCategory.bcD;
 
       // Формирование отчёта
       _latexCategory.AddParagraph("Площадь здания «" + Name.ToLatexValidString() + "» составляет $" + this.StrF("Square") + "$.");
 
-      bool toBuildCharts = allRoomsSortedForCalculation.Any(r => r.Category != TRoomCategory.WCND && r.Category != TRoomCategory.NDef);
+      bool toBuildCharts = allRoomsSortedForCalculation.Any(r => r.Category != TRoomCategory.rcUnavailable && r.Category != TRoomCategory.rcUnknown);
 
       if (toBuildCharts)
       {
@@ -342,14 +342,14 @@ namespace categories.Objects
             "Наличие АУПТ");
 
           var roomCategories = new[] {
-              TRoomCategory.WCA,
-              TRoomCategory.WCB1,
-              TRoomCategory.WCB2,
-              TRoomCategory.WCB3,
-              TRoomCategory.WCB4,
-              TRoomCategory.WCG,
-              TRoomCategory.WCV,
-              TRoomCategory.WCD,
+              TRoomCategory.rcA,
+              TRoomCategory.rcB,
+              TRoomCategory.rcV1,
+              TRoomCategory.rcV2,
+              TRoomCategory.rcV3,
+              TRoomCategory.rcV4,
+              TRoomCategory.rcG,
+              TRoomCategory.rcD,
             };
 
           foreach (var cat in roomCategories)
@@ -435,17 +435,17 @@ namespace categories.Objects
       {
         switch (Category)
         {
-          case TBuildingCategory.WCL_A:
+          case TBuildingCategory.bcA:
             return "bcA.png";
-          case TBuildingCategory.WCL_B:
+          case TBuildingCategory.bcB:
             return "bcB.png";
-          case TBuildingCategory.WCL_V:
+          case TBuildingCategory.bcV:
             return "bcV.png";
-          case TBuildingCategory.WCL_G:
+          case TBuildingCategory.bcG:
             return "bcG.png";
-          case TBuildingCategory.WCL_D:
+          case TBuildingCategory.bcD:
             return "bcD.png";
-          case TBuildingCategory.WCL_None:
+          case TBuildingCategory.bcUnknown:
             return _latexCategory.Length > 0 ? "BuildingEx.png" : "Building.png";
           default:
             return "Building.png";
@@ -499,7 +499,7 @@ namespace categories.Objects
 
     public void Reset()
     {
-      Category = TBuildingCategory.WCL_None;
+      Category = TBuildingCategory.bcUnknown;
       _latexCategory.Clear();
       _latexCharts.Clear();
     }
