@@ -23,12 +23,12 @@ namespace categories.Objects
         private double _CleaningK2;
         private double _m_18;
         private double _m_by_volume;
-        private KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(Resources.soNotDefined, (int)TSwitchOffMethod.smNotDefined);
+        private KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(Resources.soNotDefined, (int)TSwitchOffMethod.soNotDefined);
         private double _SwitchOffTime = 300;
         private double _Mdust = 5;
         private double _FullMdust = 50;
         private double _Disp = 300;
-        protected KeyValuePair<string, int> _VdustOption = new KeyValuePair<string, int>(telrara.Properties.Resources.NoValue, (int)TVdustOption.cloudNoVolume);
+        protected KeyValuePair<string, int> _VdustOption = new KeyValuePair<string, int>(telrara.Properties.Resources.NoValue, (int)TVdustOption.Unknown);
         protected double _VdustConeHeight = 2;
         private double _DustF = 1;
         private double _Vdust = 30;
@@ -58,7 +58,7 @@ namespace categories.Objects
         {
             if (pipelinesSwitchOffTime.HasValue)
             {
-                _SwitchOffMethod = new KeyValuePair<string, int>(Resources.soAutomaticX, (int)TSwitchOffMethod.smAutoX);
+                _SwitchOffMethod = new KeyValuePair<string, int>(Resources.soAutomaticX, (int)TSwitchOffMethod.soAutomaticX);
                 _SwitchOffTime = pipelinesSwitchOffTime.Value;
             }
         }

@@ -54,10 +54,10 @@ namespace categories.Objects
             {
                 DisplayName = Resources.SwitchOffMethod
             };
-            SwitchOffMethod.Items.Add(Resources.soNotDefined, (int)TSwitchOffMethod.smNotDefined);
-            SwitchOffMethod.Items.Add(Resources.soManual, (int)TSwitchOffMethod.smManual);
-            SwitchOffMethod.Items.Add(Resources.soAutomatic120, (int)TSwitchOffMethod.smAuto120s);
-            SwitchOffMethod.Items.Add(Resources.soAutomaticX, (int)TSwitchOffMethod.smAutoX);
+            SwitchOffMethod.Items.Add(Resources.soNotDefined, (int)TSwitchOffMethod.soNotDefined);
+            SwitchOffMethod.Items.Add(Resources.soManual, (int)TSwitchOffMethod.soManual);
+            SwitchOffMethod.Items.Add(Resources.soAutomatic120, (int)TSwitchOffMethod.soAutomatic120);
+            SwitchOffMethod.Items.Add(Resources.soAutomaticX, (int)TSwitchOffMethod.soAutomaticX);
             SwitchOffMethod.OnChange = SwitchOffMethodUpdate;
             SwitchOffMethod.Category = "01_Calc";
             SwitchOffMethod.isAffectsTheResult = true;
@@ -417,7 +417,7 @@ namespace categories.Objects
             VdustOption.Items.Add(Resources.ByConeVolume, 2);
             VdustOption.OnChange = (_) =>
             {
-                if ((this.VdustOption == TVdustOption.cloudByConusVolume)) OnConeHeightChanged();
+                if ((this.VdustOption == TVdustOption.ByCone)) OnConeHeightChanged();
                 UpdatePropertiesCondition();
             };
             addProperty(VdustOption);

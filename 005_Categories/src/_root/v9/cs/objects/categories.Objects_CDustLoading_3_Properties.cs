@@ -25,11 +25,11 @@ namespace categories.Objects
             TSwitchOffMethod typeOfOffTime = (TSwitchOffMethod)(obj as CComboBoxProperty).getValue().Value;
             switch (typeOfOffTime)
             {
-                case TSwitchOffMethod.smManual:
+                case TSwitchOffMethod.soManual:
                     prOffTime.setValue(300); break;
-                case TSwitchOffMethod.smAuto120s:
+                case TSwitchOffMethod.soAutomatic120:
                     prOffTime.setValue(120); break;
-                case TSwitchOffMethod.smAutoX:
+                case TSwitchOffMethod.soAutomaticX:
                     prOffTime.setValue(3); break; //оценочное для того, чтобы в столбце модели Условия горения хранился не прочерк
             }
             UpdatePropertiesCondition();
@@ -44,7 +44,7 @@ namespace categories.Objects
             {
                 if (getChildsCast<IInPipeline>().Any())
                 {
-                    if (SwitchOffMethod.Value == (int)TSwitchOffMethod.smNotDefined)
+                    if (SwitchOffMethod.Value == (int)TSwitchOffMethod.soNotDefined)
                     { 
                         throw new PropertyIsNotDefinedException(getProperty("SwitchOffMethod")); 
                     }
@@ -102,7 +102,7 @@ namespace categories.Objects
 
         public override void UpdatePropertiesCondition(bool bWithChilds = false)
         {
-            bool Formula22 = _FormulaType.Value == (int)TDustFormulaType.f22;
+            bool Formula22 = _FormulaType.Value == (int)TFormulaType.ft22;
 
             getProperty("mroom1").IsVisible = Formula22;
             getProperty("mroom2").IsVisible = Formula22;
@@ -116,18 +116,18 @@ namespace categories.Objects
             getProperty("Tdusting1").IsVisible = !Formula22;
             getProperty("Tdusting2").IsVisible = !Formula22;
 
-            getProperty("VdustConeHeight").IsVisible = (VdustOption == TVdustOption.cloudByConusVolume);
+            getProperty("VdustConeHeight").IsVisible = (VdustOption == TVdustOption.ByCone);
             var prDust = getProperty("Vdust");
             if (prDust != null)
             {
-                prDust.IsVisible = VdustOption != TVdustOption.cloudNoVolume;
-                prDust.IsReadOnly = VdustOption == TVdustOption.cloudByConusVolume;
+                prDust.IsVisible = VdustOption != TVdustOption.Unknown;
+                prDust.IsReadOnly = VdustOption == TVdustOption.ByCone;
             }
-            getProperty("RhoOption").IsVisible = (VdustOption != TVdustOption.cloudNoVolume);
-            getProperty("ro").IsVisible = (VdustOption != TVdustOption.cloudNoVolume) && RhoOption != TRhoOption.diagram;
+            getProperty("RhoOption").IsVisible = (VdustOption != TVdustOption.Unknown);
+            getProperty("ro").IsVisible = (VdustOption != TVdustOption.Unknown) && RhoOption != TRhoOption.ByDiagram;
 
-            getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod.Value != (int)TSwitchOffMethod.smAutoX;
-            getProperty("SwitchOffTime").IsVisible = SwitchOffMethod.Value != (int)TSwitchOffMethod.smNotDefined;
+            getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod.Value != (int)TSwitchOffMethod.soAutomaticX;
+            getProperty("SwitchOffTime").IsVisible = SwitchOffMethod.Value != (int)TSwitchOffMethod.soNotDefined;
 
             base.UpdatePropertiesCondition(bWithChilds);
         }
@@ -160,7 +160,7 @@ namespace categories.Objects
             string getRoByDiagramCalculationLog()
             {
                 StringBuilder doc = new StringBuilder();
-                if (RhoOption == TRhoOption.diagram)
+                if (RhoOption == TRhoOption.ByDiagram)
                 {
                     doc.AddParagraph(
                         $"Стехиометрическая концентрация горючей пыли в аэровзвеси определена следующим образом. " +
@@ -199,7 +199,7 @@ namespace categories.Objects
             }
 
             // Расчёт по формуле А.22
-            if (_FormulaType.Value == (int)TDustFormulaType.f22)
+            if (_FormulaType.Value == (int)TFormulaType.ft22)
             {
                 _m1 = CalcHelperDLL.Calc_mА22(_mroom1, _alpha, _beta1);
 
@@ -264,7 +264,7 @@ namespace categories.Objects
             _m = _m_18;
             _Zresult = 0.5 * _DustF;            
             
-            if(VdustOption == TVdustOption.cloudNoVolume)
+            if(VdustOption == TVdustOption.Unknown)
             {
                 string AboutRo = getRoByDiagramCalculationLog();
                 
@@ -303,7 +303,7 @@ namespace categories.Objects
                 _latexCategory.AddEquation(@"m = \min \left\{ \begin{matrix} m_{вз} + m_{ав} \\ \rho_{ст} V_{ав} / Z \end{matrix} \right. .");
                 _latexCategory.AddEquation($"m_{{вз}} + m_{{ав}} = {this.StrF("msum_with_vent")}.");
 
-                if (VdustOption == TVdustOption.cloudByConusVolume)
+                if (VdustOption == TVdustOption.ByCone)
                 {
                     _latexCategory.AddParagraph("Объём пылевоздушного облака принят по объёму конуса с высотой и радиусом основания " +
                         $"$H = R = {this.StrF("VdustConeHeight")}$:");
@@ -335,7 +335,7 @@ namespace categories.Objects
                     _latexCategory.AddParagraph("Масса пыли в облаке:");
                     _latexCategory.AddEquation($"m = \\rho_{{ст}} V_{{ав}} / Z = {this.Str("ro")} \\cdot {this.Str("Vdust")} / {this.Str("Zresult")} = {this.StrF("msum_with_vent")}.");
                 }
-                if (RhoOption == TRhoOption.diagram)
+                if (RhoOption == TRhoOption.ByDiagram)
                 {
                     _latexCategory.AppendLine(AboutRo);
                 }
@@ -394,11 +394,11 @@ namespace categories.Objects
                 latexTable.AddRow("$T_0$~–", "начальная температура воздуха", $"${room.StrF("T")}$");
                 latexTable.AddRow("$K_н$~–", "коэффициент, учитывающий негерметичность помещения и неадиабатичность процесса горения", @"$3$");
             }
-            if (room.CategoryByUser == TPlacementCategory.cPreliminary)
+            if (room.CategoryByUser == TRoomCategory.rcUnknown)
             {
-                _cloudVolume = (VdustOption != TVdustOption.cloudNoVolume) ? _Vdust : m * _Zresult / (0.001 * Dust.nkpv);
+                _cloudVolume = (VdustOption != TVdustOption.Unknown) ? _Vdust : m * _Zresult / (0.001 * Dust.nkpv);
                 bool volumeIsTooLarge = _cloudVolume > 0.05 * room.Vsv;
-                if (VdustOption == TVdustOption.cloudNoVolume)
+                if (VdustOption == TVdustOption.Unknown)
                 {
                     _latexCategory.AddParagraph("\\textbf{Определение объёма взрывоопасной смеси}");
                     _latexCategory.AddParagraph("Объём взрывоопасной пылевоздушной смеси:");
@@ -417,21 +417,21 @@ namespace categories.Objects
 
         public override void UpdateClassPUE(IPlacement placement)
         {
-            if (IsUsedAsFuel) { ClassPUE = TClassPUE.cl_II_1; }
-            else if (Dust.nkpv > 65) { ClassPUE = TClassPUE.cl_II_2_b_T3_IIC; }
+            if (IsUsedAsFuel) { ClassPUE = TClassPUE.cpNone; }
+            else if (Dust.nkpv > 65) { ClassPUE = TClassPUE.cpP2; }
             else
             {
-                if (ExplosionMixtureCondition == TExplosionMixtureCondition.emcDispersed) { ClassPUE = TClassPUE.cl_II_1_2_T3_IIA; }
-                else { ClassPUE = TClassPUE.cl_II_1_2_T3_IIB; }
+                if (ExplosionMixtureCondition == TExplosionMixtureCondition.emcWorking) { ClassPUE = TClassPUE.cpV2; }
+                else { ClassPUE = TClassPUE.cpV2a; }
             }
             _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
         }
 
         public override void UpdateClassFZ(IPlacement placement)
         {
-            if (Dust.nkpv > 65) ClassFZ = TClassFZ.ClassII_2;
-            else if (IsUsedAsFuel || ExplosionMixtureCondition == TExplosionMixtureCondition.emcBreakage) ClassFZ = TClassFZ.ClassII_1;
-            else ClassFZ = TClassFZ.ClassIII_1;
+            if (Dust.nkpv > 65) ClassFZ = TClassFZ.czP2;
+            else if (IsUsedAsFuel || ExplosionMixtureCondition == TExplosionMixtureCondition.emcBreakage) ClassFZ = TClassFZ.cz22;
+            else ClassFZ = TClassFZ.cz21;
             _latexClassPUE.AddParagraph(ClassFZ.GetDescriptionInLatex());
         }
 
