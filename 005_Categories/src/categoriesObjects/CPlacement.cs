@@ -297,7 +297,7 @@ namespace categories.Objects
         {
             if (_parent is CRoom r)
             {
-                _IsEnabled = r.IsEnabled && !r.RoomFeature.IsVentilationRoom() && r.CategoryByUser == TRoomCategory.нет;
+                _IsEnabled = r.IsEnabled && !r.RoomFeature.IsVentilationRoom() && r.CategoryByUser == TRoomCategory.rcUnknown;
             }
         }
 
@@ -486,7 +486,7 @@ namespace categories.Objects
         {
             var room = this.getObjectCast<CRoom>();
             // Категория устанавливается пользователем
-            if (room.CategoryByUser != TRoomCategory.нет)
+            if (room.CategoryByUser != TRoomCategory.rcUnknown)
             {
                 Category = room.CategoryByUser;
                 return;
@@ -548,37 +548,37 @@ namespace categories.Objects
                         // А: ГГ, ЛВЖ, ГЖ
                         if (loading.Substance is CGas)
                         {
-                            return TRoomCategory.А;
+                            return TRoomCategory.rcA;
                         }
 
                         if (loading.Substance is CLiquid liq)
                         {
                             if (liq.Tvsp <= 28.0)
                             {
-                                return TRoomCategory.А;
+                                return TRoomCategory.rcA;
                             }
 
-                            return TRoomCategory.Б1;
+                            return TRoomCategory.rcB;
                         }
 
                         // Б: Горючая пыль
                         if (loading.Substance is CDust)
                         {
-                            return TRoomCategory.Б1;
+                            return TRoomCategory.rcB;
                         }
 
                         // 15.12 - теперь вещества можно выбирать отделно
                         if (loading.Substance is CSpecificSubstance)
                         {
-                            return TRoomCategory.А;
+                            return TRoomCategory.rcA;
                         }
 
                         throw new NotImplementedException("Unknown substance.");
                     }
-                    else if (room.RoomFeature == RoomFeature.Category_B2 ||
-                        room.RoomFeature == RoomFeature.Category_B3)
+                    else if (room.RoomFeature == RoomFeature.CarService ||
+                        room.RoomFeature == RoomFeature.CarParking)
                     {
-                        return TRoomCategory.В;
+                        return TRoomCategory.rcV;
                     }
                     else
                     {
@@ -588,14 +588,14 @@ namespace categories.Objects
                             // Здесь может быть две ситуации, когда dP < 5: и горючий газ применяется как топливо, и не применяется
                             if (loading.IsUsedAsFuel)
                             {
-                                return TRoomCategory.Г;
+                                return TRoomCategory.rcG;
                             }
 
-                            return TRoomCategory.Д;
+                            return TRoomCategory.rcD;
                         }
 
                         // В
-                        return TRoomCategory.В;
+                        return TRoomCategory.rcV;
                     }
                 }
 
@@ -604,23 +604,23 @@ namespace categories.Objects
                 {
                     if (notBurn.IsHot)
                     {
-                        return TRoomCategory.Г;
+                        return TRoomCategory.rcG;
                     }
                     else
                     {
-                        return TRoomCategory.Д;
+                        return TRoomCategory.rcD;
                     }
                 }
 
-                return TRoomCategory.В;
+                return TRoomCategory.rcV;
             };
 
             var maxCat = (from x in loadings.Keys
-                          select getCategoryForLoading(x)).DefaultIfEmpty(TRoomCategory.нет).Max();
+                          select getCategoryForLoading(x)).DefaultIfEmpty(TRoomCategory.rcUnknown).Max();
 
             #endregion Определение категории помещения по НПБ 110-03 (Приложение А)
 
-            if (maxCat >= TRoomCategory.Б1)
+            if (maxCat >= TRoomCategory.rcB)
             {
                 // Категория: А и Б
                 Category = maxCat;
@@ -698,7 +698,7 @@ namespace categories.Objects
                 _latex.AddParagraph("\\bfseries Максимальное избыточное давление взрыва на участке «" +
                     Name.ToLatexValidString() + $"» составляет {s1}.");
             }
-            else if (maxCat == TRoomCategory.В)
+            else if (maxCat == TRoomCategory.rcV)
             {
                 // Категория: В
 
@@ -723,7 +723,7 @@ namespace categories.Objects
                 // Расчет _latex
                 if (_gsum > 2200.0)
                 {
-                    Category = TRoomCategory.В3;
+                    Category = TRoomCategory.rcV1;
                 }
                 else if (_gsum > 1400.0)
                 {
@@ -741,12 +741,12 @@ namespace categories.Objects
                     {
                         _Q_above_064gH = true;
                         strChecked.AddParagraph("Условие выполняется.");
-                        Category = TRoomCategory.В3;
+                        Category = TRoomCategory.rcV1;
                     }
                     else
                     {
                         strChecked.AddParagraph("Условие не выполняется.");
-                        Category = TRoomCategory.В2;
+                        Category = TRoomCategory.rcV2;
                     }
                 }
                 else if (_gsum > 180.0)
@@ -767,12 +767,12 @@ namespace categories.Objects
                     {
                         _Q_above_064gH = true;
                         strChecked.AddParagraph("Условие выполняется.");
-                        Category = TRoomCategory.В2;
+                        Category = TRoomCategory.rcV2;
                     }
                     else
                     {
                         strChecked.AddParagraph("Условие не выполняется.");
-                        Category = TRoomCategory.В1;
+                        Category = TRoomCategory.rcV3;
                     }
                 }
 
@@ -781,14 +781,14 @@ namespace categories.Objects
                     // Условия (Б.4)
                     if (Square <= 10.0)
                     {
-                        Category = TRoomCategory.В4;
+                        Category = TRoomCategory.rcV4;
                     }
                     else
                     {
-                        Category = TRoomCategory.В1;
+                        Category = TRoomCategory.rcV3;
                     }
 
-                    if (Category == TRoomCategory.В4)
+                    if (Category == TRoomCategory.rcV4)
                     {
                         // Calc Lmin
 
@@ -1023,7 +1023,7 @@ namespace categories.Objects
         //Обнуляет все вычесленные ранее значения в этом классе
         public void Reset()
         {
-            Category = TRoomCategory.нет;
+            Category = TRoomCategory.rcUnknown;
             _latex.Clear();
         }
 
