@@ -130,22 +130,22 @@ namespace categories.Objects
 			{
 				switch (Category)
 				{
-					case TOutdoorCategory.A:
+					case TOutdoorCategory.ocA:
 						return "ocA.png";
 
-					case TOutdoorCategory.B:
+					case TOutdoorCategory.ocB:
 						return "ocB.png";
 
-					case TOutdoorCategory.V:
+					case TOutdoorCategory.ocV:
 						return "ocV.png";
 
-					case TOutdoorCategory.G:
+					case TOutdoorCategory.ocG:
 						return "ocG.png";
 
-					case TOutdoorCategory.D:
+					case TOutdoorCategory.ocD:
 						return "ocD.png";
 
-					case TOutdoorCategory.Undefined:
+					case TOutdoorCategory.ocUnknown:
 						{
 							if (_latexCategory.Length > 0)
 							{
@@ -201,7 +201,7 @@ namespace categories.Objects
 			_latexCategory.AddParagraph($@"Объём газа, вышедшего из аппарата, определяется по формуле $V_a=0{{,}}01PV$ и составляет ${this.StrF("Vapp")}$.");
 			foreach (var p in pipesIn)
 			{
-				if (p.QValueOption == PropertyValueOption.FromPipes)
+				if (p.QValueOption == PropertyValueOption.Calculated)
 				{
 					p.CalculateQ(_latexCategory);
 				}
@@ -280,7 +280,7 @@ namespace categories.Objects
 			if (!(this is COutdoorInstallationLiquefiedGas))
 			{
 				HidePropertiesIfUserDefinedCategory();
-				if (CategoryByUser == TOutdoorCategory.Undefined)
+				if (CategoryByUser == TOutdoorCategory.ocUnknown)
 				{
 					getProperty("CalcEfMethod").IsVisible = false;
 					getProperty("Ef").IsVisible = false;
@@ -293,11 +293,11 @@ namespace categories.Objects
 		{
 			switch (CategoryByUser)
 			{
-				case TOutdoorCategory.Undefined:
+				case TOutdoorCategory.ocUnknown:
 					Calc_m();
 					Calc_R();
 					Calc_dP();
-					Category = _dP > 5 || _R > 30 ? TOutdoorCategory.A : IsUsedAsFuel ? TOutdoorCategory.G : TOutdoorCategory.D;
+					Category = _dP > 5 || _R > 30 ? TOutdoorCategory.ocA : IsUsedAsFuel ? TOutdoorCategory.ocG : TOutdoorCategory.ocD;
 					_latexCategory.AddParagraph(categories.Properties.Resources.OutdoorCriteria1);
 					_latexCategory.AddParagraph(categories.Properties.Resources.OutdoorCriteria2);
 					_latexCategory.AddParagraph(categories.Properties.Resources.OutdoorCriteria3);
@@ -307,7 +307,7 @@ namespace categories.Objects
 						table.AddRow(@"$\Delta P = " + this.StrF("dP") + "$", categories.Properties.Resources.dP_criteria, _dP > 5 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No);
 						table.AddRow(@"$R_{НКПР} = " + this.StrF("R") + "$", categories.Properties.Resources.R_criteria, _R > 30 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No);
 					}
-					if (Category == TOutdoorCategory.G)
+					if (Category == TOutdoorCategory.ocG)
 					{
 						_latexCategory.AddParagraph(categories.Properties.Resources.OutdoorIsG);
 					}
@@ -316,10 +316,10 @@ namespace categories.Objects
 						_latexCategory.AddParagraph($"В соответствии с вышеприведёнными критериями и п.~7.3 СП~12.13130.2009 рассматриваемая установка относится к категории {Category.ToLocalizedString()}.");
 					}
 					break;
-				case TOutdoorCategory.G:
+				case TOutdoorCategory.ocG:
 					_latexCategory.AddParagraph(categories.Properties.Resources.OutdoorIsG);
 					break;
-				case TOutdoorCategory.D:
+				case TOutdoorCategory.ocD:
 					_latexCategory.AddParagraph(categories.Properties.Resources.OutdoorIsD);
 					break;
 			}
@@ -330,20 +330,20 @@ namespace categories.Objects
 		public override void UpdateClassPUE()
 		{
 			_latexClassPUE.AddSection("Определение класса зоны наружной установки по ПУЭ");
-			if (Category == TOutdoorCategory.D || Category == TOutdoorCategory.G || IsUsedAsFuel)
+			if (Category == TOutdoorCategory.ocD || Category == TOutdoorCategory.ocG || IsUsedAsFuel)
 			{
-				ClassPUE = TClassPUE.None;
+				ClassPUE = TClassPUE.cpNone;
 				_latexClassPUE.AddParagraph(categories.Properties.Resources.ClassPUE_None);
 				return;
 			}
 			if (Substance.SubstanceName.ToLower() == "аммиак")
 			{
-				ClassPUE = TClassPUE.B1b;
+				ClassPUE = TClassPUE.cpV1b_Outdoor_Ammiak;
 				_latexClassPUE.AddParagraph(categories.Properties.Resources.ClassPUE_V1b_Outdoor_Ammiak);
 			}
 			else
 			{
-				ClassPUE = TClassPUE.B1g;
+				ClassPUE = TClassPUE.cpV1g;
 				_latexClassPUE.AddParagraph(categories.Properties.Resources.ClassPUE_V1g);
 			}
 		}

@@ -94,7 +94,7 @@ namespace categories.Objects
         /// </summary>
         protected double _P = double.NaN; // кПа
 
-        protected KeyValuePair<string, int> _QValueOption = new KeyValuePair<string, int>(Properties.PropertyValueOption.UseInputValue.ToLocalizedString(), (int)Properties.PropertyValueOption.UseInputValue);
+        protected KeyValuePair<string, int> _QValueOption = new KeyValuePair<string, int>(Properties.PropertyValueOption.ByUser.ToLocalizedString(), (int)Properties.PropertyValueOption.ByUser);
 
         public CInPipelineGas() { }
 
@@ -133,10 +133,10 @@ namespace categories.Objects
                 isAffectsTheResult = true,
                 OnChange = (_) =>
                 {
-                    getProperty("q").IsVisible = QValueOption == Properties.PropertyValueOption.UseInputValue;
+                    getProperty("q").IsVisible = QValueOption == Properties.PropertyValueOption.ByUser;
                 }
             };
-            qvalue.Items.Add(Properties.PropertyValueOption.UseInputValue.ToLocalizedString(), (int)Properties.PropertyValueOption.UseInputValue);
+            qvalue.Items.Add(Properties.PropertyValueOption.ByUser.ToLocalizedString(), (int)Properties.PropertyValueOption.ByUser);
             qvalue.Items.Add(Properties.PropertyValueOption.Calculated.ToLocalizedString(), (int)Properties.PropertyValueOption.Calculated);
             addProperty(qvalue);
         }

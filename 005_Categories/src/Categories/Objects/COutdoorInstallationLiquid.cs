@@ -357,22 +357,22 @@ namespace categories.Objects
             {
                 switch (Category)
                 {
-                    case TOutdoorCategory.NotSet:
+                    case TOutdoorCategory.ocUnknown:
                         if (_latexCategory.Length > 0)
                         {
                             return "OutdoorInstallationLiquidEx.png";
                         }
 
                         return "OutdoorInstallationLiquid.png";
-                    case TOutdoorCategory.OutdoorCategoryA:
+                    case TOutdoorCategory.ocA:
                         return "ocA.png";
-                    case TOutdoorCategory.OutdoorCategoryB:
+                    case TOutdoorCategory.ocB:
                         return "ocB.png";
-                    case TOutdoorCategory.OutdoorCategoryV:
+                    case TOutdoorCategory.ocV:
                         return "ocV.png";
-                    case TOutdoorCategory.OutdoorCategoryG:
+                    case TOutdoorCategory.ocG:
                         return "ocG.png";
-                    case TOutdoorCategory.OutdoorCategoryD:
+                    case TOutdoorCategory.ocD:
                         return "ocD.png";
                     default:
                         return "OutdoorInstallationLiquid.png";
@@ -385,7 +385,7 @@ namespace categories.Objects
             if (Liquid == null) return;
             HidePropertiesIfUserDefinedCategory();
 
-            if (CategoryByUser == TOutdoorCategory.NotSet)
+            if (CategoryByUser == TOutdoorCategory.ocUnknown)
             {
                 getProperty("Pn").IsVisible = VaporPressureFormulaType.Value == 2;
                 getProperty("Ef").IsVisible = CalcEfMethod.Value == (int)TCalcEfMethod.ceManual;
@@ -518,10 +518,10 @@ namespace categories.Objects
         {
             switch (_VaporPressureFormulaType.Value)
             {
-                case (int)TVaporPressureFormulaType.Antoine:
+                case (int)TVaporPressureFormulaType.vpAntione:
                     _Pn = Liquid.Pn_Antoine(t, _latexCategory);
                     break;
-                case (int)TVaporPressureFormulaType.Suchkov:
+                case (int)TVaporPressureFormulaType.vpSuchkov:
                     _Pn = Liquid.Pn_Suchkov(t, _latexCategory);
                     break;
             }
@@ -870,7 +870,7 @@ namespace categories.Objects
             TOutdoorCategory CategoryByUser_local = CategoryByUser;
             switch (CategoryByUser_local)
             {
-                case TOutdoorCategory.NotSet:
+                case TOutdoorCategory.ocUnknown:
                     {
                         Calc_Vsum();
                         Calc_m();
@@ -887,7 +887,7 @@ namespace categories.Objects
 
                         if (_dP > 5.0 || _R > 30)
                         {
-                            Category = Liquid.Tvsp <= 28 ? TOutdoorCategory.OutdoorCategoryA : TOutdoorCategory.OutdoorCategoryB;
+                            Category = Liquid.Tvsp <= 28 ? TOutdoorCategory.ocA : TOutdoorCategory.ocB;
                         }
                         else
                         {
@@ -899,9 +899,9 @@ namespace categories.Objects
 
                             _Ffire = _AppLiquidEvaporationSurface.Square;
                             Calc_QBurning();
-                            Category = _QFireSphere > 4.0 || _QBurning > 4.0 ? TOutdoorCategory.OutdoorCategoryV :
-                                IsUsedAsFuel ? TOutdoorCategory.OutdoorCategoryG :
-                                TOutdoorCategory.OutdoorCategoryD;
+                            Category = _QFireSphere > 4.0 || _QBurning > 4.0 ? TOutdoorCategory.ocV :
+                                IsUsedAsFuel ? TOutdoorCategory.ocG :
+                                TOutdoorCategory.ocD;
                         }
 
                         //Пояснения к определению категории наружной установки
@@ -913,7 +913,7 @@ namespace categories.Objects
                         {
                             t.AddRow(new string[] { "$\\Delta P = " + this.StrF("dP") + "$", Resources.dP_criteria, _dP > 5.0 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No });
                             t.AddRow(new string[] { "$R_{НКПР} = " + this.StrF("R") + "$", Resources.R_criteria, _R > 30.0 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No });
-                            if (Category != TOutdoorCategory.OutdoorCategoryA && Category != TOutdoorCategory.OutdoorCategoryB)
+                            if (Category != TOutdoorCategory.ocA && Category != TOutdoorCategory.ocB)
                             {
                                 t.AddRow(new string[] { "$q = " + this.StrF("QBurning") + "$", Resources.Q_criteria, _QBurning > 4.0 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No });
                                 if (_bCalcQFireSphere && _msum > 0)
@@ -923,7 +923,7 @@ namespace categories.Objects
                             }
                         }
 
-                        if (Category == TOutdoorCategory.OutdoorCategoryG)
+                        if (Category == TOutdoorCategory.ocG)
                         {
                             _latexCategory.AddParagraph(Resources.OutdoorIsG);
                         }
@@ -933,10 +933,10 @@ namespace categories.Objects
                         }
                     }
                     break;
-                case TOutdoorCategory.OutdoorCategoryG:
+                case TOutdoorCategory.ocG:
                     _latexCategory.AddParagraph(Resources.OutdoorIsG);
                     break;
-                case TOutdoorCategory.OutdoorCategoryD:
+                case TOutdoorCategory.ocD:
                     _latexCategory.AddParagraph(Resources.OutdoorIsD);
                     break;
                 default:
@@ -949,21 +949,21 @@ namespace categories.Objects
         {
             _latexClassPUE.AddSection("Определение класса зоны наружной установки по ПУЭ");
 
-            if (Category == TOutdoorCategory.OutdoorCategoryD ||
-                Category == TOutdoorCategory.OutdoorCategoryG ||
+            if (Category == TOutdoorCategory.ocD ||
+                Category == TOutdoorCategory.ocG ||
                 IsUsedAsFuel)
             {
-                ClassPUE = TClassPUE.None;
+                ClassPUE = TClassPUE.cpNone;
                 _latexClassPUE.AddParagraph(Resources.ClassPUE_None);
             }
             else if (Liquid.Tvsp < 61)
             {
-                ClassPUE = TClassPUE.V1G;
+                ClassPUE = TClassPUE.cpV1g;
                 _latexClassPUE.AddParagraph(Resources.ClassPUE_V1g);
             }
             else
             {
-                ClassPUE = TClassPUE.P3;
+                ClassPUE = TClassPUE.cpP3;
                 _latexClassPUE.AddParagraph(Resources.ClassPUE_P3);
             }
         }
