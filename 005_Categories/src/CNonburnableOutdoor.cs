@@ -44,11 +44,11 @@ namespace categories.Objects
             {
                 switch (Category)
                 {
-                    case TOutdoorCategory.is_A: return "ocA.png";
-                    case TOutdoorCategory.is_B: return "ocB.png";
-                    case TOutdoorCategory.is_V: return "ocV.png";
-                    case TOutdoorCategory.is_G: return "ocG.png";
-                    case TOutdoorCategory.is_D: return "ocD.png";
+                    case TOutdoorCategory.ocA: return "ocA.png";
+                    case TOutdoorCategory.ocB: return "ocB.png";
+                    case TOutdoorCategory.ocV: return "ocV.png";
+                    case TOutdoorCategory.ocG: return "ocG.png";
+                    case TOutdoorCategory.ocD: return "ocD.png";
                     default: return "NonburnableOutdoor.png";
                 }
             }
@@ -67,13 +67,13 @@ namespace categories.Objects
 
         public override void UpdateCategory()
         {
-            Category = IsHot ? TOutdoorCategory.is_G : TOutdoorCategory.is_D;
-            if (Category == TOutdoorCategory.is_G)
+            Category = IsHot ? TOutdoorCategory.ocG : TOutdoorCategory.ocD;
+            if (Category == TOutdoorCategory.ocG)
             {
                 _latexCategory.AddParagraph(Resources.OutdoorIsG);
             }
             else
-            if (Category == TOutdoorCategory.is_D)
+            if (Category == TOutdoorCategory.ocD)
             {
                 _latexCategory.AddParagraph(Resources.OutdoorIsD);
             }
@@ -82,7 +82,7 @@ namespace categories.Objects
 
         public override void UpdateClassPUE()
         {
-            ClassPUE = TClassPUE.not_def;
+            ClassPUE = TClassPUE.cpNone;
             _latexClassPUE.AddSection("Определение класса зоны наружной установки по ПУЭ");
             _latexClassPUE.AddParagraph(Resources.ClassPUE_None);
         }

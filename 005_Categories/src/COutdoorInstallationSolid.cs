@@ -114,12 +114,12 @@ namespace categories.Objects
             {
                 switch (Category)
                 {
-                    case TOutdoorCategory.is_A: return "ocA.png";
-                    case TOutdoorCategory.is_B: return "ocB.png";
-                    case TOutdoorCategory.is_V: return "ocV.png";
-                    case TOutdoorCategory.is_G: return "ocG.png";
-                    case TOutdoorCategory.is_D: return "ocD.png";
-                    case TOutdoorCategory.not_def:
+                    case TOutdoorCategory.ocA: return "ocA.png";
+                    case TOutdoorCategory.ocB: return "ocB.png";
+                    case TOutdoorCategory.ocV: return "ocV.png";
+                    case TOutdoorCategory.ocG: return "ocG.png";
+                    case TOutdoorCategory.ocD: return "ocD.png";
+                    case TOutdoorCategory.ocUnknown:
                         {
                             if (_latexCategory.Length > 0)
                                 return "OutdoorInstallationSolidEx.png";
@@ -147,18 +147,18 @@ namespace categories.Objects
         {
             switch (CategoryByUser)
             {
-                case TOutdoorCategory.not_def:
+                case TOutdoorCategory.ocUnknown:
                     Calc_QBurning();
-                    Category = _QBurning > 4 ? TOutdoorCategory.is_V
-                                             : IsUsedAsFuel == false ? TOutdoorCategory.is_D
-                                                                     : TOutdoorCategory.is_G; 
+                    Category = _QBurning > 4 ? TOutdoorCategory.ocV
+                                             : IsUsedAsFuel == false ? TOutdoorCategory.ocD
+                                                                     : TOutdoorCategory.ocG; 
 
                     _latexCategory.AddParagraph(Resources.OutdoorCriteria1);
                     _latexCategory.AddParagraph(Resources.OutdoorCriteria2);
                     _latexCategory.AddParagraph(Resources.OutdoorCriteria3);
                     _latexCategory.AddParagraph("Интенсивность теплового излучения от очага пожара на расстоянии 30~м от наружной установки составляет $q = " + this.StrF("QBurning")
                                                 + "$, что " + (_QBurning > 4 ? "превышает" : "не превышает") + " 4 кВт/м².");
-                    if (Category == TOutdoorCategory.is_G)
+                    if (Category == TOutdoorCategory.ocG)
                     {
                         _latexCategory.AddParagraph(Resources.OutdoorIsG);
                     }
@@ -169,11 +169,11 @@ namespace categories.Objects
 
                     break;
 
-                case TOutdoorCategory.is_G:
+                case TOutdoorCategory.ocG:
                     _latexCategory.AddParagraph(Resources.OutdoorIsG);
                     break;
                 
-                case TOutdoorCategory.is_D:
+                case TOutdoorCategory.ocD:
                     _latexCategory.AddParagraph(Resources.OutdoorIsD);
                     break;
                 
@@ -186,14 +186,14 @@ namespace categories.Objects
         public override void UpdateClassPUE()
         {
             _latexClassPUE.AddSection("Определение класса зоны наружной установки по ПУЭ");
-            if (CategoryByUser == TOutdoorCategory.is_D || Category == TOutdoorCategory.is_G || IsUsedAsFuel)
+            if (CategoryByUser == TOutdoorCategory.ocD || Category == TOutdoorCategory.ocG || IsUsedAsFuel)
             {
-                ClassPUE = TClassPUE.not_def;
+                ClassPUE = TClassPUE.cpNone;
                 _latexClassPUE.AddParagraph(Resources.ClassPUE_None);
             }
             else
             {
-                ClassPUE = TClassPUE.P3;
+                ClassPUE = TClassPUE.cpP3;
                 _latexClassPUE.AddParagraph(Resources.ClassPUE_P3);
             }
         }
@@ -204,7 +204,7 @@ namespace categories.Objects
             HidePropertiesIfUserDefinedCategory();
 
 
-            if (CategoryByUser == TOutdoorCategory.not_def)
+            if (CategoryByUser == TOutdoorCategory.ocUnknown)
             {
                 getProperty("Ef").IsReadOnly = !(CalcEfMethod.Value == 5);
             }
