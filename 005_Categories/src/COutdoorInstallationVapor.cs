@@ -207,15 +207,15 @@ namespace categories.Objects
             var prp_SwitchOffTime = getProperty(nameof(SwitchOffTime));
             switch ((TSwitchOffMethod)((obj as CComboBoxProperty).getValue().Value))
             {
-                case TSwitchOffMethod.manualy:
+                case TSwitchOffMethod.soManual:
                     prp_SwitchOffTime.setValue(300);
                     break;
 
-                case TSwitchOffMethod.auto_120:
+                case TSwitchOffMethod.soAutomatic120:
                     prp_SwitchOffTime.setValue(120);
                     break;
 
-                case TSwitchOffMethod.auto_x:
+                case TSwitchOffMethod.soAutomaticX:
                     prp_SwitchOffTime.setValue(3);
                     break;
             }
@@ -230,7 +230,7 @@ namespace categories.Objects
             get
             {
                 var pipes = getChildsCast<IInPipeline>();
-                if (pipes.Any() && (SwitchOffMethod.Value == (int)TSwitchOffMethod.not_def))
+                if (pipes.Any() && (SwitchOffMethod.Value == (int)TSwitchOffMethod.soNotDefined))
                 {
                     throw new telrara.Exceptions.PropertyIsNotDefinedException(getProperty(nameof(SwitchOffMethod)));
                 }
@@ -269,8 +269,8 @@ namespace categories.Objects
                 prpT.IsReadOnly = false;
             }
 
-            getProperty(nameof(SwitchOffTime)).IsReadOnly = (SwitchOffMethod.Value != (int)TSwitchOffMethod.auto_x);
-            getProperty(nameof(SwitchOffTime)).IsVisible = (SwitchOffMethod.Value != (int)TSwitchOffMethod.not_def);
+            getProperty(nameof(SwitchOffTime)).IsReadOnly = (SwitchOffMethod.Value != (int)TSwitchOffMethod.soAutomaticX);
+            getProperty(nameof(SwitchOffTime)).IsVisible = (SwitchOffMethod.Value != (int)TSwitchOffMethod.soNotDefined);
 
             base.UpdatePropertiesCondition(bWithChilds);
         }

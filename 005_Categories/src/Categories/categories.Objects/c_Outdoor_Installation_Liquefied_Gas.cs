@@ -140,17 +140,17 @@ namespace categories.Objects
             {
                 switch (Category)
                 {
-                case TOutdoorCategory.categoryA:
+                case TOutdoorCategory.ocA:
                         return "ocA.png";
-                    case TOutdoorCategory.categoryB:
+                    case TOutdoorCategory.ocB:
                         return "ocB.png";
-                    case TOutdoorCategory.categoryV:
+                    case TOutdoorCategory.ocV:
                         return "ocV.png";
-                    case TOutdoorCategory.categoryG:
+                    case TOutdoorCategory.ocG:
                         return "ocG.png";
-                    case TOutdoorCategory.categoryD:
+                    case TOutdoorCategory.ocD:
                         return "ocD.png";
-                    case TOutdoorCategory.Unknown:
+                    case TOutdoorCategory.ocUnknown:
                         if (_latexCategory.Length > 0)
                             return "OutdoorInstallationLiquefiedGasEx.png";
                         else
@@ -421,7 +421,7 @@ namespace categories.Objects
             if (Gas is null)
                 return;
             HidePropertiesIfUserDefinedCategory();
-            if (CategoryByUser == TOutdoorCategory.Unknown)
+            if (CategoryByUser == TOutdoorCategory.ocUnknown)
             {
                 getProperty("Ef").IsVisible = ((TCalcEfMethod)CalcEfMethod.Value) == TCalcEfMethod.ceManual;
                 getProperty("Cp").IsVisible = Utils.ExpressionValueOrTrueIfException(() => t > Gas.Tkip);
@@ -434,14 +434,14 @@ namespace categories.Objects
             var category = CategoryByUser;
             switch (category)
             {
-                case TOutdoorCategory.Unknown:
+                case TOutdoorCategory.ocUnknown:
                     Calc_m();
                     Calc_m_vapor();
                     Calc_R();
                     Calc_dP();
                     if (_dP > 5 || _R > 30)
                     {
-                        Category = TOutdoorCategory.categoryA;
+                        Category = TOutdoorCategory.ocA;
                     }
                     else
                     {
@@ -453,7 +453,7 @@ namespace categories.Objects
                         // площадь проливки как площадь разлива СУГ на бетонной плите
                         _Ffire = _EvaporationSquare;
                         Calc_QBurning();
-                        Category = (_QFireSphere > 4 || _QBurning > 4) ? TOutdoorCategory.categoryV : (IsUsedAsFuel ? TOutdoorCategory.categoryG : TOutdoorCategory.categoryD);
+                        Category = (_QFireSphere > 4 || _QBurning > 4) ? TOutdoorCategory.ocV : (IsUsedAsFuel ? TOutdoorCategory.ocG : TOutdoorCategory.ocD);
                     }
 
                     _latexCategory.AddParagraph(Resources.OutdoorCriteria1);
@@ -473,7 +473,7 @@ namespace categories.Objects
                             @"$R_{НКПР} = " + this.StrF("R") + "$",
                             Resources.R_criteria,
                             _R > 30 ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No);
-                        if (Category != TOutdoorCategory.categoryA)
+                        if (Category != TOutdoorCategory.ocA)
                         {
                             table.AddRow(
                                @"$q = " + this.StrF("QBurning") + "$",
@@ -487,16 +487,16 @@ namespace categories.Objects
                         }
                     }
 
-                    if (Category == TOutdoorCategory.categoryG)
+                    if (Category == TOutdoorCategory.ocG)
                         _latexCategory.AddParagraph(Resources.OutdoorIsG);
                     else
                         _latexCategory.AddParagraph("В соответствии с вышеприведёнными критериями и п.~7.3 СП~12.13130.2009 рассматриваемая установка относится к категории " + Category.ToLocalizedString() + ".");
 
                     break;
-                case TOutdoorCategory.categoryG:
+                case TOutdoorCategory.ocG:
                     _latexCategory.AddParagraph(Resources.OutdoorIsG);
                     break;
-                case TOutdoorCategory.categoryD:
+                case TOutdoorCategory.ocD:
                     _latexCategory.AddParagraph(Resources.OutdoorIsD);
                     break;
                 default:

@@ -134,8 +134,8 @@ namespace categories.Objects
             pCategoryByUser.Order = ++iOrder * 10;
 
             // Если пользователь нажмет кнопку "Определить", то категория наружной установки высчитывается программой
-            pCategoryByUser.Items.Add("ДН", (int)TOutdoorCategory.c1);
-            pCategoryByUser.Items.Add("ГН", (int)TOutdoorCategory.c2);
+            pCategoryByUser.Items.Add("ДН", (int)TOutdoorCategory.ocD);
+            pCategoryByUser.Items.Add("ГН", (int)TOutdoorCategory.ocG);
             pCategoryByUser.Items.Add(Resources.Calculate, 0);
 
             pCategoryByUser.WidthEditField = 200;
@@ -485,7 +485,7 @@ namespace categories.Objects
 
                 var p = getProperty("SubstanceName");
                 if (p != null)
-                    p.IsVisible = CategoryByUser != TOutdoorCategory.c1;
+                    p.IsVisible = CategoryByUser != TOutdoorCategory.ocD;
             }
         }
 
@@ -494,18 +494,18 @@ namespace categories.Objects
             // Параметры "Метод определения среднеповерхностной плотности потока излучения пламени установки", "Среднеповерхностная плотность потока излучения пламени (Ef)",
             // "Расчетная температура воздуха (t)"
             foreach (var p in getProperties().Where(p => p.Category.Contains("Calc")))
-                p.IsVisible = (CategoryByUser == TOutdoorCategory.ByUser);
+                p.IsVisible = (CategoryByUser == TOutdoorCategory.ocUnknown);
         }
 
         public override void UpdatePropertiesCondition(bool bWithChilds = false)
         {
             var p = getProperty("SubstanceName");
             if (p != null)
-                p.IsVisible = CategoryByUser != TOutdoorCategory.c1;
+                p.IsVisible = CategoryByUser != TOutdoorCategory.ocD;
 
             p = getProperty(nameof(IsUsedAsFuel));
             if (p != null)
-                p.IsVisible = CategoryByUser == TOutdoorCategory.ByUser;
+                p.IsVisible = CategoryByUser == TOutdoorCategory.ocUnknown;
 
             base.UpdatePropertiesCondition(bWithChilds);
 
@@ -646,7 +646,7 @@ namespace categories.Objects
         {
             Category = (TOutdoorCategory)(_CategoryByUser.Value);
 
-            ClassPUE = TClassPUE.None;
+            ClassPUE = TClassPUE.cpNone;
 
             UpdatePropertiesCondition();
         }
@@ -668,10 +668,10 @@ namespace categories.Objects
 
         public void Reset()
         {
-            if (CategoryByUser == TOutdoorCategory.ByUser)
+            if (CategoryByUser == TOutdoorCategory.ocUnknown)
             {
-                Category = TOutdoorCategory.ByUser;
-                ClassPUE = TClassPUE.None;
+                Category = TOutdoorCategory.ocUnknown;
+                ClassPUE = TClassPUE.cpUnknown;
             }
 
             _latexCategory.Clear();
