@@ -159,8 +159,8 @@ namespace categories.Objects
         /// </summary>
         public virtual void Reset()
         {
-            ClassPUE = TClassPUE.M;
-            ClassFZ = TClassFZ.F1p1;
+            ClassPUE = TClassPUE.cpUnknown;
+            ClassFZ = TClassFZ.czUnknown;
 
             _latexCategory.Clear();
             _latexClassPUE.Clear();

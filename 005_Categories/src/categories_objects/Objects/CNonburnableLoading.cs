@@ -59,12 +59,12 @@ namespace categories.Objects
 
         public override void UpdateClassPUE(IPlacement c)
         {
-            ClassPUE = TClassPUE.E2;
+            ClassPUE = TClassPUE.cpNone;
             _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
         }
         public override void UpdateClassFZ(IPlacement c)
         {
-            ClassFZ = TClassFZ.F5;
+            ClassFZ = TClassFZ.czNone;
             _latexClassPUE.AddParagraph(ClassFZ.GetDescriptionInLatex());
         }
 

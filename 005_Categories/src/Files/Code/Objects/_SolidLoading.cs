@@ -102,24 +102,24 @@ namespace categories.Objects
 
         public override void UpdateClassPUE(IPlacement placement)
         {
-            ClassPUE = (IsUsedAsFuel) ? TClassPUE.ClassII : TClassPUE.ClassIII;
+            ClassPUE = (IsUsedAsFuel) ? TClassPUE.cpNone : TClassPUE.cpP2a;
 
             _latexClassPUE.AddParagraph(ClassPUE.GetDescriptionInLatex());
         }
 
         public override void UpdateClassFZ(IPlacement placement)
         {
-            ClassFZ = TClassFZ.NoHazard;
+            ClassFZ = TClassFZ.czNone;
 
             if (placement.Square > 0)
             {
                 if (Substance.H * m / placement.Square >= 1)
                 {
-                    ClassFZ = TClassFZ.PotentialThreatOfFire;
+                    ClassFZ = TClassFZ.czP2a;
                 }
                 else
                 {
-                    ClassFZ = TClassFZ.NoPotentialThreatOfFire;
+                    ClassFZ = TClassFZ.czNone;
                 }
             }
 
