@@ -22,14 +22,14 @@ namespace categories.Objects
             CCompositeLoadingLinkProperty _pCompositeLoading = new CCompositeLoadingLinkProperty("CompositeLoading", this, "_CompositeLoading")
             {
                 DisplayName = Resources.FireLoading,
-                Category = StringCategory.Calc,
+                Category = "01_Calc",
                 MinWidthEditField = 200,
             };
 
             CIntProperty pQuantity = new CIntProperty("Quantity", this, "_Quantity")
             {
                 DisplayName = Resources.Quantity,
-                Category = StringCategory.Calc,
+                Category = "01_Calc",
                 MinWidthEditField = 70,
                 isAffectsTheResult = true,
             };

@@ -144,7 +144,7 @@ namespace categories.Objects
             else if (_parent is categories.BaseClasses.IRoom parentRoom)
             {
                 // или ...
-                if (parentRoom.RoomFeature != categories.BaseClasses.RoomFeature.Normal || parentRoom.CategoryByUser != categories.BaseClasses.Category.Count)
+                if (parentRoom.RoomFeature != categories.BaseClasses.RoomFeature.None || parentRoom.CategoryByUser != categories.BaseClasses.TRoomCategory.rcUnknown)
                 {
                     // ... ЕСЛИ родитель - спец.помещение или категория помещения установлена пользователем
                     _IsEnabled = false;

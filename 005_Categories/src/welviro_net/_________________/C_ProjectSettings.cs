@@ -36,10 +36,10 @@ namespace categories.Objects
                                                     ConfigBus.getParameter<Int32>("DefaultTemperatureOption") :
                                                     ConfigBus.isParameterExists("AtmosphereTemperature") ?
                                                         (ConfigBus.getParameter<double>("AtmosphereTemperature") == 61 ?
-                                                            (int)EDefaultTemperatureOption.Special:
-                                                            (int)EDefaultTemperatureOption.Dynamic
+                                                            (int)EDefaultTemperatureOption.byDefault:
+                                                            (int)EDefaultTemperatureOption.byClimate
                                                         ):
-                                                        (int)EDefaultTemperatureOption.Special;
+                                                        (int)EDefaultTemperatureOption.byDefault;
         /// <summary>
         /// Опция расчета температуры окружающей среды
         /// </summary>

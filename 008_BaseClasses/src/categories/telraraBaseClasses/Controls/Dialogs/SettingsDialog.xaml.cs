@@ -109,7 +109,7 @@ namespace categories.Controls.Dialogs
         {
             switch (_configBusBuffer.StoredInProject.DefaultTemperatureOption)
             {
-                case (int)EDefaultTemperatureOption.Norm:
+                case (int)EDefaultTemperatureOption.byDefault:
                     {
                         _configBusBuffer.StoredInProject.AtmosphereTemperature = 61;
                         _configBusBuffer.RaisePropertyChanged("AtmosphereTemperatureString");
@@ -117,7 +117,7 @@ namespace categories.Controls.Dialogs
                         gridDB.Visibility = Visibility.Collapsed;
                         break;
                     }
-                case (int)EDefaultTemperatureOption.City:
+                case (int)EDefaultTemperatureOption.byClimate:
                     {
                         tbTemp.IsEnabled = true;
                         gridDB.Visibility = Visibility.Visible;
@@ -125,7 +125,7 @@ namespace categories.Controls.Dialogs
 							SetTemperatureByCity(_configBusBuffer.StoredInProject.ClimateCity);
                         break;
                     }
-                case (int)EDefaultTemperatureOption.UserEnter:
+                case (int)EDefaultTemperatureOption.byReglament:
                     {
                         tbTemp.IsEnabled = true;
                         gridDB.Visibility = Visibility.Collapsed;

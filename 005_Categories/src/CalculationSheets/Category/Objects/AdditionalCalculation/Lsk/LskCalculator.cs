@@ -290,7 +290,7 @@ namespace categories.Objects.AdditionalCalculation.Lsk
             // ограничение Y ≥ 0,3
             r.Y = r.DpVskr * 1000.0 * r.SLskElement / (input.MLsk * g);
 
-            if (!isRotary || input.Hinge == LskHinge.VerticalLeft)
+            if (!isRotary || input.Hinge == LskHinge.Vertical)
             {
                 r.Ksm = 1.0;
                 r.YIsOk = r.Y >= 0.3;
@@ -314,7 +314,7 @@ namespace categories.Objects.AdditionalCalculation.Lsk
             {
                 double aTmp = Math.Min(input.Apr, input.Bpr);
                 double bTmp = Math.Max(input.Apr, input.Bpr);
-                r.Kzp = input.Hinge == LskHinge.VerticalLeft ? (aTmp - input.Hzp) / aTmp : (bTmp - input.Hzp) / bTmp;
+                r.Kzp = input.Hinge == LskHinge.Vertical ? (aTmp - input.Hzp) / aTmp : (bTmp - input.Hzp) / bTmp;
                 if (r.Kzp < 0) r.Kzp = 0;
             }
             else
