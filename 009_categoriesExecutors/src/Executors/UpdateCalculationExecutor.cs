@@ -198,7 +198,7 @@ namespace categories.Executors
         private bool CheckCyclicalLinks()
         {
             IEnumerable<IRoom> rooms = _model.getObjectsCast<IBuilding>().SelectMany(b => b.GetEnabledRooms());
-            IEnumerable<IRoom> roomsHaveNoServedRoomsList = rooms.Where(r => r.CategoryByUser == TRoomCategory.Category1 && r.RoomFeature.IsVentilationRoom() && r.IsServedRoomsListRequired && !r.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(b => b.IsEnabled).Any());
+            IEnumerable<IRoom> roomsHaveNoServedRoomsList = rooms.Where(r => r.CategoryByUser == TRoomCategory.rcUnknown && r.RoomFeature.IsVentilationRoom() && r.IsServedRoomsListRequired && !r.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(b => b.IsEnabled).Any());
 
             if (roomsHaveNoServedRoomsList.Any())
             {
@@ -216,7 +216,7 @@ namespace categories.Executors
 
             bool isHaveLinkToRoot(IRoom cur, IRoom root, Stack<IRoom> linkList)
             {
-                if (cur.CategoryByUser == TRoomCategory.Category1 && cur.RoomFeature.IsVentilationRoom())
+                if (cur.CategoryByUser == TRoomCategory.rcUnknown && cur.RoomFeature.IsVentilationRoom())
                 {
                     foreach (var servedRoom in cur.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(r => r.IsEnabled))
                     {

@@ -135,7 +135,7 @@ namespace categories.Executors
                                 break;
                         }
 
-                        if (mapping.CategoryByUser != TRoomCategory.None)
+                        if (mapping.CategoryByUser != TRoomCategory.rcUnknown)
                             mapping.TargetRoom.CategoryByUser = mapping.CategoryByUser;
                     }
                 }

@@ -22,7 +22,7 @@ namespace categories.Instruments
         {
             if (obj is CGroupObject) //////// обработка группового выделения
                 return null;
-            if (obj?.getObjectCast<IRoom>() is IRoom room && room.IsEnabled && !room.RoomFeature.IsVentilationRoom() && room.CategoryByUser == TRoomCategory.Default)
+            if (obj?.getObjectCast<IRoom>() is IRoom room && room.IsEnabled && !room.RoomFeature.IsVentilationRoom() && room.CategoryByUser == TRoomCategory.rcUnknown)
             {
                 return room;
             }

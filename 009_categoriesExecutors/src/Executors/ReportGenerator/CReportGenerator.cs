@@ -207,13 +207,13 @@ namespace categories.Executors.ReportGenerator
                                     rBlock.Value + room.Name.ToLatexValidString(),
                                     String.Format("{0:0.#}", room.Square),
                                     room.HaveAutomaticSystem ? telrara.Properties.Resources.Yes : telrara.Properties.Resources.No,
-                                    room.Category == TRoomCategory.External ? "---" : room.Category.ToLocalizedString()
+                                    room.Category == TRoomCategory.rcUnavailable ? "---" : room.Category.ToLocalizedString()
                                 };
 
                                 if (settingsBus.Report.IsIncludeClassesPUEResults)
-                                    cells.Add(room.ClassPUE == TClassPUE.None ? "---" : room.ClassPUE.ToLocalizedString());
+                                    cells.Add(room.ClassPUE == TClassPUE.cpNone ? "---" : room.ClassPUE.ToLocalizedString());
                                 if (settingsBus.Report.IsIncludeClassesFZResults)
-                                    cells.Add(room.ClassFZ == TClassFZ.None ? "---" : room.ClassFZ.ToLocalizedString());
+                                    cells.Add(room.ClassFZ == TClassFZ.czNone ? "---" : room.ClassFZ.ToLocalizedString());
 
                                 table.AddRow(cells);
                             }
@@ -258,7 +258,7 @@ namespace categories.Executors.ReportGenerator
                         {
                             var cells = new List<string>() { o.Name.ToLatexValidString(), o.Category.ToLocalizedString() };
                             if (settingsBus.Report.IsIncludeClassesPUEResults)
-                                cells.Add(o.ClassPUE == TClassPUE.None ? "---" : o.ClassPUE.ToLocalizedString());
+                                cells.Add(o.ClassPUE == TClassPUE.cpNone ? "---" : o.ClassPUE.ToLocalizedString());
                             table.AddRow(cells);
                         }
                     }
@@ -283,10 +283,10 @@ namespace categories.Executors.ReportGenerator
                 if (rooms.Any(r => r.RoomFeature.IsVentilationRoom()))
                     latex.AddParagraph($@"{++source_number}.~СП~7.13130.2013. Отопление, вентиляция и кондиционирование. Требования пожарной" +
                         $@" безопасности (с~изм. №~3, утв.~Приказом МЧС~России от~27.03.2025 №~251.");
-                if (rooms.Any(r => r.RoomFeature == RoomFeature.StoragePlace))
+                if (rooms.Any(r => r.RoomFeature == RoomFeature.CarService))
                     latex.AddParagraph($@"{++source_number}.~СП~364.1311500.2018. Здания и сооружения для обслуживания автомобилей. " +
                         $@"Требования пожарной безопасности (в ред. от~24.05.2023).");
-                if (rooms.Any(r => r.RoomFeature == RoomFeature.CarWaitingPlace))
+                if (rooms.Any(r => r.RoomFeature == RoomFeature.CarParking))
                     latex.AddParagraph($@"{++source_number}.~СП~551.1311500.2026. Системы противопожарной защиты. Стоянки автомобилей. " +
                         $@"Требования пожарной безопасности.");
                 if (IsHaveDustRoCalculation(buildings) || IsHaveDustRoCalculation(outdoors))
@@ -319,7 +319,7 @@ namespace categories.Executors.ReportGenerator
 
                 if (settingsBus.Report.IsIncludeLskCalculation)
                 {
-                    if (rooms.Any(r => r is CRoom rm && rm.IsSLskCalculated && (rm.Category == TRoomCategory.B1 || rm.Category == TRoomCategory.B2)))
+                    if (rooms.Any(r => r is CRoom rm && rm.IsSLskCalculated && (rm.Category == TRoomCategory.rcA || rm.Category == TRoomCategory.rcB)))
                     {
                         latex.AddParagraph($@"{++source_number}.~Расчет параметров легкосбрасываемых конструкций для взрывопожароопасных" +
                             $@" помещений промышленных объектов: рекомендации / Д.~М.~Гордиенко, А.~Ю.~Лагозин, А.~В.~Мордвинова, " +
@@ -377,7 +377,7 @@ namespace categories.Executors.ReportGenerator
                     "AirVelocityOption"
                 };
 
-            if (room.AirVelocityOption != AirVelocityOption.By_users_choice)
+            if (room.AirVelocityOption != AirVelocityOption.ByUser)
                 excludedPropsNames.Add("AirVelocityByUser");
 
             if (!isIncludeClassesPUEResults)
@@ -388,7 +388,7 @@ namespace categories.Executors.ReportGenerator
             room.AddPropertiesTable(latex, excludedPropsNames, true);
 
             var distances = room.getAllDistances();
-            if (distances.Any() && room.Category > TRoomCategory.B4)
+            if (distances.Any() && room.Category > TRoomCategory.rcG)
                 AddPlacementsDistances(latex, room);
 
             foreach (var placement in room.getChildsCastSorted<IPlacement>().Where(p => p.IsEnabled))
@@ -430,7 +430,7 @@ namespace categories.Executors.ReportGenerator
 
             if (isIncludeLskCalculation)
             {
-                if (room.Category == TRoomCategory.B1 || room.Category == TRoomCategory.B2)
+                if (room.Category == TRoomCategory.rcA || room.Category == TRoomCategory.rcB)
                 {
                     if (room is CRoom rm)
                     {
@@ -731,18 +731,18 @@ namespace categories.Executors.ReportGenerator
 
             foreach (var obj in objects)
             {
-                if (obj is ITechApparateDust d && d.RhoOption == TRhoOption.Calculate)
+                if (obj is ITechApparateDust d && d.RhoOption == TRhoOption.ByDiagram)
                     return true;
 
                 var placements = obj.GetAllChildsCast<IPlacement>();
 
                 if (placements.Any())
                 {
-                    if (placements.SelectMany(x => x.GetAllEnabledSingleLoadings()).Any(x => x.Key is ITechApparateDust app && app.RhoOption == TRhoOption.Calculate))
+                    if (placements.SelectMany(x => x.GetAllEnabledSingleLoadings()).Any(x => x.Key is ITechApparateDust app && app.RhoOption == TRhoOption.ByDiagram))
                         return true;
                 }
 
-                if (obj.GetAllChildsCast<ITechApparateDust>().Any(app => app.RhoOption == TRhoOption.Calculate))
+                if (obj.GetAllChildsCast<ITechApparateDust>().Any(app => app.RhoOption == TRhoOption.ByDiagram))
                     return true;
             }
 

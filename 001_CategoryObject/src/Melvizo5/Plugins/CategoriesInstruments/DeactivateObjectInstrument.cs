@@ -142,7 +142,7 @@ namespace categories.Instruments
             var room = obj?.getParent()?.getObjectCast<IRoom>();
             if (room != null)
             {
-                if (room.RoomFeature.IsVentilationRoom() || room.CategoryByUser != TRoomCategory.NoCategory)
+                if (room.RoomFeature.IsVentilationRoom() || room.CategoryByUser != TRoomCategory.rcUnknown)
                 {
                     return false;
                 }
