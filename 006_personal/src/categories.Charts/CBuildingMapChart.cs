@@ -33,16 +33,16 @@ namespace categories.Charts
     {
       if (Building == null) return;
 
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.А, out double sumА, out double sumArlА, out bool calcОО);
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.Б, out double sumБ, out double sumArlБ, out bool calcББ);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcA, out double sumА, out double sumArlА, out bool calcОО);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcB, out double sumБ, out double sumArlБ, out bool calcББ);
 
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В4, out double sumВ4, out double sumArlВ4, out bool calcВ4);
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В3, out double sumВ3, out double sumArlВ3, out bool calcВ3);
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В2, out double sumВ2, out double sumArlВ2, out bool calcВ2);
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В1, out double sumВ1, out double sumArlВ1, out bool calcВ1);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV4, out double sumВ4, out double sumArlВ4, out bool calcВ4);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV3, out double sumВ3, out double sumArlВ3, out bool calcВ3);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV2, out double sumВ2, out double sumArlВ2, out bool calcВ2);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV1, out double sumВ1, out double sumArlВ1, out bool calcВ1);
 
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.Г, out double sumГ, out double sumArlГ, out bool calcГ);
-      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.Д, out double sumД, out double sumArlД, out bool calcД);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcG, out double sumГ, out double sumArlГ, out bool calcГ);
+      Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcD, out double sumД, out double sumArlД, out bool calcД);
 
       bool calcAB = calcОО && calcББ;
       bool calcV123 = calcAB && calcВ1 && calcВ2 && calcВ3;

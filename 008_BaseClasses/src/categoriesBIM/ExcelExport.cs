@@ -54,7 +54,7 @@ namespace categories.BIM
                     {
                         row++;
                         ws.Cell(row, "A").Value = b.Name;
-                        ws.Cell(row, "B").Value = b.Category == categories.BaseClasses.TBuildingCategory.bcUnavailable ? "не категорируется" : b.Category.ToLocalizedString();
+                        ws.Cell(row, "B").Value = b.Category == categories.BaseClasses.TBuildingCategory.bcUnknown ? "не категорируется" : b.Category.ToLocalizedString();
                     }
                     ws.Columns().AdjustToContents();
                 }

@@ -144,23 +144,23 @@ namespace categories.Charts
             pieSeries.Legend.TextStyle = new NTextStyle(new NFontStyle("Calibri", 8.0f));
 
             // А
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.A, out double squareCategoryA, out double shareCategoryA, out bool notEnabledCategoryA);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcA, out double squareCategoryA, out double shareCategoryA, out bool notEnabledCategoryA);
             // Б
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.Б, out double squareCategoryB, out double shareCategoryB, out bool notEnabledCategoryB);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcB, out double squareCategoryB, out double shareCategoryB, out bool notEnabledCategoryB);
             // В1
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В1, out double squareCategoryB1, out double shareCategoryB1, out bool notEnabledCategoryB1);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV1, out double squareCategoryB1, out double shareCategoryB1, out bool notEnabledCategoryB1);
             // В2
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В2, out double squareCategoryB2, out double shareCategoryB2, out bool notEnabledCategoryB2);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV2, out double squareCategoryB2, out double shareCategoryB2, out bool notEnabledCategoryB2);
             // В3
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В3, out double squareCategoryB3, out double shareCategoryB3, out bool notEnabledCategoryB3);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV3, out double squareCategoryB3, out double shareCategoryB3, out bool notEnabledCategoryB3);
             // В4
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.В4, out double squareCategoryB4, out _, out _);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcV4, out double squareCategoryB4, out _, out _);
             // Г
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.Г, out double squareCategoryC, out double shareCategoryC, out _);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcG, out double squareCategoryC, out double shareCategoryC, out _);
             // Д
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.Д, out double squareCategoryD, out _, out _);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcD, out double squareCategoryD, out _, out _);
             // ПОМ
-            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.UnknownPomRoom, out double squareUnknownPomRoom, out _, out _);
+            Building.GetRoomsOfCategoryInfo(r => r.Category == TRoomCategory.rcUnknown, out double squareUnknownPomRoom, out _, out _);
 
             // А+Б
             double squareCategoryAB = squareCategoryA + squareCategoryB;
@@ -210,7 +210,7 @@ namespace categories.Charts
             bool factCategoryDivistionB2 = pieDataPointCategoryB2 != null && notEnabledCategoryB2;
             bool factCategoryDivistionB3 = pieDataPointCategoryB3 != null && notEnabledCategoryB3;
 
-            if (Building.Category == TBuildingCategory.Офисное)
+            if (Building.Category == TBuildingCategory.bcUnknown)
             {
                 if (pieDataPointCategoryA != null)
                     pieSeries.AddDataPoint(pieDataPointCategoryA);

@@ -165,12 +165,12 @@ namespace categories.Charts
 	        }
 
             var addStr = string.Format(" ({0:0.} {1:%s})", maxGsum, telrara.Properties.Resources.muMJPerM2);
-            if (Room.Category == TRoomCategory.rcСшProduction)
+            if (Room.Category == TRoomCategory.rcV4)
             {
                 в4.Labels[0] = в4.Labels[0]?.ToString() + addStr;
                 в4.FillStyles[0] = new NColorFillStyle(Color.Orange);
             }    
-            else if (Room.Category == TRoomCategory.rcB3)
+            else if (Room.Category == TRoomCategory.rcV3)
             {
                 int index = 0;
                 if (Room.isAnyPlacementSquareOver10)
@@ -181,7 +181,7 @@ namespace categories.Charts
                 в3.Labels[index] = в3.Labels[0]?.ToString() + addStr;
                 в3.FillStyles[index] = new NColorFillStyle(Color.Orange);
             }
-            else if (Room.Category == TRoomCategory.rcB2)
+            else if (Room.Category == TRoomCategory.rcV2)
             {
                 int index = 0;
                 foreach (var placement in Room.getChildsCast<categories.BaseClasses.IPlacement>())
@@ -199,7 +199,7 @@ namespace categories.Charts
                 в2.Labels[index] = в2.Labels[0]?.ToString() + addStr;
                 в2.FillStyles[index] = new NColorFillStyle(Color.Orange);
             }
-            else if (Room.Category == TRoomCategory.rcB1)
+            else if (Room.Category == TRoomCategory.rcV1)
             {
                 int index = 0;
                 foreach (var placement in Room.getChildsCast<categories.BaseClasses.IPlacement>())
