@@ -5,17 +5,7 @@ using System;
 
 namespace categories.BaseClasses.ConfigBusBuffers
 {
-    public enum EClassZoneMethod
-    {
-        /// <summary>
-        /// По ПУЭ
-        /// </summary>
-        PUE,
-        /// <summary>
-        /// По ФЗ-123
-        /// </summary>
-        FZ
-    }
+    // enum EClassZoneMethod объявлен в Solution/BaseClasses/ConfigBusBuffers.cs (с Description)
 
     public static class EClassZoneMethodExtentions
     {

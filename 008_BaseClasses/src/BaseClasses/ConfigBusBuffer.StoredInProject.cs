@@ -5,12 +5,7 @@ using System;
 
 namespace categories.BaseClasses.ConfigBusBuffers
 {
-    public enum EDefaultTemperatureOption
-    {
-        byDefault = 0,
-        byClimate,
-        byReglament
-    }
+    // enum EDefaultTemperatureOption объявлен в Solution/BaseClasses/ConfigBusBuffers.cs (с Description, FormerlySerializedAs)
 
     public static class DefaultTemperatureExtentions
     {
