@@ -1,5 +1,6 @@
 using telrara.Buses;
 using telrara.Controls;
+using telrara.Info;
 using telrara.Utils;
 using telrara.Views;
 using System;
@@ -20,7 +21,7 @@ namespace cydetra.Views
             _closeTimer = new Timer();
             _closeTimer.Elapsed += _closeTimer_Elapsed; ;
 
-            MessageBus.subscribeToMessage((int)MESSAGE_TYPE.PROGRESS_CHANGED, onMessage);
+            MessageBus.subscribeToMessage((int)MessageCode.SHOW_PROGRESS, onMessage);
         }
 
         void _closeTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
