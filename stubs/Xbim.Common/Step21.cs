@@ -67,6 +67,7 @@ namespace Xbim.IO.Step21
                 if (percent != reported)
                     progress?.Invoke(reported = percent, null);
             }
+            if (reported != 100) progress?.Invoke(100, null);
         }
 
         public static StepFile Read(string path, ReportProgressDelegate progress = null, int codePage = -1)
