@@ -149,7 +149,7 @@ namespace categories.Executors
                                                                            orderby x ascending
                                                                            select x);
 
-                MessageBox.Show("Полный объём во всех аппаратах не может быть меньше, чем объём одного аппарата, см.:" + "\n" + names + ".", Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show("Полный объём во всех аппаратах не может быть меньше, чем объём одного аппарата, см.:" + "\n" + names + ".", telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
 
@@ -176,7 +176,7 @@ namespace categories.Executors
                                                                            orderby x ascending
                                                                            select x);
 
-                MessageBox.Show("Полная масса пыли во всех аппаратах не может быть меньше массы пыли в одном аппарате, см.:" + "\n" + names + ".", Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show("Полная масса пыли во всех аппаратах не может быть меньше массы пыли в одном аппарате, см.:" + "\n" + names + ".", telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
 
@@ -198,7 +198,7 @@ namespace categories.Executors
         private bool CheckCyclicalLinks()
         {
             IEnumerable<IRoom> rooms = _model.getObjectsCast<IBuilding>().SelectMany(b => b.GetEnabledRooms());
-            IEnumerable<IRoom> roomsHaveNoServedRoomsList = rooms.Where(r => r.CategoryByUser == TRoomCategory.Category1 && r.RoomFeature.IsVentilationRoom() && r.IsServedRoomsListRequired && !r.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(b => b.IsEnabled).Any());
+            IEnumerable<IRoom> roomsHaveNoServedRoomsList = rooms.Where(r => r.CategoryByUser == TRoomCategory.rcUnknown && r.RoomFeature.IsVentilationRoom() && r.IsServedRoomsListRequired && !r.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(b => b.IsEnabled).Any());
 
             if (roomsHaveNoServedRoomsList.Any())
             {
@@ -208,7 +208,7 @@ namespace categories.Executors
                     message += "\n" + badRoom.getParent().Name + ". " + badRoom.Name;
                 }
 
-                MessageBox.Show(message, Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(message, telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
 
@@ -216,7 +216,7 @@ namespace categories.Executors
 
             bool isHaveLinkToRoot(IRoom cur, IRoom root, Stack<IRoom> linkList)
             {
-                if (cur.CategoryByUser == TRoomCategory.Category1 && cur.RoomFeature.IsVentilationRoom())
+                if (cur.CategoryByUser == TRoomCategory.rcUnknown && cur.RoomFeature.IsVentilationRoom())
                 {
                     foreach (var servedRoom in cur.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(r => r.IsEnabled))
                     {
@@ -236,7 +236,7 @@ namespace categories.Executors
                 if (isHaveLinkToRoot(room, room, links))
                 {
                     string message = room.Name + " -> " + string.Join(" -> ", from r in links select r.Name);
-                    MessageBox.Show("Среди помещений, обслуживаемых венткамерами, обнаружена циклическая ссылка: " + "\n" + message, Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show("Среди помещений, обслуживаемых венткамерами, обнаружена циклическая ссылка: " + "\n" + message, telrara.Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
                 }
             }
