@@ -18,7 +18,7 @@ namespace categories.Views
         {
             base.initialize();
             addComponentName("customChartPanel");
-            MessageBus.subscribeToMessage((int)CommandCode.NOTIFICATION_UPDATE_TREE_ITEM, OnUpdateMessage);
+            MessageBus.subscribeToMessage((int)MessageCode.UPDATE_OBJECT_REPORT, OnUpdateMessage);
         }
 
         public override bool isCreatable()

@@ -6,6 +6,7 @@ using telrara.Objects;
 using telrara.Utils;
 using telrara.Views;
 using categories.BaseClasses;
+using categories.Info;
 using CefSharp.Wpf;
 using System;
 using System.IO;
@@ -23,7 +24,7 @@ namespace categories.Views
         {
             base.initialize();
             addComponentName("webBrowser");
-            MessageBus.subscribeToMessage((int)CommandCode.NOTIFICATION_UPDATE_TREE_ITEM, OnUpdateMessage);
+            MessageBus.subscribeToMessage((int)MessageCode.UPDATE_OBJECT_REPORT, OnUpdateMessage);
         }
 
         public override bool isCreatable()
@@ -85,14 +86,14 @@ namespace categories.Views
                     }
                     else
                     {
-                        CQuery query = new CQuery((int)CommandCode.ACTION_CREATE_OBJECT_REPORT);
+                        CQuery query = new CQuery((int)CategoriesQueryCode.CREATE_REPORT_PREVIEW);
                         query.setParameter("ReportingObject", rep_obj);
                         query.setParameter("LatexFileName", latex_path);
                         query.setParameter("HtmlFileName", html_path);
 
                         MessageBus.sendQuery(query);
 
-                        if( query.ResultCode == ResultCode.SUCCESS )
+                        if( query.ResultCode == ResultCode.RESULT_SUCCESS )
                             _webBrowser.Address = html_path;
                         else
                         {

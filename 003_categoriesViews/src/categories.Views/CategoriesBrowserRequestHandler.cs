@@ -45,7 +45,7 @@ namespace categories.Views
                 {
                     await Application.Current.Dispatcher.InvokeAsync(() =>
                     {
-                        MessageBus.sendQuery((int)CommandCode.ACTION_CHANGE_CURSOR, "Object", obj);
+                        MessageBus.sendQuery((int)QueryCode.FOCUS_OBJECT, "Object", obj);
                     });
                 }
             }

@@ -1,7 +1,6 @@
 using telrara.Buses;
 using telrara.Common;
 using telrara.Controls;
-using telrara.Controls.CommandControllers;
 using telrara.Executors;
 using telrara.Info;
 using telrara.Model;
@@ -10,6 +9,7 @@ using telrara.Utils;
 using telrara.Utils.Tree;
 using telrara.Views;
 using categories.BaseClasses;
+using categories.Info;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,9 +31,9 @@ namespace categories.Views
             addComponentName("trvObjects");
             addComponentName("txtSearch");
 
-            setCreateContextMenuQueryCode((int)CommandCode.ACTION_CREATE_OBJECT_TREE_CONTEX_MENU);
+            setCreateContextMenuQueryCode((int)CategoriesQueryCode.CREATE_OBJECT_TREE_CONTEXT_MENU);
 
-            MessageBus.subscribeToMessage((int)CommandCode.NOTIFICATION_MODEL_CREATE, (arg) => ClearTextboxSearch());
+            MessageBus.subscribeToMessage((int)MessageCode.ON_AFTER_MODEL_CLEAR, (arg) => ClearTextboxSearch());
 
             addClassName("CBuilding");
             addClassName("CBlock");

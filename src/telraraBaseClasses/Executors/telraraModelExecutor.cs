@@ -28,6 +28,11 @@ namespace telrara.Executors
             addOperationCode((int)QueryCode.SET_CURRENT_OBJECT);
             addOperationCode((int)QueryCode.GET_CURRENT_OBJECT);
             addOperationCode((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
+            MessageBus.subscribeToMessage((int)MessageCode.AUTOSAVE_SET_AUTOSAVE_STATE, state =>
+            {
+                if (state is true) _model.ResumeTimeAutoSaveProject();
+                else if (state is false) _model.PauseTimeAutoSaveProject();
+            });
         }
 
         public override void execute(IQuery query)

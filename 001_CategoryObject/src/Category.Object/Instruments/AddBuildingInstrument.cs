@@ -1,4 +1,3 @@
-using telrara.BaseClasses;
 using telrara.Instruments;
 using telrara.Objects;
 

@@ -1,3 +1,4 @@
+using telrara.Info;
 using telrara.Objects;
 using categories.BaseClasses;
 using categories.Controls.Dialogs;
@@ -32,7 +33,7 @@ namespace categories.Instruments
             else
             {
                 _CreatingCancelled = true;
-                var query = new telrara.Executors.CQuery((int)IE.Query.DeleteObject, "Object", obj);
+                var query = new telrara.Executors.CQuery((int)QueryCode.DELETE_OBJECT, "Object", obj);
                 query.setParameter("IsShowQueryDialog", false);
                 telrara.Buses.MessageBus.sendQuery(query);
             }

@@ -1,3 +1,4 @@
+using telrara.Info;
 using telrara.Instruments;
 using telrara.Objects;
 using categories.BaseClasses;
@@ -31,12 +32,12 @@ namespace categories.Instruments
                 if (DBManagerSingleWindow.Show_dialog_for_select_substance(lObject.GetType().Name, "", out IBurnableSubstance selectedItem))
                 {
                     lObject.Substance = selectedItem;
-                    telrara.Buses.MessageBus.sendMessage((int)IE.Message.ObjectChanged);
+                    telrara.Buses.MessageBus.sendMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED);
                 }
                 else
                 {
                     _CreatingCancelled = true;
-                    var query = new telrara.Executors.CQuery((int)IE.Query.DeleteObject, "Object", obj);
+                    var query = new telrara.Executors.CQuery((int)QueryCode.DELETE_OBJECT, "Object", obj);
                     query.setParameter("IsShowQueryDialog", false);
                     telrara.Buses.MessageBus.sendQuery(query);
                 }

@@ -1,3 +1,4 @@
+using categories.Info;
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Instruments;
@@ -36,7 +37,7 @@ namespace categories.Instruments
             if (ownerBlock == null)
                 return;
 
-            MessageBus.sendQuery(new CQuery((int)IE.Query.AddRoomFromDescriptionDialog, "ParentBlock", ownerBlock));
+            MessageBus.sendQuery(new CQuery((int)CategoriesQueryCode.CREATE_ROOM_FROM_DESCRIPTION, "ParentBlock", ownerBlock));
         }
     }
 }

@@ -1,3 +1,4 @@
+using telrara.Info;
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Instruments;
@@ -59,7 +60,7 @@ namespace categories.Instruments
 
                 if (dlg.IsNewBlockChecked)
                 {
-                    var queryBlock = new CQuery((int)IE.Query.CreateObject, "ClassName", "CBlock");
+                    var queryBlock = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBlock");
                     MessageBus.sendQuery(queryBlock);
                     IBlock newBlock = queryBlock.getParameter<IBlock>("Object");
                     if (newBlock != null)
@@ -81,7 +82,7 @@ namespace categories.Instruments
                     obj.setParent(block);
                 }
 
-                MessageBus.sendMessage((int)IE.Message.ObjectChanged, block);
+                MessageBus.sendMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED, block);
             }
         }
 

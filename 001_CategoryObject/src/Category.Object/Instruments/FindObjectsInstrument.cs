@@ -1,3 +1,4 @@
+using telrara.Info;
 using telrara.Buses;
 using telrara.Controls.Dialogs;
 using telrara.Instruments;
@@ -34,7 +35,7 @@ namespace zennoren.Instruments
             {
                 Owner = ParameterBus.getParameter<Window>("MainWindow"),
                 Filter = obj => obj is IBuilding || obj is IRoom || obj is IPlacement || obj is ILoading || obj is IPipeline || obj is IEvaporationSurface || obj is IOutdoorInstallation || obj is ISubstance || obj is ICompositeLoading || obj is ICompositeLoadingContainer,
-                SelectObjectAction = obj => MessageBus.sendQuery((int)IE.Query.SelectObject, "Object", obj)
+                SelectObjectAction = obj => MessageBus.sendQuery((int)QueryCode.SET_CURRENT_OBJECT, "Object", obj)
             }.ShowDialog();
         }
     }

@@ -1,5 +1,6 @@
 namespace categories.Instruments
 {
+    using telrara.Info;
     using telrara.Buses;
     using telrara.Instruments;
     using telrara.Objects;
@@ -162,7 +163,7 @@ namespace categories.Instruments
 
             base.select();
 
-            MessageBus.sendMessage(MessageType.AUTOSAVE_SET_AUTOSAVE_STATE, true);
+            MessageBus.sendMessage((int)MessageCode.AUTOSAVE_SET_AUTOSAVE_STATE, true);
             IObject obj = getCurrentObject();
 
             if (obj is IDeactivatableObject deactivatable)
@@ -192,8 +193,8 @@ namespace categories.Instruments
                 }
             }
 
-            MessageBus.sendMessage(MessageType.AUTOSAVE_SET_AUTOSAVE_STATE, false);
-            MessageBus.sendMessage(MessageType.REDRAW_VIEW);
+            MessageBus.sendMessage((int)MessageCode.AUTOSAVE_SET_AUTOSAVE_STATE, false);
+            MessageBus.sendMessage((int)MessageCode.UPDATE_ALL_VIEWS);
         }
         #endregion
 

@@ -1,5 +1,6 @@
 namespace categories.Instruments
 {
+    using telrara.Info;
     using telrara.Buses;
     using telrara.Executors;
     using telrara.Instruments;
@@ -43,13 +44,13 @@ namespace categories.Instruments
                 return;
             }
 
-            CQuery query = new CQuery(QueryType.DELETE_QUERY);
+            CQuery query = new CQuery((int)QueryCode.DELETE_OBJECT);
             query.setParameter("Object", obj);
             query.setParameter("IsShowQueryDialog", true);
             query.setParameter("IsChangeCursorAfterDeleting", true);
             MessageBus.sendQuery(query);
 
-            MessageBus.sendMessage(MessageType.REDRAW_VIEW);
+            MessageBus.sendMessage((int)MessageCode.UPDATE_ALL_VIEWS);
         }
         /// <summary>
         /// Получить объект, с которым может работать инструмент

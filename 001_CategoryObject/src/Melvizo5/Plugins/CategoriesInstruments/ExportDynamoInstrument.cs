@@ -1,5 +1,6 @@
 namespace categories.Instruments
 {
+    using categories.Info;
     using telrara.Buses;
     using telrara.Executors;
     using telrara.Instruments;
@@ -48,7 +49,7 @@ namespace categories.Instruments
         {
             base.select();
 
-            MessageBus.sendQuery(new CQuery(QueryType.EXPORT_RESULTS_TO_DYNAMO));
+            MessageBus.sendQuery(new CQuery((int)CategoriesQueryCode.EXPORT_DYNAMO_FILE));
         }
         #endregion
     }

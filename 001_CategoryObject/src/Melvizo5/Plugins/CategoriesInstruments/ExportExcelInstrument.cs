@@ -1,5 +1,6 @@
 namespace categories.Instruments
 {
+    using categories.Info;
     using telrara.Buses;
     using telrara.Executors;
     using telrara.Instruments;
@@ -46,7 +47,7 @@ namespace categories.Instruments
         {
             base.select();
 
-            MessageBus.sendQuery(new CQuery(QueryType.EXPORT_RESULTS_TO_EXCEL_IN_PROCESS_QUERY));
+            MessageBus.sendQuery(new CQuery((int)CategoriesQueryCode.EXPORT_EXCEL_FILE));
         }
         #endregion
     }

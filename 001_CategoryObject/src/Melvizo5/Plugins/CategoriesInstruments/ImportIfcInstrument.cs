@@ -1,5 +1,6 @@
 namespace categories.Instruments
 {
+    using categories.Info;
     using telrara.Buses;
     using telrara.Executors;
     using telrara.Instruments;
@@ -27,7 +28,7 @@ namespace categories.Instruments
         {
             base.select();
 
-            MessageBus.sendQuery(new CQuery(QueryType.IMPORT_IFC));
+            MessageBus.sendQuery(new CQuery((int)CategoriesQueryCode.IMPORT_IFC_FILE));
         }
         #endregion
     }

@@ -1,16 +1,13 @@
 namespace categories.Instruments
 {
+    using telrara.Info;
     using telrara.Buses;
-    using telrara.Buses.Operations;
     using telrara.Helpers;
     using telrara.Instruments;
-    using telrara.Logic;
-    using telrara.MessageTypes;
     using telrara.Objects;
     using telrara.Properties;
     using categories.BaseClasses;
     using categories.Controls.Dialogs;
-    using categories.Logic;
     using categories.Model;
     using System;
     using System.Collections.Generic;
@@ -135,13 +132,13 @@ namespace categories.Instruments
                 Application.Current.MainWindow.Cursor = Cursors.Arrow;
             }
 
-            MessageBus.sendMessage(MessageType.MODEL_CHANGED);
+            MessageBus.sendMessage((int)MessageCode.UPDATE_ALL_VIEWS);
 
             if (pasteResults.Any())
             {
                 this.SetupObjectsAfterPaste(pasteResults);
 
-                MessageBus.sendQuery(QueryType.FOCUS_OBJECT, "Object", pasteResults.Skip(1).Any() ? (object)pasteResults : pasteResults[0]);
+                MessageBus.sendQuery((int)QueryCode.FOCUS_OBJECT, "Object", pasteResults.Skip(1).Any() ? (object)pasteResults : pasteResults[0]);
             }
         }
         /// <summary>

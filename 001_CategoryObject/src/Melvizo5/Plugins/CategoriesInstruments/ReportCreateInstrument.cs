@@ -1,6 +1,7 @@
 namespace categories.Instruments
 {
     using System.Windows;
+    using categories.Info;
     using telrara.Buses;
     using telrara.Instruments;
     using telrara.Objects;
@@ -54,7 +55,7 @@ namespace categories.Instruments
                 return;
             }    
 
-            MessageBus.sendQuery(QueryType.REPORT_CREATE);
+            MessageBus.sendQuery((int)CategoriesQueryCode.SHOW_REPORT_SETTINGS_DIALOG);
         }
 
         #endregion

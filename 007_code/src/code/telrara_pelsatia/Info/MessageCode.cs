@@ -40,5 +40,6 @@ namespace telrara.Info
         SET_MEMENTO,
         UPDATE_WINDOW_TITLE,                // Обновить заголовок главного окна
         SELECT_OBJECT_IN_GUI,               // Выделить объект в интерфейсе (null - снять выделение)
+        AUTOSAVE_SET_AUTOSAVE_STATE,        // Включить (true) или приостановить (false) автосохранение проекта
     }
 }
