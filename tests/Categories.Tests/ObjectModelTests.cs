@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 using telrara.Buses;
 using telrara.Info;
 using telrara.Model;
 using telrara.Objects;
+using telrara.Project;
 
 using Xunit;
 
@@ -64,6 +66,16 @@ namespace Categories.Tests
             r.setParent(parent);
             model?.addObject(r, true);
             return r;
+        }
+
+        private static CObjectFactory factoryFor(IModel model)
+        {
+            IModel? stored = ParameterBus.getParameter<IModel>("Model", null);
+            ParameterBus.setParameter("Model", model);
+            var factory = new CObjectFactory();
+            factory.initialize();
+            ParameterBus.setParameter("Model", stored);
+            return factory;
         }
 
         [Fact]
@@ -187,18 +199,71 @@ namespace Categories.Tests
         public void FactoryCreatesInitializedObjectsInTheProgramModel()
         {
             var model = new CModel();
-            IModel? stored = ParameterBus.getParameter<IModel>("Model", null);
-            ParameterBus.setParameter("Model", model);
-            var factory = new CObjectFactory();
-            factory.initialize();
-            ParameterBus.setParameter("Model", stored);
-
+            CObjectFactory factory = factoryFor(model);
             IObject obj = factory.createObject("TTestRoom");
             Assert.IsType<TTestRoom>(obj);
             Assert.NotNull(obj.getProperty("Length"));
             Assert.Same(model, obj.Model);
             Assert.Equal("Помещение 1", obj.Name);
             Assert.Null(factory.createObject("CNoSuchClass"));
+        }
+
+        [Fact]
+        public void ProjectPackageRoundTripRestoresTreeValuesAndLinks()
+        {
+            var model = new CModel();
+            TTestRoom building = room(model, name: "Здание");
+            TTestRoom target = room(model, building, "Цель"), source = room(model, building, "Источник");
+            source._Length = 12.5; source._Kind = TTestKind.Second; source._Mode = new("да", 1); source._Link = target;
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".categories");
+            try
+            {
+                using (var objects = new MemoryStream())
+                {
+                    new XmlObjectListSerializer().serialize(model.getAllObjects(), objects, null);
+                    new ProjectPackageManager().saveToNewPackage(file, "/objects.xml", objects);
+                }
+                string folder = Directory.CreateTempSubdirectory().FullName;
+                new ProjectPackageManager().extractParts(file, folder, new[] { "objects.xml" }, new[] { "objects.xml" });
+
+                var loaded = new CModel();
+                using (FileStream stream = File.OpenRead(Path.Combine(folder, "objects.xml")))
+                    new XmlObjectListSerializer(factoryFor(loaded)).deserialize(stream, null);
+
+                var copy = (TTestRoom)loaded.getObjectById(source.getId())!;
+                Assert.Equal(3, loaded.getAllObjects().Count);
+                Assert.Same(loaded.getObjectById(building.getId()), copy.getParent());
+                Assert.Equal(new[] { "Цель", "Источник" }, copy.getParent()!.getChildsCast<IObject>().Select(o => o.Name));
+                Assert.Same(loaded.getObjectById(target.getId()), copy._Link);
+                Assert.Equal(source.getProperties().Select(p => p.ToString()), copy.getProperties().Select(p => p.ToString()));
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void TransactionModelUndoesAndRedoesUserEdits()
+        {
+            var model = new CTransactionModel();
+            TTestRoom r = room(model, name: "Помещение");
+            IProperty length = r.getProperty("Length")!, count = r.getProperty("Count")!;
+            Assert.True(length.parseWithCheckSetMemento("10"));
+            using (CStartTransactionModel.Transaction(model))
+            {
+                Assert.True(length.parseWithCheckSetMemento("20"));
+                Assert.True(count.parseWithCheckSetMemento("3"));
+                Assert.False(length.parseWithCheckSetMemento("500"));
+            }
+            Assert.Equal(2, model.GetUndoList().Count);
+
+            model.Undo();
+            Assert.Equal((10.0, 0), (r._Length, r._Count));
+            model.Undo();
+            Assert.True(double.IsNaN(r._Length));
+            Assert.Equal(2, model.GetRedoList().Count);
+            model.Redo();
+            model.Redo();
+            Assert.Equal((20.0, 3), (r._Length, r._Count));
+            Assert.Empty(model.GetRedoList());
         }
     }
 }

@@ -202,11 +202,11 @@ namespace telrara.Objects
 
         public bool parseWithCheckSetMemento(string str)
         {
-            ITransactionModel? model = _linkedObject?.Model as ITransactionModel;
+            CTransactionModel? model = _linkedObject?.Model as CTransactionModel;
             CObjectPropertyCommand? previous = model != null ? new CObjectPropertyCommand(this) : null;
             string before = ToString();
             if (!parse(str)) return false;
-            if (previous != null && before != ToString()) model!.OnMemento(previous);
+            if (previous != null && before != ToString()) model!.record(previous, $"{_linkedObject.Name}: {DisplayName}");
             return true;
         }
 

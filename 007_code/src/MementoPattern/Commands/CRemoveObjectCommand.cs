@@ -1,10 +1,14 @@
 using telrara.Buses;
 using telrara.Common;
+using telrara.Executors;
+using telrara.Info;
+using telrara.Model;
 using telrara.Objects;
 using telrara.Project;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Xml;
 
@@ -25,9 +29,10 @@ namespace MementoPattern.Commands
             foreach (string id in GetObjectsIDs())
                 queues.Add(id);
 
-            if (queues.Count > 0)
-                MessageBus.sendQuery((int)MESSAGE_TYPE.GET_OBJECTS_IDS_CLEAR_FROM_PLOTS, "ObjectsIDs", queues);
-            MessageBus.sendQuery((int)MESSAGE_TYPE.DELETE_OBJECT);
+            IModel model = ParameterBus.getParameter<IModel>("Model", null);
+            CQuery query = new CQuery((int)QueryCode.DELETE_OBJECT, "Objects", queues.Select(id => model?.getObjectById(id)).Where(o => o != null).ToList());
+            query.setParameter("IsShowQueryDialog", false);
+            MessageBus.sendQuery(query);
         }
 
         public List<string> GetObjectsIDs()

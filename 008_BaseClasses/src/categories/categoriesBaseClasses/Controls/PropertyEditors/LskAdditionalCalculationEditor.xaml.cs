@@ -74,7 +74,7 @@ namespace categories.Controls.PropertyEditors
         {
             get
             {
-                var property = _linkedProperty as CDoublePropertyWithCalc;
+                var property = _linkedProperty as CDoublePropertyWithAdditionalCalculation;
                 return property != null && !_linkedProperty.IsReadOnly && !property.IsCalculated;
             }
         }
@@ -130,12 +130,12 @@ namespace categories.Controls.PropertyEditors
         {
             get
             {
-                CDoublePropertyWithCalc? additionalCalc = _linkedProperty as CDoublePropertyWithCalc;
+                CDoublePropertyWithAdditionalCalculation? additionalCalc = _linkedProperty as CDoublePropertyWithAdditionalCalculation;
                 return additionalCalc != null && additionalCalc.IsCalculated;
             }
             set
             {
-                CDoublePropertyWithCalc? additionalCalc = _linkedProperty as CDoublePropertyWithCalc;
+                CDoublePropertyWithAdditionalCalculation? additionalCalc = _linkedProperty as CDoublePropertyWithAdditionalCalculation;
 
                 if (additionalCalc == null)
                     return;
