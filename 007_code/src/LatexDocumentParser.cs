@@ -113,8 +113,11 @@ namespace LaTeX.Document
 
             if (trimmed.StartsWith("\\title"))
             {
-                _pendingTitle = ParseInlines(ArgumentOf(trimmed, "\\title"));
-                _i++;
+                string titleArgument = ArgumentOf(trimmed, "\\title");
+                _pendingTitle = ParseInlines(titleArgument);
+                // превью пишет "\title{ }" + код объекта: остаток строки разбирается дальше
+                string rest = trimmed.Substring(Math.Min(trimmed.Length, trimmed.IndexOf('{') + titleArgument.Length + 2)).Trim();
+                if (trimmed.IndexOf('{') >= 0 && rest.Length > 0) _lines[_i] = rest; else _i++;
                 return true;
             }
             if (trimmed.StartsWith("\\author"))

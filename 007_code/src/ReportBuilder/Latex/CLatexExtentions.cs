@@ -176,7 +176,7 @@ namespace LaTeX
             return strF;
         }
 
-        public static bool ConvertToHtml(string latex, string templatePath, string htmlFileName)
+        public static bool ConvertToHtml(this string latex, string templatePath, string htmlFileName)
         {
             try
             {
