@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using LaTeX.Docx;
-using LaTeX.Html;
+using LaTeX;
 using LaTeX.Omml;
 using telrara.Common;
 using Xunit;
@@ -63,9 +62,10 @@ namespace Categories.Tests
             string docx = Path.Combine(dir, "report.docx");
             StageRecorder progress = new StageRecorder();
 
-            var result = LatexToDocx.ConvertFile(tex, AppPaths.FromBaseDirectory("3rdparty", "LaTeX", "stylesheet.docx"), docx, "Оглавление", progress);
+            // как ReportCreateExecutor: файл стилей копируется из 3rdparty/LaTeX в папку стилей пользователя
+            Assert.True(CLatexExtentions.ConvertToDocx(tex, Path.Combine(dir, "Styles"), docx, progress));
 
-            Assert.Empty(result.Warnings);
+            Assert.True(File.Exists(Path.Combine(dir, "Styles", "stylesheet.docx")));
             // разбор, построение и сохранение: ReportCreateExecutor ждёт три стадии конвертера
             Assert.Equal(3, progress.Stages.Count);
             string xml = Part(docx, "word/document.xml");
@@ -97,10 +97,9 @@ namespace Categories.Tests
             string html = Path.Combine(dir, "preview.html");
             string mathJax = AppPaths.FromBaseDirectory("3rdparty", "MathJax", "es5", "tex-mml-chtml.js");
 
-            var result = LatexToHtml.ConvertToFile(latex, AppPaths.FromBaseDirectory("3rdparty", "LaTeX", "template.html"),
-                mathJax, html, "ru-RU", AppPaths.BaseDirectory);
+            // как LskCalculationDialog: расширение ConvertToHtml, шаблон копируется в папку стилей пользователя
+            Assert.True(latex.ConvertToHtml(Path.Combine(dir, "Styles"), html));
 
-            Assert.Empty(result.Warnings);
             Assert.True(File.Exists(mathJax), "MathJax загружается сборкой");
             string page = File.ReadAllText(html);
             Assert.Contains("<html lang=\"ru-RU\">", page);
