@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Categories.Tests
 {
-    public enum TTestKind { First, Second, Third }
+    public enum TTestKind { First, Second, [System.ComponentModel.Description("третий"), telrara.FormerlySerializedAs("3-й")] Third }
 
     public class TTestBase : CObject
     {
@@ -114,6 +114,9 @@ namespace Categories.Tests
             Assert.True(r.setPropertyValue("Mode", 0));
             Assert.Equal("нет", r._Mode.Key);
             Assert.False(r.setPropertyValue("Mode", "может быть"));
+            ((CComboBoxProperty)r.getProperty("Mode")!).Items.Add("третий", 2);
+            Assert.True(r.setPropertyValue("Mode", "3-й"));
+            Assert.Equal(new KeyValuePair<string, int>("третий", 2), r._Mode);
             TTestRoom other = room();
             Assert.True(r.setPropertyValue("Link", other));
             Assert.Same(other, r._Link);

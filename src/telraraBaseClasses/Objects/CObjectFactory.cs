@@ -52,7 +52,10 @@ namespace telrara.Objects
         private static readonly ConcurrentDictionary<string, Type> _types = new();
         private IModel? _model;
 
-        public IModel? Model => _model;
+        /// <summary>
+        /// Модель, взятая при initialize(); если её тогда не было - текущая модель программы.
+        /// </summary>
+        public IModel? Model => _model ?? ParameterBus.getParameter<IModel>("Model", null);
 
         public void initialize()
         {
@@ -67,7 +70,7 @@ namespace telrara.Objects
             if (type == null) return null!;
             IObject obj = (IObject)Activator.CreateInstance(type, true)!;
             obj.initialize();
-            if (addToModel) _model?.addObject(obj, true);
+            if (addToModel) Model?.addObject(obj, true);
             return obj;
         }
 

@@ -100,7 +100,8 @@ namespace telrara.Objects
 
         public override bool setValue(object? value)
         {
-            if (value is int i && Items.FirstOrDefault(x => x.Value == i) is var item && item.Key != null) return setValue(item);
+            if ((value is int || value is Enum) && Items.FirstOrDefault(x => x.Value == Convert.ToInt32(value)) is var item && item.Key != null)
+                return setValue(item);
             return base.setValue(value);
         }
 

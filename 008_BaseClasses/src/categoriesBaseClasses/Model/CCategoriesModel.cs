@@ -13,7 +13,7 @@ using telrara.DB;
 
 namespace categories.Model
 {
-    public class CCategoriesModel : CModel
+    public class CCategoriesModel : CTransactionModel
     {
         public CCategoriesModel() : base()
         {
