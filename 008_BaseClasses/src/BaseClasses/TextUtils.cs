@@ -4,7 +4,7 @@ namespace categories.BaseClasses
 {
     public static class TextUtils
     {
-        public static string WrapToolTip(string text, int maxLineLength = 80)
+        public static string WrapToolTip(this string text, int maxLineLength = 80)
         {
             if (string.IsNullOrEmpty(text) || maxLineLength <= 0)
                 return text;

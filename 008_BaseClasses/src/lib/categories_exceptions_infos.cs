@@ -1,5 +1,5 @@
 namespace categories.Exceptions {
-    public interface ICategoriesException : System.Runtime.InteropServices._Exception {
+    public interface ICategoriesException {
         telrara.Objects.IObject SourceObject { get; }
     }
 }

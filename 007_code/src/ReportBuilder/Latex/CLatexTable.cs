@@ -1,4 +1,3 @@
-using telrara.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;

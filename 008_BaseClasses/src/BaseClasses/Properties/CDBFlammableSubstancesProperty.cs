@@ -22,6 +22,9 @@ namespace categories.BaseClasses.Properties
             };
         }
 
+        public CDBFlammableSubstancesProperty(string name, IObject linkedObject, string fieldName, System.Action<CDBFlammableSubstancesProperty> init)
+            : this(name, linkedObject, fieldName) => init?.Invoke(this);
+
         public override string ToFormattedString()
         {
             return getValue()?.ObviousName ?? string.Empty;

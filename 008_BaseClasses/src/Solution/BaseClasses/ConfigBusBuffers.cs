@@ -1,6 +1,5 @@
 using telrara;
 using telrara.Buses;
-using telrara.Dialogs;
 using telrara.Model;
 using telrara.Objects;
 using categories.BaseClasses;

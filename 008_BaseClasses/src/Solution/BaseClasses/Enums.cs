@@ -1,8 +1,5 @@
 using telrara;
-using telrara.Controls.Interfaces;
-using telrara.Controls.Wrappers;
 using telrara.Objects;
-using telrara.Objects.Manager;
 using categories.BaseClasses.ConfigBusBuffers;
 using categories.Model;
 using System;
@@ -58,6 +55,7 @@ namespace categories.BaseClasses {
         [Description("Категория А"), FormerlySerializedAs("A")] bcA
     }
 
+    public interface IBlock : IDeactivatableObject, IOrderedObject, IImagedObject { }
     public interface IBuilding : IReportingObject, IBlock, IImagedObject {
         string Description { get; set; }
         bool IsNeedCalculateCategory { get; }
@@ -305,7 +303,15 @@ namespace categories.BaseClasses {
     #region Dust Loading
     public interface IDustLoading : IExplosionLoading {
         bool isUseFormula23 { get; }
+        double FullMdust { get; }
     }
+    public interface IGasLoading : IExplosionLoading { }
+    public interface ILiquefiedGasLoading : IGasLoading { }
+    public interface ILiquidLoading : IExplosionLoading {
+        double FullVolume { get; }
+    }
+    public interface ISolidLoading : ISingleSubstanceLoading { }
+    public interface INonburnableLoading : ISingleSubstanceLoading { }
     #endregion
     #endregion
 
@@ -375,6 +381,9 @@ namespace categories.BaseClasses {
     }
     #endregion
 
+    public interface IMixtureVapor : IVapor { }
+    public interface ISolid : IBurnableSubstance { }
+
     #region IDust
     public interface IDust : ISolid {
         double nkpv { get; set; }
@@ -405,6 +414,8 @@ namespace categories.BaseClasses {
     public interface IInPipelineGas : IInPipeline {
         double P { get; set; }
     }
+    public interface IInPipelineLiquid : IInPipeline { }
+    public interface IOutPipelineLiquid : IOutPipeline { }
     #endregion
 
     #region TechApparate evalution interfaces
@@ -417,6 +428,7 @@ namespace categories.BaseClasses {
     public interface ITechApparateGas : ITechApparateVapor {
         double P { get; set; }
     }
+    public interface ITechApparateLiquefiedGas : ITechApparateGas { }
     #endregion
 
     #region TechApparate Liquid evalution interfaces

@@ -5,11 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using telrara.Objects;
 using categories.BaseClasses;
-using telrara.Settings;
 using System.Data;
-using telrara.Common.Utilities;
 using categories.Properties;
-using telrara.DB;
 
 namespace categories.Model
 {
@@ -17,7 +14,7 @@ namespace categories.Model
     {
         public CCategoriesModel() : base()
         {
-            MessageBus.subscribeToMessage(MessageContents.PropertyChanged, OnPropertyChangedMessage);
+            MessageBus.subscribeToMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, OnPropertyChangedMessage);
         }
 
         private ISubstanceManager _substanceManager;
