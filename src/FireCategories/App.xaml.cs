@@ -1,11 +1,91 @@
+using System;
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
 using System.Windows;
+using System.Windows.Markup;
+using System.Windows.Media;
+
+using telrara.Buses;
+using telrara.Common;
+using telrara.Controllers;
+using telrara.Executors;
+using telrara.Info;
+
+using categories.BaseClasses;
+using categories.Charts;
+using categories.Controls.Dialogs;
 
 namespace FireCategories
 {
     /// <summary>
-    /// Приложение "Категории".
+    /// Приложение «Категории»: настройки пользователя, язык, параметры программы, временные файлы.
     /// </summary>
     public partial class App : Application
     {
+        public const string ProjectFileExtension = "categories";
+
+        private static string ConfigFileName => AppPaths.FromUserData("config.xml");
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            ConfigBus.loadConfig(ConfigFileName);
+
+            CultureInfo culture = CultureInfo.GetCultureInfo(ConfigBus.getParameter("CultureName", "ru-RU"));
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = culture;
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+
+            SetProgramParameters();
+            Resources["UIScale"] = ConfigBus.UIScale;
+            ChartBus.Renderer = new CategoriesChartRenderer();
+            CMainController.associateExtension(Environment.ProcessPath, ProjectFileExtension);
+
+            base.OnStartup(e);
+        }
+
+        /// <summary>
+        /// Параметры программы, которые читают исполнители и окна (версии - по версии сборки).
+        /// </summary>
+        public static void SetProgramParameters()
+        {
+            Version version = typeof(App).Assembly.GetName().Version ?? new Version(1, 0, 0);
+            ParameterBus.setParameter("ProgramShortName", "FireCategories");
+            ParameterBus.setParameter("ProgramName", "Категории");
+            ParameterBus.setParameter("ProgramVersion", version.Major);
+            ParameterBus.setParameter("ProgramSubversion", version.Minor);
+            ParameterBus.setParameter("ProgramBuild", version.Build);
+            ParameterBus.setParameter("ProgramVersionString", $"{version.Major}.{version.Minor:00}");
+            ParameterBus.setParameter("MinProgramVersionString", "1.00");
+            ParameterBus.setParameter("MaxProgramVersionString", "0.00");
+            ParameterBus.setParameter("ProjectFileExtension", ProjectFileExtension);
+            ParameterBus.setParameter("IsSaveProjectAllowed", true);
+        }
+
+        /// <summary>
+        /// После показа главного окна: что нового, уроки, проверка обновлений (адреса - из настроек).
+        /// </summary>
+        public static void ShowStartTips()
+        {
+            if (ConfigBus.getParameter<string>("WhatsNewHiddenVersion", "") != ParameterBus.getParameter<string>("ProgramVersionString", ""))
+                new WhatsNewWindow().Show();
+            else if (ConfigBus.getParameter("ShowLessonsVideosTip", true))
+                new LessonsVideosTip().Show();
+
+            string versionUrl = ConfigBus.getParameter("UpdatesVersionUrl", string.Empty);
+            if (ConfigBus.getParameter("IsCheckUpdatesEnabled", true) && !string.IsNullOrWhiteSpace(versionUrl))
+            {
+                var query = new CQuery((int)QueryCode.CHECK_UPDATES, "url", versionUrl);
+                query.setParameter("UpdatesUrl", ConfigBus.getParameter("UpdatesUrl", string.Empty));
+                MessageBus.sendMessageAsync((int)MessageCode.QUERY, query);
+            }
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            ConfigBus.saveConfig(ConfigFileName);
+            TempFilesBus.DeleteTempFiles();
+            base.OnExit(e);
+        }
     }
 }

@@ -5,6 +5,8 @@ using telrara.Buses;
 using telrara.Executors;
 using telrara.Objects;
 
+using categories.Info;
+
 namespace categories.Controls.Dialogs {
   public partial class AddRoomFromDescriptionTip : Window {
     private readonly IObject _parentBlock;
@@ -24,7 +26,7 @@ namespace categories.Controls.Dialogs {
 
     private void BtnTry_Click(object sender, RoutedEventArgs e) {
       Close();
-      MessageBus.sendQuery(new CQuery(Query.RunAddRoomFromDescription, "ParentBlock", _parentBlock));
+      MessageBus.sendQuery(new CQuery((int)CategoriesQueryCode.CREATE_ROOM_FROM_DESCRIPTION, "ParentBlock", _parentBlock));
     }
 
     private void CheckBox_Checked(object sender, RoutedEventArgs e) {

@@ -7,10 +7,12 @@ using System.Windows.Navigation;
 using CefSharp;
 
 using telrara.Buses;
+using telrara.Executors;
 using telrara.Model;
 using telrara.Objects;
 
 using categories.BaseClasses;
+using categories.Info;
 
 namespace categories.Controls.Dialogs {
   public partial class WhatsNewWindow : Window {
@@ -86,7 +88,7 @@ namespace categories.Controls.Dialogs {
           ParameterBus.getParameter<string>("ProgramShortName", "FireCategories"), MessageBoxButton.OK, MessageBoxImage.Information);
         return;
       }
-      MessageBus.sendQuery(new CQuery(Query.RunAddRoomFromDescription, "ParentBlock", parentObject));
+      MessageBus.sendQuery(new CQuery((int)CategoriesQueryCode.CREATE_ROOM_FROM_DESCRIPTION, "ParentBlock", parentObject));
     }
 
     /// <summary>
