@@ -1,4 +1,3 @@
-using telrara.Measure;
 using System;
 using static System.Math;
 using telrara;

@@ -132,6 +132,7 @@ namespace categories.Objects
         }
 
         public double StorageHeight => _StorageHeight;
+        public double Ffire => _Ffire;
 
 
         public override void Calc_Ef()

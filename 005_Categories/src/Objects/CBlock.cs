@@ -70,7 +70,7 @@ namespace categories.Objects
 
                 if (IsChangeNotificationEnabled)
                 {
-                    MessageBus.sendMessage(MessageType.ReevaluateLater, getProperty("IsEnabled")); // Если на текущем объекте вообще что-то изменилось, значит IsEnabled изменилось и это нужно пересчитать, а все дочерние объекты должны среагировать на уровне моделей и пересчитаться раньше текущего вычсисления.
+                    MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, getProperty("IsEnabled")); // Если на текущем объекте вообще что-то изменилось, значит IsEnabled изменилось и это нужно пересчитать, а все дочерние объекты должны среагировать на уровне моделей и пересчитаться раньше текущего вычсисления.
                 }
             }
         }

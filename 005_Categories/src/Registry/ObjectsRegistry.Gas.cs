@@ -50,7 +50,7 @@ namespace categories.Objects
 
             {
                 var prpty = getProperty("V");
-                prpty.ToolTip = Properties.Resources.CrashApparateVolumeToolTip;
+                prpty.ToolTip = categories.Properties.Resources.CrashApparateVolumeToolTip;
             }
 
             {
@@ -58,8 +58,8 @@ namespace categories.Objects
 
 
                 var prpty = new CDoubleProperty(nameof(FullVolume), this, nameof(_FullVolume));
-                prpty.DisplayName = Properties.Resources.FullVolume;
-                prpty.ToolTip = Properties.Resources.FullVolumeToolTip;
+                prpty.DisplayName = categories.Properties.Resources.FullVolume;
+                prpty.ToolTip = categories.Properties.Resources.FullVolumeToolTip;
                 prpty.Category = "01_Calc";
                 prpty.Order = getProperty(nameof(V)).Order + 5;
                 prpty.Format = "0.###";
@@ -73,7 +73,7 @@ namespace categories.Objects
 
         }
 
-        public override string getDefaultName() => Properties.Resources.LiquefiedGasLoading;
+        public override string getDefaultName() => categories.Properties.Resources.LiquefiedGasLoading;
 
         public override string ImageName => "LiquefiedGasLoading.png";
 
@@ -175,8 +175,8 @@ namespace categories.Objects
 
             if (room.HaveAutomaticVentilation)
             {
-                _latexCategory.AddParagraph(Properties.Resources.Ventilation_ToReport_1);
-                _latexCategory.AddParagraph(Properties.Resources.Ventilation_ToReport_2);
+                _latexCategory.AddParagraph(categories.Properties.Resources.Ventilation_ToReport_1);
+                _latexCategory.AddParagraph(categories.Properties.Resources.Ventilation_ToReport_2);
 
                 _A_sec = room.A_hour / 3600;
                 _maxVaporingTime = getChildsCast<IInPipeline>().Any() ? SwitchOffTime : _GasDiffusionTime;

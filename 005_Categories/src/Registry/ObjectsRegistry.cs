@@ -1,4 +1,3 @@
-using telrara.GraphModels;
 using telrara.Objects;
 using telrara.Properties;
 using categories.BaseClasses;
@@ -36,7 +35,7 @@ namespace categories.Objects
 
 
         protected KeyValuePair<string, int> _ExplosionMixtureCondition = new KeyValuePair<string, int>(
-                Properties.Resources.emcWorking, 0);
+                categories.Properties.Resources.emcWorking, 0);
         
 
 
@@ -57,8 +56,8 @@ namespace categories.Objects
 
             {
                 var prpty = new CBoolProperty(nameof(isInGroupDP), this, nameof(_isInGroupDP));
-                prpty.DisplayName = Properties.Resources.isInGroupDP;
-                prpty.ToolTip = Properties.Resources.isInGroupDPToolTip;
+                prpty.DisplayName = categories.Properties.Resources.isInGroupDP;
+                prpty.ToolTip = categories.Properties.Resources.isInGroupDPToolTip;
                 prpty.Category = "00_Identification";
                 prpty.isAffectsTheResult = true;
                 prpty.OnChange = _ => UpdatePropertiesCondition();
@@ -67,7 +66,7 @@ namespace categories.Objects
 
             {
                 var prpty = new CIntProperty(nameof(MaxQuantityInGroup), this, nameof(_MaxQuantityInGroup));
-                prpty.DisplayName = Properties.Resources.MaxQuantityInGroup;
+                prpty.DisplayName = categories.Properties.Resources.MaxQuantityInGroup;
                 prpty.Category = "00_Identification";
                 prpty.isAffectsTheResult = true;
 
@@ -76,13 +75,13 @@ namespace categories.Objects
 
             {
                 var prpty = new CComboBoxProperty(nameof(ExplosionMixtureCondition), this, nameof(_ExplosionMixtureCondition));
-                prpty.DisplayName = Properties.Resources.ExplosionMixtureCondition;
+                prpty.DisplayName = categories.Properties.Resources.ExplosionMixtureCondition;
                 prpty.WidthEditField = 200;
-                prpty.ToolTip = Properties.Resources.ExplosionMixtureConditionToolTip;
+                prpty.ToolTip = categories.Properties.Resources.ExplosionMixtureConditionToolTip;
                 prpty.Category = "00_Identification";
                 prpty.isAffectsTheResult = true;
-                prpty.Items.Add(Properties.Resources.emcWorking, 0);
-                prpty.Items.Add(Properties.Resources.emcBreakage, 1);
+                prpty.Items.Add(categories.Properties.Resources.emcWorking, 0);
+                prpty.Items.Add(categories.Properties.Resources.emcBreakage, 1);
                 prpty.OnChange = _ => UpdatePropertiesCondition();
                 addProperty(prpty);
             }

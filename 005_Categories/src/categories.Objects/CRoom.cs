@@ -608,7 +608,7 @@ namespace categories.Objects
             ClassFZ = (Category == TRoomCategory.rcUnavailable) ? TClassFZ.czNone : TClassFZ.czUnknown; 
             this.IsEnabled = this._IsEnabled;
             this.UpdatePropertiesCondition(false);
-            MessageBus.sendMessage(MessageType.RoomCategoryUpdated, this);
+            MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
         } // CategoryByUserUpdate
 
         /// <summary>
@@ -1554,6 +1554,32 @@ namespace categories.Objects
             AddClassFZZoneSize(loadingGroups);
         } // UpdateClassFZ
 
+        // Размеры взрывоопасной зоны газов и паров ЛВЖ (гл. 7.3 ПУЭ): весь объём помещения, если объём смеси превышает 5 % Vсв, иначе 5 м от аппарата
+        private void AddClassPUEZoneSize(Dictionary<CPlacement, Dictionary<ISingleSubstanceLoading, int>> loadingGroups) =>
+            AddZoneSize(loadingGroups, l => l.ClassPUE == ClassPUE, ClassPUE == TClassPUE.cpV1b_Hydrogen, _isClassPUEUpgradedByGroupSum,
+                new[] { TClassPUE.cpV1, TClassPUE.cpV1a, TClassPUE.cpV1b_Ammiak, TClassPUE.cpV1b_Laboratory }.Contains(ClassPUE),
+                Resources.ClassPUE_Size_AllRoom, Resources.ClassPUE_Size_5m);
+
+        private void AddClassFZZoneSize(Dictionary<CPlacement, Dictionary<ISingleSubstanceLoading, int>> loadingGroups) =>
+            AddZoneSize(loadingGroups, l => l.ClassFZ == ClassFZ, ClassFZ == TClassFZ.cz2b_Hydrogen, _isClassFZUpgradedByGroupSum,
+                new[] { TClassFZ.cz1a, TClassFZ.cz2a, TClassFZ.cz2b_Ammiak, TClassFZ.cz2b_Laboratory }.Contains(ClassFZ),
+                Resources.ClassFZ_Size_AllRoom, Resources.ClassFZ_Size_5m);
+
+        private void AddZoneSize(Dictionary<CPlacement, Dictionary<ISingleSubstanceLoading, int>> loadingGroups, Func<ISingleSubstanceLoading, bool> isClassMatch,
+            bool isHydrogen, bool isUpgradedByGroupSum, bool isGasZone, string textAllRoom, string text5m)
+        {
+            if (isUpgradedByGroupSum)
+                _latexClassFZ.AddParagraph(textAllRoom);
+            else if (isHydrogen)
+                _latexClassFZ.AddParagraph(Resources.ClassZone_Size_Hydrogen);
+            else if (isGasZone)
+            {
+                double cloudVolume = MaxOverClassLoadings(loadingGroups, isClassMatch, l => l.CloudVolume);
+                if (!double.IsNaN(cloudVolume))
+                    _latexClassFZ.AddParagraph(cloudVolume > 0.05 * Vsv ? textAllRoom : text5m);
+            }
+        }
+
         private static double MaxOverClassLoadings(
             Dictionary<CPlacement, Dictionary<ISingleSubstanceLoading,int>> loadingGroups,
             Func<ISingleSubstanceLoading, bool> isClassMatch,
@@ -1720,7 +1746,7 @@ namespace categories.Objects
 
         if (IsChangeNotificationEnabled)
             // 2016-04-26
-            MessageBus.sendMessage(MessageType.ObjectHasChanged, this);
+            MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
     } // afterAddChild
 
     public override void afterRemoveChild()
@@ -1729,7 +1755,7 @@ namespace categories.Objects
 
         if (IsChangeNotificationEnabled)
             // 2016-04-26
-            MessageBus.sendMessage(MessageType.ObjectHasChanged, this);
+            MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
     } // afterRemoveChild
 
     /// <summary>
@@ -2182,7 +2208,7 @@ namespace categories.Objects
         CBoolProperty prop53 = new CBoolProperty("IsSLskCalculated", this,
             "_IsSLskCalculated");
         prop53.IsVisible = false;
-        prop53.OnChangedByUser = x => MessageBus.sendMessage(MessageType.RoomSLskCalculatedChanged, this);
+        prop53.OnChangedByUser = x => MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
         addProperty(prop53);
 
         CDoublePropertyWithAdditionalCalculation<CLskCalculation> prop54 =
@@ -2285,7 +2311,7 @@ namespace categories.Objects
 
             // Уведомление
             if (IsChangeNotificationEnabled)
-                MessageBus.sendMessage(MessageType.ObjectHasChanged, this.getProperty("IsEnabled"));
+                MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this.getProperty("IsEnabled"));
         }
     } // IsEnabled
 

@@ -12,7 +12,7 @@ namespace categories.Objects
 {
     internal class COutdoorInstallationDust : COutdoorInstallation, ITechApparateDust
     {
-        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(Properties.Resources.soNotDefined, 3);
+        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(categories.Properties.Resources.soNotDefined, 3);
         protected double _SwitchOffTime = 300;
         private double _Mdust = 5;
         private double _Disp = 300;
@@ -24,7 +24,7 @@ namespace categories.Objects
         protected double _VdustConeHeight = 4;
         private double _Vdust = 500;
         protected double _ro = 0.25; // ro стехиометрическое
-        protected KeyValuePair<string, int> _RhoOption = new KeyValuePair<string, int>(Properties.Resources.ceManual, 0);
+        protected KeyValuePair<string, int> _RhoOption = new KeyValuePair<string, int>(categories.Properties.Resources.ceManual, 0);
         private double _Mav;
         private double _Mvz;
         private double _qsum;

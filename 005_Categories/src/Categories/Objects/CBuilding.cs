@@ -38,7 +38,7 @@ namespace categories.Objects
       // ======================================
 
       CLimitedProperty<string> description = new CTextProperty("Description", this, "_Description");
-      description.DisplayName = Properties.Resources.Description;
+      description.DisplayName = categories.Properties.Resources.Description;
       description.Category = "00_Identification";
       description.WidthEditField = 200;
       addProperty(description);

@@ -5,9 +5,7 @@ using System.Linq;
 using telrara;
 using telrara.Objects;
 
-using Utils = telrara.Utils;
 
-using categories.Common;
 using categories.Properties;
 using categories.BaseClasses;
 

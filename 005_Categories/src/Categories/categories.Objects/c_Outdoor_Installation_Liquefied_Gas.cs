@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using telrara.Collections;
 using telrara.Model;
 using telrara.Buses;
 using telrara.Objects;
 using categories.Objects;
 using categories.BaseClasses;
 using LaTeX;
-using Оборудование.models;
 using categories.Properties;
 using System.Linq.Expressions;
 using System.Linq;

@@ -117,6 +117,9 @@ namespace categories.Objects
             AppendReportFromChilds(true);
         }
 
+        // Класс зоны по ФЗ-123 определяется для каждой одиночной нагрузки составной (CPlacement.UpdateClassFZ)
+        public override void UpdateClassFZ(IPlacement placement) { }
+
         private List<IExplosionLoading> SortedChildExplosionLoadings
         {
             get

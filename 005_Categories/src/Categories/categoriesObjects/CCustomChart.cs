@@ -463,7 +463,7 @@ namespace categories.Objects
         public void OnInputParameterChange(object obj)
         {
             Clear();
-            _ = telrara.Buses.MessageBus.sendMessage((int)telrara.Buses.MessageType.InvalidateObject, this);
+            telrara.Buses.MessageBus.sendMessage((int)telrara.Info.MessageCode.UPDATE_OBJECT_REPORT, this);
             if (_InputParameter is telrara.Objects.CDoubleProperty prDouble)
             {
                 telrara.Objects.CDoubleProperty prInputParameterMinimum = getProperty("InputParameterMinimum") as telrara.Objects.CDoubleProperty;
@@ -485,7 +485,7 @@ namespace categories.Objects
                 prInputParameterMinimum.MeasureUnit = prInputParameterMaximum.MeasureUnit = prInt.MeasureUnit;
             }
 
-            _ = telrara.Buses.MessageBus.sendMessage((int)telrara.Buses.MessageType.CalculateObject, this);
+            telrara.Buses.MessageBus.sendMessage((int)telrara.Info.MessageCode.UPDATE_OBJECT_REPORT, this);
         }
 
         /// <summary>
@@ -494,8 +494,8 @@ namespace categories.Objects
         public void OnInputParameterRangeChange(object obj)
         {
             Clear();
-            _ = telrara.Buses.MessageBus.sendMessage((int)telrara.Buses.MessageType.CalculateObject, this);
-            _ = telrara.Buses.MessageBus.sendMessage((int)telrara.Buses.MessageType.InvalidateObject, this);
+            telrara.Buses.MessageBus.sendMessage((int)telrara.Info.MessageCode.UPDATE_OBJECT_REPORT, this);
+            telrara.Buses.MessageBus.sendMessage((int)telrara.Info.MessageCode.UPDATE_OBJECT_REPORT, this);
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace categories.Objects
             // (даже рисовать не будет, т.к. рисуем только ICustomChart объекты)
             while (clone.getChild<categories.BaseClasses.ICustomChart>() is categories.BaseClasses.ICustomChart cchild)
             {
-                _ = clone.removeChild(cchild);
+                clone.removeChild(cchild);
             }
 
             // Меняемый параметр

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using categories.BaseClasses;
-using categories.LaTeX;
+using LaTeX;
 using telrara.Objects;
-using telrara.Databases;
 using System.Text;
 using categories.Exceptions;
 using telrara.Exceptions;
-using categories.Loggers;
-using categories.Managers;
 
 namespace categories.Objects
 {

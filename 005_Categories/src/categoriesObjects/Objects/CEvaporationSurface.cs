@@ -52,7 +52,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("Square", this, "_Square")
             {
-                DisplayName = Properties.Resources.EvaporationSquare,
+                DisplayName = categories.Properties.Resources.EvaporationSquare,
                 Category = "01_CEvaporationSurface",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muM2,
@@ -62,7 +62,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("Mass", this, "_Mass")
             {
-                DisplayName = Properties.Resources.EvaporationMass,
+                DisplayName = categories.Properties.Resources.EvaporationMass,
                 Category = "01_CEvaporationSurface",
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muKg,
@@ -80,7 +80,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("Tvaporing", this, "_Tvaporing")
             {
-                DisplayName = Properties.Resources.DurationOfEvaporation,
+                DisplayName = categories.Properties.Resources.DurationOfEvaporation,
 
                 IsVisible = false,
                 Format = "0.#",
@@ -100,7 +100,7 @@ namespace categories.Objects
 
         public override string getDefaultName()
         {
-            return Properties.Resources.EvaporationSurface;
+            return categories.Properties.Resources.EvaporationSurface;
         }
 
         public override IObject castToParent(IObject obj)

@@ -104,7 +104,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("Mmolar", this, "_M")
             {
-                DisplayName = Properties.Resources.MolarMass,
+                DisplayName = categories.Properties.Resources.MolarMass,
                 Category = "01_Substance",
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muKgPerkmol,
@@ -115,7 +115,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("Clow", this, "_Clow")
             {
-                DisplayName = Properties.Resources.NKPR,
+                DisplayName = categories.Properties.Resources.NKPR,
                 Category = "01_Substance",
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muPercentOfVolume,
@@ -126,7 +126,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("SUG_Tkip", this, "_Tkip")
             {
-                DisplayName = Properties.Resources.BoilingPointLiquefiedGas,
+                DisplayName = categories.Properties.Resources.BoilingPointLiquefiedGas,
                 Category = "01_Substance",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muDegree,
@@ -136,7 +136,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("SUG_Ro_liquid", this, "_Ro_liquid")
             {
-                DisplayName = Properties.Resources.DensityLiquefiedGas,
+                DisplayName = categories.Properties.Resources.DensityLiquefiedGas,
                 Category = "01_Substance",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muKgPerM3,
@@ -147,7 +147,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("SUG_L_Jpermol", this, "_L_Jpermol")
             {
-                DisplayName = Properties.Resources.MolarHeatOfVaporization,
+                DisplayName = categories.Properties.Resources.MolarHeatOfVaporization,
                 Category = "01_Substance",
                 Format = "0",
                 MeasureUnit = telrara.Properties.Resources.muJPerMol,
@@ -169,7 +169,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("SUG_SpecificSquareInRoom", this, "_SpecificSquareInRoom")
             {
-                DisplayName = Properties.Resources.SpecificSquareInRoom,
+                DisplayName = categories.Properties.Resources.SpecificSquareInRoom,
                 Category = "01_Substance",
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muM2PerLitre,
@@ -180,7 +180,7 @@ namespace categories.Objects
 
             this.addProperty(new CDoubleProperty("SUG_SpecificSquareRoomOut", this, "_SpecificSquareRoomOut")
             {
-                DisplayName = Properties.Resources.SpecificSquareRoomOut,
+                DisplayName = categories.Properties.Resources.SpecificSquareRoomOut,
                 Category = "01_Substance",
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muM2PerLitre,

@@ -100,7 +100,7 @@ namespace categories.Objects
 
                 if (IsChangeNotificationEnabled)
                 {
-                    MessageBus.sendMessage(MessageType.ChangedByUser, getProperty("IsEnabled"));
+                    MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, getProperty("IsEnabled"));
                 }
             }
         }
@@ -167,12 +167,12 @@ namespace categories.Objects
         }
         protected override void afterAddChild(IObject c)
         {
-            MessageBus.sendMessage(MessageType.ChangedByUser, this);
+            MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
         }
 
         public override void afterRemoveChild()
         {
-            MessageBus.sendMessage(MessageType.ChangedByUser, this);
+            MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
         }
         #endregion
 

@@ -51,7 +51,7 @@ namespace categories.Objects
             var pIsHCalculated = new CBoolProperty("IsHCalculated", this, "_IsHCalculated");
             pIsHCalculated.IsVisible = false;
             pIsHCalculated.isAffectsTheResult = true;
-            pIsHCalculated.OnChangedByUser = _ => MessageBus.sendMessage(MessageType.SubstanceChangedByUserWithHi, this);
+            pIsHCalculated.OnChangedByUser = _ => MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
             addProperty(pIsHCalculated);
 
             var pH = new CDoublePropertyWithAdditionalCalculation<CLowerHeatingValueCalculation>("H", this, "_H", pIsHCalculated);
@@ -189,7 +189,7 @@ namespace categories.Objects
 
         private void HiCalculatedByUser(object c)
         {
-            MessageBus.sendMessage(MessageType.SubstanceChangedByUserWithHi, this);
+            MessageBus.sendMessage((int)telrara.Info.MessageCode.OBJECT_PROPERTY_CHANGED, this);
         }
         #endregion
 

@@ -47,6 +47,10 @@ namespace categories.Objects
         // Площадь пожара (пролива)
         protected double _Ffire;
 
+        // Имена свойств, которые наследники убирают или перестраивают
+        protected const string _propName_SubstanceName = "SubstanceName", _propName_CategoryByUser = "CategoryByUser", _propName_Ef = "Ef",
+            _propName_CalcEfMethod = "CalcEfMethod", _propName_Tatm = "Tatm", _propName_IsUsedAsFuel = "IsUsedAsFuel";
+
         // Промежуточные величины расчёта интенсивности теплового излучения
         protected double _qDf;
         protected double _qRoatm;

@@ -17,7 +17,7 @@ namespace categories
 	{
 		private static readonly object createObjectLocker = new object();
 
-		public static IObject CreateObject(string className, IObject parent, string objectName = null)
+		public static IObject CreateObject(string className, IObject parent = null, string objectName = null)
 		{
 			lock (createObjectLocker)
 			{

@@ -1,7 +1,6 @@
 using telrara;
 using telrara.Objects;
 
-using categories.Common;
 using categories.BaseClasses;
 
 namespace categories.Objects

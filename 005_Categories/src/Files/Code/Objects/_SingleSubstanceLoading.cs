@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using telrara;
 using telrara.Objects;
 
-using categories.Common;
 using categories.Properties;
 using categories.BaseClasses;
 using categories.BaseClasses.Properties;

@@ -3,7 +3,6 @@ using System.Linq;
 using telrara;
 using telrara.Objects;
 
-using categories.Common;
 using categories.BaseClasses;
 using categories.Properties;
 

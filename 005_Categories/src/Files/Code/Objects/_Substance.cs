@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using telrara;
 using telrara.Objects;
 
-using categories.Common;
 using categories.BaseClasses;
 
 namespace categories.Objects
@@ -130,7 +129,7 @@ namespace categories.Objects
                 "_Alias",
                 (x) =>
                 {
-                    x.DisplayName = Properties.Resources.Alias;
+                    x.DisplayName = categories.Properties.Resources.Alias;
                     x.Category = "00_Identification";
                     x.MinWidthEditField = 350;
                 }
@@ -143,7 +142,7 @@ namespace categories.Objects
                 "_Description",
                 (x) =>
                 {
-                    x.DisplayName = Properties.Resources.Description;
+                    x.DisplayName = categories.Properties.Resources.Description;
                     x.Category = "00_Identification";
                     x.WidthEditField = 350;
                 }

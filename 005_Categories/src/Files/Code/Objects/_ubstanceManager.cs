@@ -1,7 +1,6 @@
 using telrara;
 using telrara.Objects;
 
-using categories.Common;
 using categories.Objects.AdditionalCalculation;
 using categories.BaseClasses;
 
@@ -23,7 +22,7 @@ namespace categories.Objects
 
         public override string getDefaultName()
         {
-            return Properties.Resources.SubstanceManager;
+            return categories.Properties.Resources.SubstanceManager;
         }
 
         #region Image

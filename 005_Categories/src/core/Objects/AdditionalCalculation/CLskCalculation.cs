@@ -506,7 +506,7 @@ namespace categories.Objects.AdditionalCalculation
                 // GetSafe: m/M/T/nkpv могут бросить исключение в производ. классах при m=0
                 _mTotal += GetSafe(() => loading.m, 0.0) * kv.Value;
 
-                LskSubstanceData data = LskTables.FindSubstance(substance.SubstanceName)
+                LskTables.LskSubstanceData data = LskTables.FindSubstance(substance.SubstanceName)
                                         ?? LskTables.FindSubstance(substance.Alias);
                 if (data != null)
                 {

@@ -3,9 +3,7 @@ using System.Linq;
 
 using telrara;
 using telrara.Objects;
-using telrara.Objects.DB;
 
-using categories.Common;
 using categories.BaseClasses;
 
 using LaTeX;

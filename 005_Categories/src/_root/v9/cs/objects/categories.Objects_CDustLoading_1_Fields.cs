@@ -6,7 +6,7 @@ using categories.Properties;
 
 namespace categories.Objects
 {
-    public partial class CDustLoading : CExplosionLoading, ITechApparateDust
+    public partial class CDustLoading : CExplosionLoading, ITechApparateDust, IDustLoading
     {
         [Obsolete]
         private bool _VdustIsKnown;
@@ -27,6 +27,7 @@ namespace categories.Objects
         private double _SwitchOffTime = 300;
         private double _Mdust = 5;
         private double _FullMdust = 50;
+        public double FullMdust => _FullMdust;
         private double _Disp = 300;
         protected KeyValuePair<string, int> _VdustOption = new KeyValuePair<string, int>(telrara.Properties.Resources.NoValue, (int)TVdustOption.Unknown);
         protected double _VdustConeHeight = 2;

@@ -16,7 +16,7 @@ namespace categories.Objects
 
             IDoubleProperty Mdust = new CDoubleProperty("Mdust", this, "_Mdust")
             {
-                DisplayName = Properties.Resources.MdustLong,
+                DisplayName = categories.Properties.Resources.MdustLong,
                 Category = "01_Calc",
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muKg,
@@ -29,7 +29,7 @@ namespace categories.Objects
 
             IDoubleProperty FullMdust = new CDoubleProperty("FullMdust", this, "_FullMdust")
             {
-                DisplayName = Properties.Resources.FullMdust,
+                DisplayName = categories.Properties.Resources.FullMdust,
                 Category = "01_Calc",
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muKg,
@@ -42,7 +42,7 @@ namespace categories.Objects
 
             IDoubleProperty Disp = new CDoubleProperty("Disp", this, "_Disp")
             {
-                DisplayName = Properties.Resources.DustDispersion,
+                DisplayName = categories.Properties.Resources.DustDispersion,
                 Category = "01_Calc",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.mumkm,

@@ -1,6 +1,5 @@
 using categories.BaseClasses;
 using telrara.Objects;
-using telrara.Validators;
 using categories.Properties;
 using telrara.Properties;
 
@@ -51,7 +50,7 @@ namespace categories.Objects
         public override void initialize()
         {
             base.initialize();
-            Properties.Add(new CDoubleProperty("P", this, "_P",
+            addProperty(new CDoubleProperty("P", this, "_P",
                 displayName: categories.Properties.Resources.PressureWithAtm,
                 toolTip: categories.Properties.Resources.FullPressureToolTip,
                 category: "01_Calc",

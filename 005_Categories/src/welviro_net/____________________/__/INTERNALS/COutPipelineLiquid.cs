@@ -1,6 +1,5 @@
 using categories.BaseClasses;
 using telrara.Objects;
-using telrara.Validators;
 using categories.Properties;
 using telrara.Properties;
 

@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using categories.BaseClasses;
 using telrara.Objects;
-using telrara.Validators;
 using categories.Properties;
 using telrara.Properties;
 using NLog;
-using categories.Calculations;
-using telrara.Calculations;
 
 
 namespace categories.Objects
@@ -73,24 +70,24 @@ namespace categories.Objects
         public override void initialize()
         {
             base.initialize();
-            Properties.Add(new CBoolProperty("IsEnabled", this, "_IsEnabled",
+            addProperty(new CBoolProperty("IsEnabled", this, "_IsEnabled",
                 isVisible: false,
                 isAffectsTheResult: true));
-            Properties.Add(new CDoubleProperty("d", this, "_d",
+            addProperty(new CDoubleProperty("d", this, "_d",
                 displayName: categories.Properties.Resources.InnerDiameter,
                 category: "01_Calc",
                 format: "0.###",
                 measureUnit: telrara.Properties.Resources.muMeter,
                 minValue: 0,
                 isAffectsTheResult: true));
-            Properties.Add(new CDoubleProperty("L", this, "_L",
+            addProperty(new CDoubleProperty("L", this, "_L",
                 displayName: categories.Properties.Resources.Length,
                 category: "01_Calc",
                 format: "0.#",
                 measureUnit: telrara.Properties.Resources.muMeter,
                 minValue: 0,
                 isAffectsTheResult: true));
-            Properties.Add(new CIntProperty("Order", this, "_order",
+            addProperty(new CIntProperty("Order", this, "_order",
                 category:"Order",
                 displayName:"Order",
                 isVisible:false));

@@ -1,6 +1,5 @@
 using categories.BaseClasses;
 using telrara.Objects;
-using telrara.Validators;
 using categories.Properties;
 using telrara.Properties;
 
@@ -89,7 +88,7 @@ namespace categories.Objects
                 minValue: 1,
                 isAffectsTheResult: true);
             cPmax.isInReport = true;
-                Properties.Add(cPmax);
+                addProperty(cPmax);
             CDoubleProperty cC = new CDoubleProperty("C", this, "_C",
                 displayName: categories.Properties.Resources.StoichiometricConcentration,
                 category: "01_Substance",
@@ -99,8 +98,8 @@ namespace categories.Objects
                 isVisible: false,
                 isAffectsTheResult: true);
              cC.isInReport=true;
-            Properties.Add(cC);
-            Properties.Add(new CDoubleProperty("beta", this, "_beta",
+            addProperty(cC);
+            addProperty(new CDoubleProperty("beta", this, "_beta",
                 displayName: categories.Properties.Resources.Coefficient_beta,
                 category: "01_Substance",
                 format: "0.#",
