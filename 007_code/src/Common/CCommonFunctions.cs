@@ -12,7 +12,7 @@ namespace telrara.Common
 {
     public static class CCommonFunctions
     {
-        public static bool TryStrToDouble(string str, out double value)
+        public static bool TryStrToDouble(this string str, out double value)
         {
             if (double.TryParse(str.Replace(",", "."), out value))
             {
@@ -66,7 +66,7 @@ namespace telrara.Common
             }
         }
 
-        public static string GetNewNameWithCounter(string baseName, IEnumerable<string> alreadyExistNames)
+        public static string GetNewNameWithCounter(this string baseName, IEnumerable<string> alreadyExistNames)
         {
             int counter = 2;
             const int maxVariant = 1_000_000;

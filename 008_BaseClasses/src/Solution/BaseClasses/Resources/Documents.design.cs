@@ -7,6 +7,7 @@ namespace categories.Info {
     public enum CategoriesMessageCode {
         First = 4096,                   //начало индексов сообщений, чтобы не пересекаться с системными
         REPORT_CREATION_FINISHED,       //Формирование отчета завершено,
+        SETTINGS_SAVED,                 //Настройки программы сохранены
     }
 
     /// <summary>

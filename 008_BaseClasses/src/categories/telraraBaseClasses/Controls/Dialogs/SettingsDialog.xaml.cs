@@ -205,7 +205,7 @@ namespace categories.Controls.Dialogs
 			_configBusBuffer.Save();
 			DialogResult = true;
 			Close();
-			MessageBus.sendMessage((int)MessageBusMessages.MB_CATEGORIES_SETTINGS_SAVED, null);
+			MessageBus.sendMessage((int)categories.Info.CategoriesMessageCode.SETTINGS_SAVED, null);
 		}
 
 		private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
