@@ -1,8 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using Xbim.Ifc;
-using Xbim.Ifc4.Interfaces;
+using System.Collections.Generic;
+using categories.BIM;
+using telrara.Common;
 using Xunit;
 
 namespace Categories.Tests
@@ -12,8 +13,8 @@ namespace Categories.Tests
         // имя в форме \X2\...\X0\, как его пишут Revit, Renga и ArchiCAD
         static string X2(string s) => "\\X2\\" + string.Concat(s.Select(c => ((int)c).ToString("X4"))) + "\\X0\\";
 
-        // Путь IfcImport.ReadSpacesFromIfc: помещения, их количества (через IfcElementQuantity), единицы проекта, свойство RUS_SpaceUseCode
-        // из собственного набора свойств или из набора объекта типа.
+        // Чтение помещений из IFC (IfcImport через заменитель Xbim): имена \X2\, площадь и высота из IfcElementQuantity в единицах проекта,
+        // свойство RUS_SpaceUseCode из собственного набора свойств или из набора объекта типа.
         [Theory]
         [InlineData("IFC4", "")]
         [InlineData("IFC2X3", ",#5")]
@@ -53,36 +54,26 @@ DATA;
 ENDSEC;
 END-ISO-10303-21;
 ");
-            int percent = -1;
-            using (var model = IfcStore.Open(path, null, null, (p, state) => percent = p, Xbim.IO.XbimDBAccess.Read, -1))
-            {
-                var units = model.Instances.OfType<IIfcProject>().Single().UnitsInContext.Units.OfType<IIfcSIUnit>().ToList();
-                Assert.Equal(IfcSIPrefix.MILLI, units.Single(u => u.UnitType == IfcUnitEnum.LENGTHUNIT).Prefix);
-                Assert.Null(units.Single(u => u.UnitType == IfcUnitEnum.PLANEANGLEUNIT).Prefix);
-                Assert.Equal(areaUnit != "", units.Any(u => u.UnitType == IfcUnitEnum.AREAUNIT));
-
-                var spaces = model.Instances.OfType<IIfcSpace>().ToList();
-                Assert.Equal(2, spaces.Count);
-                Assert.Equal("2hQBAVPOr5VxhS3Jl0O47h", spaces[0].GlobalId);
-                Assert.Equal("Склад 'А' °", (string)spaces[0].LongName.Value);
-                Assert.Equal("Венткамера", (string)(spaces[1].LongName ?? spaces[1].Name).Value);
-
-                var quantities = spaces[0].IsDefinedBy.Select(r => r.RelatingPropertyDefinition).OfType<IIfcElementQuantity>().SelectMany(q => q.Quantities).ToList();
-                Assert.Equal(20000000.0, quantities.OfType<IIfcQuantityArea>().Single().AreaValue);
-                Assert.Equal("Height", quantities.OfType<IIfcQuantityLength>().Single().Name.ToString());
-                Assert.Equal(3000.0, quantities.OfType<IIfcQuantityLength>().Single().LengthValue);
-                Assert.Equal(1.2E7, spaces[1].IsDefinedBy.Select(r => r.RelatingPropertyDefinition).OfType<IIfcElementQuantity>()
-                    .SelectMany(q => q.Quantities).OfType<IIfcQuantityArea>().Single().AreaValue);
-
-                string UseCode(IIfcSpace s) => s.IsDefinedBy.Select(r => r.RelatingPropertyDefinition).OfType<IIfcPropertySet>()
-                    .Concat(s.IsTypedBy.SelectMany(r => r.RelatingType.HasPropertySets).OfType<IIfcPropertySet>())
-                    .SelectMany(ps => ps.HasProperties).OfType<IIfcPropertySingleValue>()
-                    .Single(p => p.Name.ToString() == "RUS_SpaceUseCode").NominalValue?.Value?.ToString();
-                Assert.Equal("ПЗ 5.1", UseCode(spaces[0]));
-                Assert.Equal("ПЗ 6", UseCode(spaces[1]));
-            }
-            Assert.Equal(100, percent);
+            var progress = new Progress();
+            var rooms = IfcImport.ReadSpacesFromIfc(path, progress);
             File.Delete(path);
+
+            Assert.Equal(new[] { "Чтение файла IFC:100", "Разбор помещений:100" }, progress.Stages);
+            Assert.Equal(2, rooms.Count);
+            Assert.Equal(("2hQBAVPOr5VxhS3Jl0O47h", "101", "Склад 'А' °", "ПЗ 5.1"), (rooms[0].GlobalId, rooms[0].Name, rooms[0].LongName, rooms[0].SpaceUseCode));
+            Assert.Equal(("Венткамера", "Венткамера", "ПЗ 6"), (rooms[1].Name, rooms[1].LongName, rooms[1].SpaceUseCode));
+            // мм -> м: высота 3000 мм; площадь в мм² (единица площади объявлена или выводится из единицы длины)
+            Assert.Equal(20.0, rooms[0].Area, 9);
+            Assert.Equal(3.0, rooms[0].Height, 9);
+            Assert.Equal(12.0, rooms[1].Area, 9);
+            Assert.True(double.IsNaN(rooms[1].Height));
+        }
+
+        class Progress : IOperationProgress
+        {
+            public readonly List<string> Stages = new List<string>();
+            public void BeginStage(string caption, int count) { Stages.Add(caption + ":0"); }
+            public void Advance(int n = 1) { var last = Stages[^1].Split(':'); Stages[^1] = last[0] + ":" + (int.Parse(last[1]) + n); }
         }
     }
 }
