@@ -10,7 +10,7 @@ using categories.Properties;
 
 namespace categories.Model
 {
-    public class CCategoriesModel : CModel
+    public class CCategoriesModel : CTransactionModel
     {
         public CCategoriesModel() : base()
         {
