@@ -3,10 +3,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using categories.Info;
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Instruments;
-using telrara.Locales;
 using telrara.Objects;
 using telrara.Properties;
 using categories.BaseClasses;
@@ -29,7 +29,7 @@ namespace categories.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)OperationCode.ObjectTreeContextMenu);
+            addOperationCode((int)CategoriesQueryCode.CREATE_OBJECT_TREE_CONTEXT_MENU);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace categories.Executors
         public override void initialize()
         {
             base.initialize();
-            MessageBus.subscribeToMessage((int)MessageCode.ObjectPropertyChanged, OnObjectPropertyChanged);
+            MessageBus.subscribeToMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED, OnObjectPropertyChanged);
         }
 
         /// <summary>
@@ -110,9 +110,9 @@ namespace categories.Executors
                 obj.Reset();
 
             if (isPropertyChanged)
-                MessageBus.sendMessage((int)MessageCode.PropertyObjectChanged, changedObject);
+                MessageBus.sendMessage((int)MessageCode.UPDATE_PROPERTY_VIEW, changedObject);
             if (isPropertyChanged)
-                MessageBus.sendMessage((int)MessageCode.ModelRecalculate, null);
+                MessageBus.sendMessage((int)MessageCode.UPDATE_INSTRUMENTS, null);
 
             // Собираем сброшенные помещения, здания и наружные установки
             if (isPropertyChanged)
@@ -121,7 +121,7 @@ namespace categories.Executors
 
                 // Если помещения изменились - отсылаем сообщение
                 if (commutatedObj.Count > 0)
-                    MessageBus.sendMessage((int)MessageCode.ModelRoomCommutate, commutatedObj);
+                    MessageBus.sendMessage((int)MessageCode.REFRESH_TREE_VIEW_ITEMS, commutatedObj);
             }
         }
     }

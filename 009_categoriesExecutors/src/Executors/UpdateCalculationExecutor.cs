@@ -1,6 +1,6 @@
+using telrara.Info;
 using telrara.Buses;
 using telrara.Controls.Dialogs.ParallelProgressDialog;
-using telrara.Controls.Dialogs.WaitDialog;
 using telrara.Executors;
 using telrara.Objects;
 using telrara.Properties;
@@ -93,7 +93,7 @@ namespace categories.Executors
             }
 
             // Посылаем сообщение об окончании вычислений.
-            MessageBus.sendMessage(MessageCodes.CheckVentilations, null);
+            MessageBus.sendMessage((int)MessageCode.UPDATE_ALL_VIEWS, null);
         }
 
         /// <summary>

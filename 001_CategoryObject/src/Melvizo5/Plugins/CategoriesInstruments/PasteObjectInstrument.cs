@@ -519,6 +519,21 @@ namespace categories.Instruments
             return false;
         }
         /// <summary>
+        /// Связать вставленное помещение отбора воздуха с помещениями модели по их идентификаторам
+        /// </summary>
+        /// <param name="room">Вставленное помещение отбора воздуха</param>
+        private void SetupVentRoom(IRoom room)
+        {
+            var rooms = room.RoomsThatVentilationExtractingFrom;
+            foreach (string id in rooms.Keys.ToList())
+            {
+                if (this.GetObjectById(id) is IRoom modelRoom)
+                    rooms[id] = modelRoom;
+                else
+                    rooms.Remove(id);
+            }
+        }
+        /// <summary>
         /// Получить объект модели по его идентификатору
         /// </summary>
         /// <param name="id">Идентификатор объекта</param>

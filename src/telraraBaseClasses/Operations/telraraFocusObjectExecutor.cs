@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 
 using telrara.Buses;
+using telrara.Executors;
 using telrara.Info;
 using telrara.Objects;
 
-namespace telrara.Executors
+namespace telrara.Operations
 {
     /// <summary>
     /// Активирует объект (или группу объектов): делает его текущим, дерево объектов раскрывает ветки до него.

@@ -1,0 +1,66 @@
+using System.Linq;
+
+using telrara.Buses;
+using telrara.Executors;
+using telrara.Info;
+using telrara.Objects;
+
+using categories.BaseClasses;
+using categories.Instruments;
+
+using Xunit;
+
+namespace Categories.Tests
+{
+    public class ApplicationStartTests
+    {
+        [Fact]
+        public void QueryGoesToTheExecutorsOfItsCodeOnce()
+        {
+            var model = TestProgram.Start();
+
+            var create = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBuilding");
+            MessageBus.sendQuery(create);
+            var building = create.getParameter<IObject>("Object");
+            Assert.IsAssignableFrom<IBuilding>(building);
+            Assert.Same(model, create.Model);
+            Assert.Equal(new[] { building }, model.getAllObjects().OfType<IBuilding>());
+
+            MessageBus.sendQuery((int)QueryCode.SET_CURRENT_OBJECT, "Object", building);
+            Assert.Same(building, model.Cursor.Object);
+
+            var unknown = new CQuery(4242);
+            MessageBus.sendQuery(unknown);
+            Assert.Equal(ResultCode.RESULT_UNKNOWN, unknown.ResultCode);
+        }
+
+        [Fact]
+        public void AddRoomCreatesARoomUnderTheCursorBuildingThroughTheQuery()
+        {
+            var model = TestProgram.Start();
+            var create = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBuilding");
+            MessageBus.sendQuery(create);
+            var building = create.getParameter<IBuilding>("Object");
+            var instrument = new AddRoomInstrument { Model = model };
+            instrument.initialize();
+
+            instrument.onCursorChanged();
+            Assert.False(instrument.getEnabled());
+            instrument.select();
+            Assert.Empty(model.getObjectsCast<IRoom>());
+
+            model.Cursor.Object = building;
+            instrument.onCursorChanged();
+            Assert.True(instrument.getEnabled());
+            instrument.select();
+
+            IRoom room = Assert.Single(model.getObjectsCast<IRoom>());
+            Assert.Same(building, room.getParent());
+            Assert.Same(room, model.Cursor.Object);
+
+            building.IsEnabled = false;
+            instrument.onCursorChanged();
+            Assert.False(instrument.getEnabled());
+        }
+    }
+}
