@@ -91,11 +91,21 @@ namespace telrara.Controls.Dialogs.ParallelProgressDialog
         }
 
         /// <summary>
+        /// Прогресс без окна (расчёт вне интерфейса)
+        /// </summary>
+        internal SingleProgress() { }
+
+        /// <summary>
         /// Увеличить прогрессбар 
         /// </summary>
         public void Inc(int n = 1)
         {
-            if (Interlocked.Add(ref pendingIncrement, n) == n)
+            if (owner != null && Interlocked.Add(ref pendingIncrement, n) == n)
+                IncInWindow();
+        }
+
+        private void IncInWindow()
+        {
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
@@ -112,6 +122,11 @@ namespace telrara.Controls.Dialogs.ParallelProgressDialog
         /// </summary>
 
         public void Dispose()
+        {
+            if (owner != null) DisposeInWindow();
+        }
+
+        private void DisposeInWindow()
         {
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {

@@ -132,6 +132,8 @@ namespace telrara.Objects
                 return false;
             }
             synchronizeField();
+            // То же значение: без OnChange (обработчики OnChange сами перезаписывают свойства, COutdoorInstallationLiquid.t)
+            if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(_value, value)) return true;
             _lastValue = _value;
             if (!writeField(value)) return false;
             OnChange?.Invoke(this);

@@ -74,9 +74,12 @@ namespace telrara.Controls.Dialogs.ParallelProgressDialog
 
         public static SingleProgress NewProgress(string caption, int count)
         {
-            if (instance == null)
-                throw new ArgumentNullException("ParallelProgressDialog not initialized. Use ParallelProgressDialog.ShowDialog first.");
+            // Окно прогресса не показано (расчёт без интерфейса): прогресс без отображения
+            return instance == null ? new SingleProgress() : NewProgressInWindow(caption, count);
+        }
 
+        private static SingleProgress NewProgressInWindow(string caption, int count)
+        {
             return Application.Current.Dispatcher.Invoke(() => {
                 var progress = new SingleProgress(instance, caption, count);
                 instance.progressWindow.stackPanelProgresses.Children.Add(progress.Control);
