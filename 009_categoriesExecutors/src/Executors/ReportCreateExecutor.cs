@@ -8,13 +8,12 @@ using telrara.Buses;
 using telrara.Common;
 using telrara.Executors;
 using telrara.Info;
-using telrara.Locales;
 using telrara.Objects;
 using telrara.Properties;
 using categories.BaseClasses;
+using categories.Info;
 using categories.Controls.Dialogs;
 using categories.Executors.ReportGenerator;
-using categories.Helpers;
 using categories.Model;
 using categories.Properties;
 using System.Windows;
@@ -47,11 +46,11 @@ namespace categories.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int) OperationCode.ReportCreate);
-            addOperationCode((int) OperationCode.ReportCreateTitlePage);
-            addOperationCode((int)OperationCode.ReportCreatePreview);
-            addOperationCode((int) OperationCode.ReportSettings);
-            MessageBus.subscribeToMessage((int) MessageCode.SUSPENDED, OnCancelCurrentOperation);
+            addOperationCode((int) CategoriesQueryCode.CREATE_REPORT);
+            addOperationCode((int) CategoriesQueryCode.CREATE_REPORT_TITLEPAGE);
+            addOperationCode((int)CategoriesQueryCode.CREATE_REPORT_PREVIEW);
+            addOperationCode((int) CategoriesQueryCode.SHOW_REPORT_SETTINGS_DIALOG);
+            MessageBus.subscribeToMessage((int) MessageCode.CANCEL_CURRENT_OPERATION, OnCancelCurrentOperation);
         }
 
         /// <summary>
@@ -89,24 +88,24 @@ namespace categories.Executors
             switch (query.OperationCode)
             {
                 // Создание отчета
-                case (int) OperationCode.ReportCreate:
+                case (int) CategoriesQueryCode.CREATE_REPORT:
                     {
                         CreateReport(query);
                         break;
                     }
                 // Создание титульного листа
-                case (int) OperationCode.ReportCreateTitlePage:
+                case (int) CategoriesQueryCode.CREATE_REPORT_TITLEPAGE:
                     {
                         CreateReportTitlePage(query);
                         break;
                     }
-                case (int) OperationCode.ReportCreatePreview:
+                case (int) CategoriesQueryCode.CREATE_REPORT_PREVIEW:
                     {
                         CreateReportPreview(query);
                         break;
                     }
                 // Окно создания настроек отчета
-                case (int) OperationCode.ReportSettings:
+                case (int) CategoriesQueryCode.SHOW_REPORT_SETTINGS_DIALOG:
                     {
                         ShowReportSettingsDialog(query);
                         break;
@@ -166,7 +165,7 @@ namespace categories.Executors
 
             Action<Exception> ExceptionHandlerAction = ExceptionHandler;
 
-            CategoriesProgressDialog.StartProgress("FireCategories", Properties.Resources.ReportCreateProgress, 4, true, true, _model, () =>
+            CategoriesProgressDialog.StartProgress("FireCategories", categories.Properties.Resources.ReportCreateProgress, 4, true, true, _model, () =>
             {
                 try
                 {
@@ -201,7 +200,7 @@ namespace categories.Executors
 
             if (!TryToCopyFile(tmpFileName, fileName)) return;
 
-            MessageBus.sendMessage((int)OperationCode.ReportCreate, null);
+            MessageBus.sendMessage((int)CategoriesMessageCode.REPORT_CREATION_FINISHED, null);
             TryToOpenFileQueryDialog(telrara.Properties.Resources.OpenReportQuery, fileName);
         }
 
@@ -348,7 +347,7 @@ namespace categories.Executors
             // Если генерация была неудачной - заканчиваем
             if (string.IsNullOrWhiteSpace(srcLatexFilename) || !CLatexExtentions.ConvertToHtml(srcLatexFilename, stylesFolder, htmlFilename))
             {
-                query.ResultCode = ResultCode.FAILED;
+                query.ResultCode = ResultCode.RESULT_FAILURE;
                 return;
             }
 
@@ -360,7 +359,7 @@ namespace categories.Executors
             catch (Exception)
             { }
 
-            query.ResultCode = ResultCode.SUCCESS;
+            query.ResultCode = ResultCode.RESULT_SUCCESS;
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using LaTeX.Document;
 
 namespace LaTeX.Html
@@ -37,6 +38,12 @@ namespace LaTeX.Html
         }
 
         private static string Encode(string text) => WebUtility.HtmlEncode(text ?? string.Empty);
+
+        // MathJax читает голый % в формуле как начало комментария: он экранируется;
+        // аргумент \text{…} (единицы измерения, muPercent) MathJax берёт как есть, там % остаётся
+        private static readonly Regex MathPercent = new Regex(@"\\(?:text(?:rm|bf|it|tt|normal)?|mbox)\s*\{(?:[^{}]|\{[^{}]*\})*\}|\\.|%");
+
+        private static string MathJaxTex(string tex) => MathPercent.Replace(tex ?? string.Empty, m => m.Value == "%" ? "\\%" : m.Value);
 
         private sealed class Writer
         {
@@ -96,7 +103,7 @@ namespace LaTeX.Html
                     case DocEquation equation:
                         bool environment = equation.Tex.TrimStart().StartsWith("\\begin", StringComparison.Ordinal);
                         _html.Append("<div class=\"equation\">").Append(environment ? "" : "\\[")
-                            .Append(Encode(equation.Tex)).Append(environment ? "" : "\\]").Append("</div>\n");
+                            .Append(Encode(MathJaxTex(equation.Tex))).Append(environment ? "" : "\\]").Append("</div>\n");
                         break;
                     case DocFigure figure:
                         Figure(figure);
@@ -142,7 +149,7 @@ namespace LaTeX.Html
                             html.Append(value);
                             break;
                         case DocMath math:
-                            html.Append("\\(").Append(Encode(math.Tex)).Append("\\)");
+                            html.Append("\\(").Append(Encode(MathJaxTex(math.Tex))).Append("\\)");
                             break;
                         case DocLineBreak _:
                             html.Append(plain ? " " : "<br>");
