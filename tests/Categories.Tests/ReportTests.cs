@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using categories.BaseClasses;
+using categories.Executors.ReportGenerator;
+using categories.Model;
+using LaTeX;
+using telrara.Buses;
+using telrara.Common;
+using telrara.Objects;
+using Xunit;
+
+namespace Categories.Tests
+{
+    // Модель проекта берётся из ParameterBus: эти тесты не идут параллельно с другими
+    [CollectionDefinition("Project", DisableParallelization = true)]
+    public class ProjectCollection { }
+
+    // Отчёт (J7) по проекту, построенному и рассчитанному в тесте
+    [Collection("Project")]
+    public class ReportTests
+    {
+        private sealed class Stages : IOperationProgress
+        {
+            public readonly List<string> Captions = new List<string>();
+            public void BeginStage(string caption, int count) => Captions.Add(caption);
+            public void Advance(int n = 1) { }
+        }
+
+        private static CObjectFactory _factory;
+
+        private static IObject Add(IObject parent, string className, params object[] values)
+        {
+            IObject obj = _factory.createObject(className);
+            obj.setParent(parent);
+            for (int i = 0; i < values.Length; i += 2) Assert.True(obj.setPropertyValue((string)values[i], values[i + 1]), className + "." + values[i]);
+            return obj;
+        }
+
+        // Здание с помещениями (древесина — В1, метан — А) и наружная установка с метаном; расчёт — как
+        // UpdateCalculationExecutor (4107): помещения в порядке CBuilding.UpdateCategory (её окно прогресса — WPF), затем установки
+        private static CCategoriesModel Project()
+        {
+            CCategoriesModel model = new CCategoriesModel();
+            ParameterBus.setParameter("Model", model);
+            _factory = new CObjectFactory();
+            _factory.initialize();
+            Add(null, "CProjectSettings", "FactoryName", "Лесопилка «Бор»");
+            IObject substances = Add(null, "CSubstanceManager");
+            IObject methane = Add(substances, "CSingleGas", "SubstanceName", "Метан", "H", 50.0, "Mmolar", 16.04, "Clow", 5.28, "Pmax", 706.0, "beta", 2.0);
+            IObject wood = Add(substances, "CSolid", "SubstanceName", "Древесина", "H", 20.0, "psi", 0.015, "q", 12.0);
+            IObject building = Add(null, "CBuilding", "Name", "Склад", "Square", 1000.0);
+            IObject store = Add(building, "CRoom", "Name", "Склад древесины", "Square", 80.0);
+            Add(Add(store, "CPlacement", "Height", 2.0), "CSolidLoading", "SubstanceName", wood, "m", 5000.0);
+            IObject gas = Add(building, "CRoom", "Name", "Газовая", "Square", 20.0, "Height", 3.0);
+            Add(Add(gas, "CPlacement", "Height", 1.0), "CGasLoading", "SubstanceName", methane, "V", 10.0, "P", 1000.0);
+            IOutdoorInstallation outdoor = (IOutdoorInstallation)Add(null, "COutdoorInstallationGas", "SubstanceName", methane, "V", 10.0, "P", 1000.0);
+
+            model.getFirstObject<ISubstanceManager>().ClearUsedPropertiesFlag();
+            foreach (IRoom room in new[] { store, gas }.Cast<IRoom>())
+            {
+                room.UpdateCategory();
+                room.UpdateClassPUE();
+                room.UpdateClassFZ();
+            }
+            outdoor.UpdateCategory();
+            outdoor.UpdateClassPUE();
+            model.IsCalculated = true;
+            Assert.Equal(new[] { TRoomCategory.rcV1, TRoomCategory.rcA }, new[] { store, gas }.Cast<IRoom>().Select(r => r.Category));
+            return model;
+        }
+
+        private static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "categories-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static string DocumentXml(string docx)
+        {
+            using (ZipArchive archive = ZipFile.OpenRead(docx))
+            using (StreamReader reader = new StreamReader(archive.GetEntry("word/document.xml").Open()))
+                return reader.ReadToEnd();
+        }
+
+        // Что ReportCreateExecutor.CreateReport делает в окне прогресса: CReportGenerator пишет LaTeX, ConvertToDocx собирает DOCX
+        [Fact]
+        public void CalculatedProjectBecomesDocxReport()
+        {
+            CCategoriesModel model = Project();
+            string dir = TempDir(), tex = Path.Combine(dir, "CategoriesReport.tex"), docx = Path.Combine(dir, "CategoriesReport.docx");
+            Stages progress = new Stages();
+
+            new CReportGenerator(model).GenerateReport(tex, progress);
+            Assert.True(CLatexExtentions.ConvertToDocx(tex, Path.Combine(dir, "Styles"), docx, progress));
+
+            // четыре главных шага окна прогресса: подготовка отчёта и три стадии конвертера
+            Assert.Equal(4, progress.Captions.Count);
+            Assert.Equal(CReportGenerator.PreparationStageCaption, progress.Captions[0]);
+            string xml = DocumentXml(docx);
+            foreach (string chapter in new[] { "Введение", "Характеристики применяемых горючих веществ и материалов", "Склад",
+                         "Наружная установка с горючим газом 1", "Рассчитанные категории помещений", "Приложения" })
+                Assert.Matches("Heading1\" />(?:(?!</w:p>).)*>" + chapter + "<", xml);
+            Assert.Matches("Heading2\" />(?:(?!</w:p>).)*>Газовая<", xml);
+            // сводная таблица: помещение и его категория в одной строке
+            Assert.Matches("<w:tr>(?:(?!</w:tr>).)*>Склад древесины<(?:(?!</w:tr>).)*>В1<", xml);
+            Assert.True(Regex.Matches(xml, "<w:tbl>").Count > 10);
+            // формулы расчёта — Office Math: избыточное давление взрыва (дроби), плотность с индексом
+            Assert.Contains("<m:oMathPara>", xml);
+            Assert.Contains("<m:f>", xml);
+            Assert.Contains("<m:sSub>", xml);
+            Assert.DoesNotContain("\\frac", xml);
+        }
+    }
+}
