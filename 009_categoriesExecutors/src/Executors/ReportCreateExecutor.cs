@@ -12,6 +12,7 @@ using telrara.Info;
 using telrara.Objects;
 using telrara.Properties;
 using categories.BaseClasses;
+using categories.Info;
 using categories.Controls.Dialogs;
 using categories.Executors.ReportGenerator;
 using categories.Model;
@@ -165,7 +166,7 @@ namespace categories.Executors
 
             Action<Exception> ExceptionHandlerAction = ExceptionHandler;
 
-            CategoriesProgressDialog.StartProgress("FireCategories", Properties.Resources.ReportCreateProgress, 4, true, true, _model, () =>
+            CategoriesProgressDialog.StartProgress("FireCategories", categories.Properties.Resources.ReportCreateProgress, 4, true, true, _model, () =>
             {
                 try
                 {
