@@ -17,7 +17,8 @@ namespace Categories.Tests
         [Fact]
         public void QueryGoesToTheExecutorsOfItsCodeOnce()
         {
-            var model = TestProgram.Start();
+            using var program = new TestProgram();
+            var model = program.Model;
 
             var create = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBuilding");
             MessageBus.sendQuery(create);
@@ -37,7 +38,8 @@ namespace Categories.Tests
         [Fact]
         public void AddRoomCreatesARoomUnderTheCursorBuildingThroughTheQuery()
         {
-            var model = TestProgram.Start();
+            using var program = new TestProgram();
+            var model = program.Model;
             var create = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBuilding");
             MessageBus.sendQuery(create);
             var building = create.getParameter<IBuilding>("Object");

@@ -1,7 +1,10 @@
+using System;
+
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Model;
 
+using categories.Executors;
 using categories.Model;
 
 using Xunit;
@@ -11,28 +14,25 @@ using Xunit;
 namespace Categories.Tests
 {
     /// <summary>
-    /// Что запускает CMainController без окна: модель программы и контроллер запросов с найденными исполнителями.
-    /// Запускается один раз (шина сообщений общая); каждый тест получает пустую модель.
+    /// Что запускает CMainController без окна: модель программы в ParameterBus и контроллер запросов
+    /// с исполнителями пути создания объекта. Освобождение снимает контроллер с шины сообщений.
     /// </summary>
-    public static class TestProgram
+    public sealed class TestProgram : IDisposable
     {
-        private static IModel? _model;
+        private readonly CQueryController _controller = new CQueryController();
 
-        public static IModel Start()
+        public TestProgram()
         {
-            lock (typeof(TestProgram))
-            {
-                if (_model == null)
-                {
-                    _model = new CCategoriesModel();
-                    ParameterBus.setParameter("Model", _model);
-                    new CQueryController().initialize();
-                }
-            }
-            ParameterBus.setParameter("Model", _model);
-            _model.Cursor.Object = null;
-            _model.clear();
-            return _model;
+            Model = new CCategoriesModel();
+            ParameterBus.setParameter("Model", Model);
+            _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor() });
+        }
+
+        public IModel Model { get; }
+
+        public void Dispose()
+        {
+            _controller.Dispose();
         }
     }
 }

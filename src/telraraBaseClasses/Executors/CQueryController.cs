@@ -12,10 +12,11 @@ namespace telrara.Executors
     /// Контроллер запросов: находит исполнительные модули и передаёт каждый запрос (сообщение QUERY)
     /// синхронно тем из них, которые зарегистрировали код его операции.
     /// </summary>
-    public class CQueryController
+    public class CQueryController : IDisposable
     {
         private readonly Dictionary<int, List<IExecutor>> _executors = new Dictionary<int, List<IExecutor>>();
         private IModel? _model;
+        private object? _subscription;
 
         public void initialize()
         {
@@ -26,7 +27,7 @@ namespace telrara.Executors
         {
             _model = ParameterBus.getParameter<IModel>("Model", null);
             foreach (IExecutor executor in executors) addExecutor(executor);
-            MessageBus.subscribeToMessage((int)MessageCode.QUERY, onQuery);
+            _subscription = MessageBus.subscribeToMessage((int)MessageCode.QUERY, onQuery);
         }
 
         public void addExecutor(IExecutor executor)
@@ -43,6 +44,15 @@ namespace telrara.Executors
         public IReadOnlyList<IExecutor> getExecutors(int operationCode)
         {
             return _executors.TryGetValue(operationCode, out List<IExecutor>? list) ? list : Array.Empty<IExecutor>();
+        }
+
+        /// <summary>
+        /// Перестать принимать запросы.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_subscription != null) MessageBus.unsubscribeFromMessage((int)MessageCode.QUERY, _subscription);
+            _subscription = null;
         }
 
         private void onQuery(object? message)
