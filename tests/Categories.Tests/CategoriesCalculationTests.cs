@@ -192,6 +192,40 @@ namespace Categories.Tests
             Assert.Equal("Height", e.Property.Name);
         }
 
+        // 4107: UpdateCalculationExecutor.execute открывает окно прогресса, MessageBox и ExceptionsDialog (WPF); здесь - то, что он
+        // выполняет под прогрессом, в том же порядке: ClearUsedPropertiesFlag, включённые здания, затем наружные установки.
+        // Здание 1: помещения А (ΔP = 30,7 кПа) и В3 (g = 1000) по 100 м² из 1000 м²: А 10 % > 5 % без АУПТ -> А.
+        // Здание 2: два участка В4 без расстояния -> ошибка в списке, категория здания не определяется. Газовая установка -> АН.
+        [Fact]
+        public void UpdateCalculationCoversTheWholeModel()
+        {
+            IObject first = add(null, "CBuilding", "Square", 1000.0), second = add(null, "CBuilding", "Square", 1000.0);
+            CRoom a = room(first), v3 = room(first), v4 = room(second);
+            loading(placement(a), "gas");
+            loading(placement(v3), "500");
+            loading(placement(v4, 5), "40");
+            loading(placement(v4, 5), "30");
+            var outdoor = (IOutdoorInstallation)add(null, "COutdoorInstallationGas", "SubstanceName", _methane, "V", 10.0, "P", 1000.0, "T_by_atm", false, "t", 20.0);
+            var exceptions = new List<Exception>();
+
+            _model.getFirstObject<ISubstanceManager>().ClearUsedPropertiesFlag();
+            foreach (IBuilding building in _model.getObjectsCast<IBuilding>().Where(b => b.IsEnabled))
+                building.UpdateCategory(exceptions, CancellationToken.None);
+            foreach (IOutdoorInstallation installation in _model.getObjectsCast<IOutdoorInstallation>().Where(o => o.IsEnabled))
+            {
+                installation.UpdateCategory();
+                installation.UpdateClassPUE();
+            }
+
+            Assert.Equal(TBuildingCategory.bcA, ((IBuilding)first).Category);
+            Assert.Equal(TRoomCategory.rcV3, v3.Category);
+            Assert.Equal(TClassFZ.cz1a, a.ClassFZ);
+            Assert.IsType<PlaceDistanceNotDefinedException>(Assert.Single(exceptions));
+            Assert.Equal(TBuildingCategory.bcUnknown, ((IBuilding)second).Category);
+            Assert.Equal(TOutdoorCategory.ocA, outdoor.Category);
+            Assert.Equal(TClassPUE.cpV1g, outdoor.ClassPUE);
+        }
+
         // Здание 1000 м² (категории помещений заданы пользователем, п. 5.2–5.7):
         // А 100 м² (10 % > 5 %) без АУПТ -> А; то же с АУПТ (≤ 25 %, ≤ 1000 м²) -> не А, не Б, не В (≤ 25 %, ≤ 3500 м²), не Г -> Д;
         // А 300 м² с АУПТ (30 % > 25 %) -> А; В1 150 м² (15 % > 10 %, нет А и Б) -> В; В1 80 м² (8 % ≤ 10 %) без АУПТ, но 8 % > 5 % -> Г;
