@@ -12,12 +12,8 @@ namespace Categories.Tests
         // имя в форме \X2\...\X0\, как его пишут Revit, Renga и ArchiCAD
         static string X2(string s) => "\\X2\\" + string.Concat(s.Select(c => ((int)c).ToString("X4"))) + "\\X0\\";
 
-        // Путь IfcImport.ReadSpacesFromIfc: помещения, их количества (через IfcElementQuantity), единицы проекта, свойство RUS_SpaceUseCode
-        // из собственного набора свойств или из набора объекта типа.
-        [Theory]
-        [InlineData("IFC4", "")]
-        [InlineData("IFC2X3", ",#5")]
-        public void SpacesWithQuantitiesUnitsAndPropertiesAreRead(string schema, string areaUnit)
+        // два помещения с русскими именами в форме \X2\, площади и высота в мм (IFC4: без единицы площади; IFC2X3: мм²)
+        internal static string WriteIfc(string schema = "IFC4", string areaUnit = "")
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ifc");
             File.WriteAllText(path, $@"ISO-10303-21;
@@ -43,16 +39,27 @@ DATA;
 #25=IFCRELDEFINESBYPROPERTIES('3',$,$,$,(#10),#23);
 #26=IFCRELDEFINESBYPROPERTIES('4',$,$,$,
   (#11),#24);
-#30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 5.1'),$);
+#30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 31 06 23'),$);
 #31=IFCPROPERTYSET('5',$,'Pset_RUS',$,(#30));
 #32=IFCRELDEFINESBYPROPERTIES('6',$,$,$,(#10),#31);
-#33=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 6'),$);
+#33=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 06'),$);
 #34=IFCPROPERTYSET('7',$,'Pset_RUS',$,(#33));
 #35=IFCSPACETYPE('8',$,'Тип',$,$,(#34),$,$,$,.SPACE.);
 #36=IFCRELDEFINESBYTYPE('9',$,$,$,(#11),#35);
 ENDSEC;
 END-ISO-10303-21;
 ");
+            return path;
+        }
+
+        // Путь IfcImport.ReadSpacesFromIfc: помещения, их количества (через IfcElementQuantity), единицы проекта, свойство RUS_SpaceUseCode
+        // из собственного набора свойств или из набора объекта типа.
+        [Theory]
+        [InlineData("IFC4", "")]
+        [InlineData("IFC2X3", ",#5")]
+        public void SpacesWithQuantitiesUnitsAndPropertiesAreRead(string schema, string areaUnit)
+        {
+            string path = WriteIfc(schema, areaUnit);
             int percent = -1;
             using (var model = IfcStore.Open(path, null, null, (p, state) => percent = p, Xbim.IO.XbimDBAccess.Read, -1))
             {
@@ -78,8 +85,8 @@ END-ISO-10303-21;
                     .Concat(s.IsTypedBy.SelectMany(r => r.RelatingType.HasPropertySets).OfType<IIfcPropertySet>())
                     .SelectMany(ps => ps.HasProperties).OfType<IIfcPropertySingleValue>()
                     .Single(p => p.Name.ToString() == "RUS_SpaceUseCode").NominalValue?.Value?.ToString();
-                Assert.Equal("ПЗ 5.1", UseCode(spaces[0]));
-                Assert.Equal("ПЗ 6", UseCode(spaces[1]));
+                Assert.Equal("ПЗ 31 06 23", UseCode(spaces[0]));
+                Assert.Equal("ПЗ 06", UseCode(spaces[1]));
             }
             Assert.Equal(100, percent);
             File.Delete(path);
