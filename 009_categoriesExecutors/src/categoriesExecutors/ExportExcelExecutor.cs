@@ -4,7 +4,6 @@ using System.Linq;
 using telrara;
 using telrara.Objects;
 using telrara.Buses;
-using telrara.Operations;
 using telrara.Executors;
 using categories.BIM;
 using System.Windows;
