@@ -40,10 +40,10 @@ DATA;
 #25=IFCRELDEFINESBYPROPERTIES('3',$,$,$,(#10),#23);
 #26=IFCRELDEFINESBYPROPERTIES('4',$,$,$,
   (#11),#24);
-#30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 31 06 23'),$);
+#30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 06'),$);
 #31=IFCPROPERTYSET('5',$,'Pset_RUS',$,(#30));
 #32=IFCRELDEFINESBYPROPERTIES('6',$,$,$,(#10),#31);
-#33=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 06'),$);
+#33=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 31 06 23'),$);
 #34=IFCPROPERTYSET('7',$,'Pset_RUS',$,(#33));
 #35=IFCSPACETYPE('8',$,'Тип',$,$,(#34),$,$,$,.SPACE.);
 #36=IFCRELDEFINESBYTYPE('9',$,$,$,(#11),#35);
@@ -67,8 +67,8 @@ END-ISO-10303-21;
 
             Assert.Equal(new[] { "Чтение файла IFC:100", "Разбор помещений:100" }, progress.Stages);
             Assert.Equal(2, rooms.Count);
-            Assert.Equal(("2hQBAVPOr5VxhS3Jl0O47h", "101", "Склад 'А' °", "ПЗ 31 06 23"), (rooms[0].GlobalId, rooms[0].Name, rooms[0].LongName, rooms[0].SpaceUseCode));
-            Assert.Equal(("Венткамера", "Венткамера", "ПЗ 06"), (rooms[1].Name, rooms[1].LongName, rooms[1].SpaceUseCode));
+            Assert.Equal(("2hQBAVPOr5VxhS3Jl0O47h", "101", "Склад 'А' °", "ПЗ 06"), (rooms[0].GlobalId, rooms[0].Name, rooms[0].LongName, rooms[0].SpaceUseCode));
+            Assert.Equal(("Венткамера", "Венткамера", "ПЗ 31 06 23"), (rooms[1].Name, rooms[1].LongName, rooms[1].SpaceUseCode));
             // мм -> м: высота 3000 мм; площадь в мм² (единица площади объявлена или выводится из единицы длины)
             Assert.Equal(20.0, rooms[0].Area, 9);
             Assert.Equal(3.0, rooms[0].Height, 9);

@@ -135,7 +135,7 @@ namespace categories.Executors
                         }
 
                         if (mapping.CategoryByUser != TRoomCategory.rcUnknown)
-                            mapping.TargetRoom.CategoryByUser = mapping.CategoryByUser;
+                            mapping.TargetRoom.setPropertyValue("CategoryByUser", mapping.CategoryByUser); // через свойство: OnChange переносит её в Category
                     }
                 }
 
