@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Security;
 using System.Text;
+using categories.Info;
 using telrara.Buses;
 using telrara.Common;
 using telrara.Executors;

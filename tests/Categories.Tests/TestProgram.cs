@@ -1,0 +1,38 @@
+using System;
+
+using telrara.Buses;
+using telrara.Executors;
+using telrara.Model;
+
+using categories.Executors;
+using categories.Model;
+
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Categories.Tests
+{
+    /// <summary>
+    /// Что запускает CMainController без окна: модель программы в ParameterBus и контроллер запросов
+    /// с исполнителями пути создания объекта. Освобождение снимает контроллер с шины сообщений.
+    /// </summary>
+    public sealed class TestProgram : IDisposable
+    {
+        private readonly CQueryController _controller = new CQueryController();
+
+        public TestProgram()
+        {
+            Model = new CCategoriesModel();
+            ParameterBus.setParameter("Model", Model);
+            _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor() });
+        }
+
+        public IModel Model { get; }
+
+        public void Dispose()
+        {
+            _controller.Dispose();
+        }
+    }
+}
