@@ -10,10 +10,11 @@ using System.Xml.Serialization;
 
 using categories.BaseClasses;
 using categories.BIM;
-using categories.Model;
 using ClosedXML.Excel;
 using telrara.Buses;
 using telrara.Executors;
+using telrara.Info;
+using telrara.Model;
 using telrara.Objects;
 
 using Xunit;
@@ -24,25 +25,22 @@ namespace Categories.Tests
     /// BIM (J8): импорт IFC (4100) и экспорт BCF (4101), Excel (4102), IDS (4103), Dynamo (4108). Исполнители сначала открывают
     /// диалоги WPF; тесты вызывают то, что исполнитель вызывает после диалога, в том же порядке, с входами диалога.
     /// </summary>
-    [Collection("Project")]
-    public class BimTests
+    public sealed class BimTests : IDisposable
     {
-        private readonly CCategoriesModel _model = new CCategoriesModel();
-        private readonly CObjectFactory _factory = new CObjectFactory();
+        private readonly TestProgram _program = new TestProgram();
+        private IModel _model => _program.Model;
 
-        public BimTests()
-        {
-            ParameterBus.setParameter("Model", _model);
-            _factory.initialize();
-            create("CProjectSettings");
-        }
+        public BimTests() => create("CProjectSettings");
 
-        // CQuery(1) исполнителя: ClassName, Parent -> Object
+        public void Dispose() => _program.Dispose();
+
+        // запрос создания объекта, как его шлёт ImportIfcExecutor (CreateBuilding, CreateRoom, CreateIfcProps)
         private IObject create(string className, IObject parent = null)
         {
-            IObject obj = _factory.createObject(className);
-            obj.setParent(parent);
-            return obj;
+            var q = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", className);
+            if (parent != null) q.setParameter("Parent", parent);
+            MessageBus.sendQuery(q);
+            return q.getParameter<IObject>("Object");
         }
 
         // ImportIfcExecutor.execute после IfcRoomMappingDialog. Входы диалога: шаблон "LongNameName", разделитель " - ",

@@ -3,6 +3,7 @@ using System.Linq;
 using telrara;
 using telrara.Buses;
 using telrara.Executors;
+using telrara.Operations;
 using categories.BaseClasses;
 using categories.BIM;
 

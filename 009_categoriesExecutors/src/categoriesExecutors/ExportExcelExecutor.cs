@@ -4,6 +4,7 @@ using System.Linq;
 using telrara;
 using telrara.Objects;
 using telrara.Buses;
+using telrara.Operations;
 using telrara.Executors;
 using categories.BIM;
 using System.Windows;

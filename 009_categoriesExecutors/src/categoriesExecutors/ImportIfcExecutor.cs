@@ -8,6 +8,7 @@ using telrara.Common;
 using telrara.Controls.Dialogs;
 using telrara.Executors;
 using telrara.Objects;
+using telrara.Operations;
 using categories.BaseClasses;
 using categories.BIM;
 using categories.Controls.Dialogs;
