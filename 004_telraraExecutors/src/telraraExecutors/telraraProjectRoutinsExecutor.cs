@@ -505,7 +505,7 @@ namespace telrara.Executors
                 ParameterBus.setParameter("ProjectName", shortFileName);
 
                 // Загружаем записи
-                MessageBus.sendQuery((int)QueryCode.EXECUTE_AFTER_LOAD);
+                MessageBus.sendQuery((int)QueryCode.GET_RECORDS);
 
                 Dictionary<string, List<IDataRecord>> Data = new Dictionary<string, List<IDataRecord>>();
 

@@ -11,7 +11,7 @@ namespace telrara.Executors
 {
     /// <summary>
     /// Запросы к модели и к записям данных проекта, которые посылают последовательности «новый проект» и «открыть проект»:
-    /// очистка модели, текущий объект, восстановление ссылок после загрузки, записи данных, стеки отмены.
+    /// очистка модели, текущий объект, записи данных, отмена и повтор.
     /// </summary>
     public class telraraModelExecutor : CExecutor
     {
@@ -24,10 +24,11 @@ namespace telrara.Executors
             addOperationCode((int)QueryCode.REMOVE_ALL_RECORDS);
             addOperationCode((int)QueryCode.GET_ALL_DATA);
             addOperationCode((int)QueryCode.SET_ALL_DATA);
-            addOperationCode((int)QueryCode.EXECUTE_AFTER_LOAD);
             addOperationCode((int)QueryCode.SET_CURRENT_OBJECT);
-            addOperationCode((int)QueryCode.GET_CURRENT_OBJECT);
             addOperationCode((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
+            addOperationCode((int)QueryCode.UNDO);
+            addOperationCode((int)QueryCode.REDO);
+            addOperationCode((int)QueryCode.RESET_UNDO_REDO_STACKS);
             MessageBus.subscribeToMessage((int)MessageCode.AUTOSAVE_SET_AUTOSAVE_STATE, state =>
             {
                 if (state is true) _model.ResumeTimeAutoSaveProject();
@@ -54,19 +55,21 @@ namespace telrara.Executors
                 case QueryCode.SET_ALL_DATA:
                     _data = query.getParameter("Data", _data) ?? new Dictionary<string, List<IDataRecord>>();
                     break;
-                case QueryCode.EXECUTE_AFTER_LOAD:
-                    _model.restorePointers();
-                    _model.executeAfterLoad();
-                    break;
                 case QueryCode.SET_CURRENT_OBJECT:
                     _model.Cursor.Object = query.getParameter<IObject>("Object");
-                    break;
-                case QueryCode.GET_CURRENT_OBJECT:
-                    query.setParameter("Object", _model.Cursor.Object);
                     break;
                 case QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT:
                     List<IObject> objects = _model.getAllObjects();
                     _model.Cursor.Object = objects.FirstOrDefault(o => o.isDefaultSelectedObject()) ?? objects.FirstOrDefault();
+                    break;
+                case QueryCode.UNDO:
+                case QueryCode.REDO:
+                    if (_model is not ITransactionModel transactionModel) break;
+                    if (query.OperationCode == (int)QueryCode.UNDO) transactionModel.Undo(); else transactionModel.Redo();
+                    MessageBus.sendMessage((int)MessageCode.UPDATE_ALL_VIEWS);
+                    break;
+                case QueryCode.RESET_UNDO_REDO_STACKS:
+                    (_model as CTransactionModel)?.ResetUndoRedoStacks();
                     break;
             }
         }
