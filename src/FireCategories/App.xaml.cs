@@ -1,10 +1,8 @@
 using System;
 using System.Globalization;
-using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Markup;
-using System.Windows.Media;
 
 using telrara.Buses;
 using telrara.Common;
@@ -37,7 +35,6 @@ namespace FireCategories
             FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
 
             SetProgramParameters();
-            Resources["UIScale"] = ConfigBus.UIScale;
             ChartBus.Renderer = new CategoriesChartRenderer();
             CMainController.associateExtension(Environment.ProcessPath, ProjectFileExtension);
 

@@ -1,11 +1,13 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media;
 
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Info;
 
 using categories;
+using categories.Info;
 
 namespace FireCategories
 {
@@ -20,12 +22,28 @@ namespace FireCategories
         public MainWindow()
         {
             InitializeComponent();
+            applyUIScale();
             Controller = new CCategoriesMainController(this);
+            MessageBus.subscribeToMessage((int)CategoriesMessageCode.SETTINGS_SAVED, _ => Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                applyUIScale();
+                Controller.UpdateAutoSave();
+            })));
             Closing += onClosing;
             ContentRendered += (s, e) => App.ShowStartTips();
         }
 
         public CCategoriesMainController Controller { get; }
+
+        /// <summary>
+        /// Масштаб интерфейса из настроек: главное окно и окна, которые берут ресурс UIScale.
+        /// </summary>
+        private void applyUIScale()
+        {
+            double scale = ConfigBus.UIScale;
+            Application.Current.Resources["UIScale"] = scale;
+            rootPanel.LayoutTransform = new ScaleTransform(scale, scale);
+        }
 
         private void onClosing(object sender, CancelEventArgs e)
         {
