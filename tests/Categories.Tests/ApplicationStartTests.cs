@@ -36,6 +36,22 @@ namespace Categories.Tests
         }
 
         [Fact]
+        public void NewProjectHoldsOnlyTheDefaultObjects()
+        {
+            using var program = new TestProgram();
+            var model = program.Model;
+            MessageBus.sendQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBuilding");
+            ParameterBus.setParameter("ProjectFileName", "old.categories");
+
+            MessageBus.sendQuery((int)QueryCode.NEW_PROJECT);
+
+            Assert.Equal(new[] { "CProjectSettings", "CSubstanceManager" }, model.getAllObjects().Select(o => o.GetType().Name).OrderBy(n => n));
+            Assert.NotNull(model.Cursor.Object);
+            Assert.Equal(string.Empty, ParameterBus.getParameter<string>("ProjectFileName"));
+            Assert.False(ParameterBus.getParameter<bool>("IsModelChanged"));
+        }
+
+        [Fact]
         public void AddRoomCreatesARoomUnderTheCursorBuildingThroughTheQuery()
         {
             using var program = new TestProgram();

@@ -15,7 +15,7 @@ namespace Categories.Tests
 {
     /// <summary>
     /// Что запускает CMainController без окна: модель программы в ParameterBus и контроллер запросов
-    /// с исполнителями пути создания объекта. Освобождение снимает контроллер с шины сообщений.
+    /// с исполнителями нового проекта и создания объекта. Освобождение снимает контроллер с шины сообщений.
     /// </summary>
     public sealed class TestProgram : IDisposable
     {
@@ -25,7 +25,8 @@ namespace Categories.Tests
         {
             Model = new CCategoriesModel();
             ParameterBus.setParameter("Model", Model);
-            _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor() });
+            _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor(),
+                new telraraNewProjectExecutor(), new CCategoriesDefaultObjectsExecutor() });
         }
 
         public IModel Model { get; }
