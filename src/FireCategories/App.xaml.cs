@@ -9,6 +9,8 @@ using telrara.Common;
 using telrara.Controllers;
 using telrara.Executors;
 using telrara.Info;
+using telrara.Model;
+using telrara.Objects;
 
 using categories.BaseClasses;
 using categories.Charts;
@@ -68,6 +70,11 @@ namespace FireCategories
                 new WhatsNewWindow().Show();
             else if (ConfigBus.getParameter("ShowLessonsVideosTip", true))
                 new LessonsVideosTip().Show();
+            else if (ConfigBus.getParameter("ShowAddRoomFromDescriptionTip", true))
+            {
+                IObject current = ParameterBus.getParameter<IModel>("Model", null)?.Cursor?.Object;
+                new AddRoomFromDescriptionTip(current?.getObjectCast<IBuilding>() is IBuilding { IsEnabled: true } ? current.getObjectCast<IBlock>() : null).Show();
+            }
 
             string versionUrl = ConfigBus.getParameter("UpdatesVersionUrl", string.Empty);
             if (ConfigBus.getParameter("IsCheckUpdatesEnabled", true) && !string.IsNullOrWhiteSpace(versionUrl))

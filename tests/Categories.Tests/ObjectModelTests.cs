@@ -170,7 +170,7 @@ namespace Categories.Tests
             TTestRoom first = room(parent: building), second = room(parent: building, name: "Второе");
             TTestRoom inner = room(parent: first);
             inner._Link = second;
-            model.addObject(building, true);
+            foreach (IObject o in new IObject[] { building, first, second, inner }) model.addObject(o, true);
 
             Assert.Equal(4, model.getAllObjects().Count);
             Assert.Equal("Помещение 1", first.Name);

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 
 using telrara.Objects;
 using telrara.Data;
 using telrara.Info;
+using telrara.Model;
 
 namespace telrara.Executors
 {
@@ -42,6 +44,7 @@ namespace telrara.Executors
                 }
 
                 Object.IsChangeNotificationEnabled = true;
+                (_model as ITransactionModel)?.SetMemento(new List<IObject> { Object });
             }
 
             query.setParameter("Object", Object);

@@ -158,6 +158,7 @@ namespace categories.Executors
                 }
             }
 
+            (_model as telrara.Model.ITransactionModel)?.OnMemento(objsToDelete);
             _model.removeObjects(objsToDelete);
 
             //если курсор нужно переопределить

@@ -27,14 +27,15 @@ namespace telrara.Model
 
         public virtual void clear()
         {
-            foreach (IObject o in _objects) o.Model = null;
+            foreach (IObject o in _objects) if (o.Model == this) o.Model = null;
             _objects.Clear();
             _idCache = null;
             Cursor.Object = null;
         }
 
         /// <summary>
-        /// Добавляет объект и его потомков; повторное добавление пропускается, занятый идентификатор заменяется новым.
+        /// Добавляет объект (без потомков: их добавляет вызывающий, см. PasteObjectInstrument, McpProjectFileWriter);
+        /// повторное добавление пропускается, занятый идентификатор заменяется новым.
         /// updateParameters: дать имя по умолчанию (если имени нет) и NumericID.
         /// </summary>
         public void addObject(IObject obj, bool updateParameters)
@@ -49,7 +50,6 @@ namespace telrara.Model
                 setChanged();
             }
             if (updateParameters) updateObjectParameters(obj);
-            foreach (IObject child in obj.getChildsCast<IObject>()) addObject(child, updateParameters);
         }
 
         public void updateObjectParameters(IObject obj)

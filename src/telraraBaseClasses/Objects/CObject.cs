@@ -285,8 +285,7 @@ namespace telrara.Objects
             IObject clone = CloneWithoutAddingToModel();
             var all = new List<IObject> { clone };
             clone.getAllChilds(all);
-            foreach (IObject o in all) o.IsChangeNotificationEnabled = true;
-            _model?.addObject(clone, false);
+            foreach (IObject o in all) { o.IsChangeNotificationEnabled = true; _model?.addObject(o, false); }
             return clone;
         }
 

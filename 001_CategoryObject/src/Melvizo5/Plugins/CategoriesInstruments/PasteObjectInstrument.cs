@@ -137,6 +137,7 @@ namespace categories.Instruments
             if (pasteResults.Any())
             {
                 this.SetupObjectsAfterPaste(pasteResults);
+                (this._model as telrara.Model.ITransactionModel)?.SetMemento(pasteResults);
 
                 MessageBus.sendQuery((int)QueryCode.FOCUS_OBJECT, "Object", pasteResults.Skip(1).Any() ? (object)pasteResults : pasteResults[0]);
             }

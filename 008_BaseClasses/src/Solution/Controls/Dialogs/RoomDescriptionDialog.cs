@@ -1,5 +1,3 @@
-using telrara.Controls.Wrappers;
-using telrara.Dialogs;
 using System.Threading;
 using System.Threading.Tasks;
 

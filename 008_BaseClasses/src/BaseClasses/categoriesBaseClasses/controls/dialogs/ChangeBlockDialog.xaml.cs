@@ -1,5 +1,4 @@
 using telrara.Buses;
-using telrara.Linq;
 using telrara.Objects;
 using System.Collections.Generic;
 using System.Linq;
