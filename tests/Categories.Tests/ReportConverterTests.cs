@@ -91,7 +91,7 @@ namespace Categories.Tests
             string dir = TempDir();
             // так превью собирает CReportGenerator.GenerateReportPreview: "\title{ }" + LatexCode объекта
             string latex = "\\title{ }\\subsection{Определение категории помещения}\n" +
-                           "Масса $m_{п} = 2{,}5$~кг.\n\n\\href{app://object/a1b2}{Насос \\_1}\n\n" +
+                           "Масса $m_{п} = 2{,}5$~кг, $\\theta = 20~\\text{%} = 20 %$.\n\n\\href{app://object/a1b2}{Насос \\_1}\n\n" +
                            "\\[\nP = \\left( \\frac{a}{b} \\right) \\geqslant 5\n\\]\n" +
                            "\\begin{figure}[h]\n\\includegraphics[width=16cm]{" + ChartFile(dir) + "}\n\\end{figure}\n";
             string html = Path.Combine(dir, "preview.html");
@@ -106,6 +106,7 @@ namespace Categories.Tests
             Assert.Contains("src=\"" + new Uri(mathJax).AbsoluteUri + "\"", page);
             Assert.Contains(">Определение категории помещения</h4>", page);
             Assert.Contains("\\(m_{п} = 2{,}5\\)", page);
+            Assert.Contains("\\(\\theta = 20~\\text{%} = 20 \\%\\)", page); // в MathJax голый % — комментарий, в \text{} — знак
             Assert.Contains("\\[P = \\left( \\frac{a}{b} \\right) \\geqslant 5\\]", page);
             Assert.Contains("<a href=\"app://object/a1b2\">Насос _1</a>", page);
             Assert.Contains("<img src=\"data:image/png;base64,", page);

@@ -4,23 +4,23 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using categories.BaseClasses;
+using categories.Executors;
+using categories.Info;
 using categories.Executors.ReportGenerator;
 using categories.Model;
 using LaTeX;
 using telrara.Buses;
 using telrara.Common;
+using telrara.Executors;
+using telrara.Info;
 using telrara.Objects;
 using Xunit;
 
 namespace Categories.Tests
 {
-    // Модель проекта берётся из ParameterBus: эти тесты не идут параллельно с другими
-    [CollectionDefinition("Project", DisableParallelization = true)]
-    public class ProjectCollection { }
-
     // Отчёт (J7) по проекту, построенному и рассчитанному в тесте
-    [Collection("Project")]
     public class ReportTests
     {
         private sealed class Stages : IOperationProgress
@@ -31,6 +31,7 @@ namespace Categories.Tests
         }
 
         private static CObjectFactory _factory;
+        private static IObject _store, _methane;
 
         private static IObject Add(IObject parent, string className, params object[] values)
         {
@@ -40,36 +41,34 @@ namespace Categories.Tests
             return obj;
         }
 
-        // Здание с помещениями (древесина — В1, метан — А) и наружная установка с метаном; расчёт — как
-        // UpdateCalculationExecutor (4107): помещения в порядке CBuilding.UpdateCategory (её окно прогресса — WPF), затем установки
+        // Здание с помещениями (древесина — В1, метан — А) и наружная установка с метаном; расчёт — что
+        // UpdateCalculationExecutor (4107) вызывает в своём окне прогресса: здания, затем наружные установки
         private static CCategoriesModel Project()
         {
             CCategoriesModel model = new CCategoriesModel();
             ParameterBus.setParameter("Model", model);
             _factory = new CObjectFactory();
             _factory.initialize();
-            Add(null, "CProjectSettings", "FactoryName", "Лесопилка «Бор»");
+            Add(null, "CProjectSettings");
             IObject substances = Add(null, "CSubstanceManager");
-            IObject methane = Add(substances, "CSingleGas", "SubstanceName", "Метан", "H", 50.0, "Mmolar", 16.04, "Clow", 5.28, "Pmax", 706.0, "beta", 2.0);
+            IObject methane = _methane = Add(substances, "CSingleGas", "SubstanceName", "Метан", "H", 50.0, "Mmolar", 16.04, "Clow", 5.28, "Pmax", 706.0, "beta", 2.0);
             IObject wood = Add(substances, "CSolid", "SubstanceName", "Древесина", "H", 20.0, "psi", 0.015, "q", 12.0);
             IObject building = Add(null, "CBuilding", "Name", "Склад", "Square", 1000.0);
-            IObject store = Add(building, "CRoom", "Name", "Склад древесины", "Square", 80.0);
+            IObject store = _store = Add(building, "CRoom", "Name", "Склад древесины", "Square", 80.0);
             Add(Add(store, "CPlacement", "Height", 2.0), "CSolidLoading", "SubstanceName", wood, "m", 5000.0);
             IObject gas = Add(building, "CRoom", "Name", "Газовая", "Square", 20.0, "Height", 3.0);
-            Add(Add(gas, "CPlacement", "Height", 1.0), "CGasLoading", "SubstanceName", methane, "V", 10.0, "P", 1000.0);
+            Add(Add(gas, "CPlacement", "Square", 10.0, "Height", 1.0), "CGasLoading", "SubstanceName", methane, "V", 10.0, "P", 1000.0);
             IOutdoorInstallation outdoor = (IOutdoorInstallation)Add(null, "COutdoorInstallationGas", "SubstanceName", methane, "V", 10.0, "P", 1000.0);
 
             model.getFirstObject<ISubstanceManager>().ClearUsedPropertiesFlag();
-            foreach (IRoom room in new[] { store, gas }.Cast<IRoom>())
-            {
-                room.UpdateCategory();
-                room.UpdateClassPUE();
-                room.UpdateClassFZ();
-            }
+            List<Exception> exceptions = new List<Exception>();
+            ((IBuilding)building).UpdateCategory(exceptions, CancellationToken.None);
             outdoor.UpdateCategory();
             outdoor.UpdateClassPUE();
             model.IsCalculated = true;
+            Assert.Empty(exceptions);
             Assert.Equal(new[] { TRoomCategory.rcV1, TRoomCategory.rcA }, new[] { store, gas }.Cast<IRoom>().Select(r => r.Category));
+            Assert.Equal(TBuildingCategory.bcV, ((IBuilding)building).Category);
             return model;
         }
 
@@ -114,6 +113,75 @@ namespace Categories.Tests
             Assert.Contains("<m:f>", xml);
             Assert.Contains("<m:sSub>", xml);
             Assert.DoesNotContain("\\frac", xml);
+        }
+
+        // Исполнитель отчётов на шине запросов, как его подключает CMainController
+        private static CQueryController Executor()
+        {
+            CQueryController controller = new CQueryController();
+            controller.initialize(new IExecutor[] { new ReportCreateExecutor() });
+            return controller;
+        }
+
+        // «Печать титульного листа» в ReportSettingsDialog: настройки сохраняются (ConfigBusBuffer.Save), затем запрос 4098 с именем файла
+        [Fact]
+        public void TitlePageTakesTheReportAndProjectSettings()
+        {
+            Project();
+            ConfigBusBuffer settings = new ConfigBusBuffer();
+            settings.initialize();
+            settings.Report.ReportOrganizationName = "ООО «Расчёт & Проект»";
+            settings.Report.ReportAuthorName = "А.А. Иванов";
+            settings.StoredInProject.FactoryName = "Лесопилка «Бор»";
+            settings.Save();
+            string dir = TempDir(), temp = Environment.GetEnvironmentVariable("TMPDIR");
+
+            FileNotFoundException ui;
+            using (Executor())
+                try
+                {
+                    Environment.SetEnvironmentVariable("TMPDIR", dir);
+                    ui = Assert.Throws<FileNotFoundException>(() => MessageBus.sendQuery((int)CategoriesQueryCode.CREATE_REPORT_TITLEPAGE, "FileName", Path.Combine(dir, "Титул.docx")));
+                }
+                finally { Environment.SetEnvironmentVariable("TMPDIR", temp); }
+
+            // копия в файл пользователя (TryToCopyFile) предлагает повтор в окне WPF: заполненный шаблон — во временном файле
+            Assert.StartsWith("PresentationFramework", ui.FileName);
+            string xml = DocumentXml(Directory.GetFiles(dir, "*.tmp").Single());
+            Assert.Contains("ООО «Расчёт &amp; Проект»", xml);
+            Assert.Contains("А.А. Иванов", xml);
+            Assert.Contains("Лесопилка «Бор»", xml);
+            Assert.Contains(DateTime.Today.Year.ToString(), xml);
+            Assert.DoesNotMatch("ReportOrganizationName|ReportAuthorName|FactoryName|ReportCity", xml);
+        }
+
+        // Просмотр расчёта выбранного объекта: CObjectReportView шлёт 4099 с объектом и именами файлов и смотрит ResultCode
+        [Fact]
+        public void PreviewKeepsFormulasAndObjectLinks()
+        {
+            Project();
+            string dir = TempDir();
+            string Preview(IObject obj)
+            {
+                string html = Path.Combine(dir, obj.getId() + ".html");
+                CQuery query = new CQuery((int)CategoriesQueryCode.CREATE_REPORT_PREVIEW);
+                query.setParameter("ReportingObject", obj);
+                query.setParameter("LatexFileName", Path.Combine(dir, obj.getId() + ".tex"));
+                query.setParameter("HtmlFileName", html);
+                MessageBus.sendQuery(query);
+                Assert.Equal(ResultCode.RESULT_SUCCESS, query.ResultCode);
+                return File.ReadAllText(html);
+            }
+
+            using (Executor())
+            {
+                string room = Preview(_store);
+                Assert.Contains("<th>\\(g\\)</th>", room);
+                Assert.Contains("где: \\(g\\) – удельная пожарная нагрузка", room);
+                // метан обращается в помещении и в наружной установке: ссылки app://object/ на них ловит CategoriesBrowserRequestHandler
+                string substance = Preview(_methane);
+                Assert.Equal(2, Regex.Matches(substance, "<a href=\"app://object/[^\"]+\">").Count);
+            }
         }
     }
 }

@@ -12,7 +12,6 @@ using telrara.Info;
 using telrara.Objects;
 using telrara.Properties;
 using categories.BaseClasses;
-using categories.Info;
 using categories.Controls.Dialogs;
 using categories.Executors.ReportGenerator;
 using categories.Model;
