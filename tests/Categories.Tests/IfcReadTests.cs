@@ -13,12 +13,8 @@ namespace Categories.Tests
         // имя в форме \X2\...\X0\, как его пишут Revit, Renga и ArchiCAD
         static string X2(string s) => "\\X2\\" + string.Concat(s.Select(c => ((int)c).ToString("X4"))) + "\\X0\\";
 
-        // Чтение помещений из IFC (IfcImport через заменитель Xbim): имена \X2\, площадь и высота из IfcElementQuantity в единицах проекта,
-        // свойство RUS_SpaceUseCode из собственного набора свойств или из набора объекта типа.
-        [Theory]
-        [InlineData("IFC4", "")]
-        [InlineData("IFC2X3", ",#5")]
-        public void SpacesWithQuantitiesUnitsAndPropertiesAreRead(string schema, string areaUnit)
+        // два помещения с русскими именами в форме \X2\, площади и высота в мм
+        internal static string WriteIfc(string schema = "IFC4", string areaUnit = "")
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ifc");
             File.WriteAllText(path, $@"ISO-10303-21;
@@ -44,24 +40,35 @@ DATA;
 #25=IFCRELDEFINESBYPROPERTIES('3',$,$,$,(#10),#23);
 #26=IFCRELDEFINESBYPROPERTIES('4',$,$,$,
   (#11),#24);
-#30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 5.1'),$);
+#30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 06'),$);
 #31=IFCPROPERTYSET('5',$,'Pset_RUS',$,(#30));
 #32=IFCRELDEFINESBYPROPERTIES('6',$,$,$,(#10),#31);
-#33=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 6'),$);
+#33=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 31 06 23'),$);
 #34=IFCPROPERTYSET('7',$,'Pset_RUS',$,(#33));
 #35=IFCSPACETYPE('8',$,'Тип',$,$,(#34),$,$,$,.SPACE.);
 #36=IFCRELDEFINESBYTYPE('9',$,$,$,(#11),#35);
 ENDSEC;
 END-ISO-10303-21;
 ");
+            return path;
+        }
+
+        // Чтение помещений из IFC (IfcImport через заменитель Xbim): имена \X2\, площадь и высота из IfcElementQuantity в единицах проекта,
+        // свойство RUS_SpaceUseCode из собственного набора свойств или из набора объекта типа.
+        [Theory]
+        [InlineData("IFC4", "")]
+        [InlineData("IFC2X3", ",#5")]
+        public void SpacesWithQuantitiesUnitsAndPropertiesAreRead(string schema, string areaUnit)
+        {
+            string path = WriteIfc(schema, areaUnit);
             var progress = new Progress();
             var rooms = IfcImport.ReadSpacesFromIfc(path, progress);
             File.Delete(path);
 
             Assert.Equal(new[] { "Чтение файла IFC:100", "Разбор помещений:100" }, progress.Stages);
             Assert.Equal(2, rooms.Count);
-            Assert.Equal(("2hQBAVPOr5VxhS3Jl0O47h", "101", "Склад 'А' °", "ПЗ 5.1"), (rooms[0].GlobalId, rooms[0].Name, rooms[0].LongName, rooms[0].SpaceUseCode));
-            Assert.Equal(("Венткамера", "Венткамера", "ПЗ 6"), (rooms[1].Name, rooms[1].LongName, rooms[1].SpaceUseCode));
+            Assert.Equal(("2hQBAVPOr5VxhS3Jl0O47h", "101", "Склад 'А' °", "ПЗ 06"), (rooms[0].GlobalId, rooms[0].Name, rooms[0].LongName, rooms[0].SpaceUseCode));
+            Assert.Equal(("Венткамера", "Венткамера", "ПЗ 31 06 23"), (rooms[1].Name, rooms[1].LongName, rooms[1].SpaceUseCode));
             // мм -> м: высота 3000 мм; площадь в мм² (единица площади объявлена или выводится из единицы длины)
             Assert.Equal(20.0, rooms[0].Area, 9);
             Assert.Equal(3.0, rooms[0].Height, 9);
