@@ -41,7 +41,7 @@ namespace Categories.Tests
         {
             base.initialize();
             addProperty(new CDoubleProperty("Length", this, "_Length") { MinValue = 1, MaxValue = 50, OnChange = p => { LastChanged = p; _Width = _Square / _Length; } });
-            addProperty(new CDoubleProperty("dP", this, nameof(_dP)));
+            addProperty(new CDoubleProperty("dP", this, nameof(_dP)) { Format = "0.##" });
             addProperty(new CIntProperty("Count", this, "_Count"));
             addProperty(new CIntProperty("Order", this, ref _order));
             addProperty(new CBoolProperty("Flag", this, "_Flag"));
@@ -217,7 +217,7 @@ namespace Categories.Tests
             var model = new CModel();
             TTestRoom building = room(model, name: "Здание");
             TTestRoom target = room(model, building, "Цель"), source = room(model, building, "Источник");
-            source._Length = 12.5; source._Kind = TTestKind.Second; source._Mode = new("да", 1); source._Link = target;
+            source._Length = 12.5; source.setPropertyValue("dP", 1.0 / 3); source._Kind = TTestKind.Second; source._Mode = new("да", 1); source._Link = target;
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".categories");
             try
             {
@@ -239,6 +239,9 @@ namespace Categories.Tests
                 Assert.Equal(new[] { "Цель", "Источник" }, copy.getParent()!.getChildsCast<IObject>().Select(o => o.Name));
                 Assert.Same(loaded.getObjectById(target.getId()), copy._Link);
                 Assert.Equal(source.getProperties().Select(p => p.ToString()), copy.getProperties().Select(p => p.ToString()));
+                // Вывод — по формату свойства, в проекте — без потери точности.
+                Assert.Equal((1.0 / 3).ToString("0.##"), copy.getProperty("dP")!.ToString());
+                Assert.Equal(1.0 / 3, copy.getPropertyValue<double>("dP"));
             }
             finally { File.Delete(file); }
         }

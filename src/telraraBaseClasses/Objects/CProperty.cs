@@ -216,7 +216,16 @@ namespace telrara.Objects
 
         public void onValueChangedByUser() => OnChangedByUser?.Invoke(this);
 
-        public override string ToString() => valueToString(getValue());
+        /// <summary>
+        /// Текст значения для вывода (отчёт, таблицы, сравнения): число — по формату Format в текущей культуре.
+        /// </summary>
+        public override string ToString() =>
+            getValue() is double d && !double.IsNaN(d) && !string.IsNullOrEmpty(Format) ? d.ToString(Format) : valueToString(getValue());
+
+        /// <summary>
+        /// Текст значения для сохранения в проекте: без потери точности.
+        /// </summary>
+        public string ToStorageString() => getValue() is double ? valueToString(getValue()) : ToString();
 
         public virtual string ToFormattedString()
         {

@@ -52,6 +52,7 @@ namespace telrara.Objects
         string GetParseError();
         void onValueChangedByUser();
         string ToFormattedString();
+        string ToStorageString() => ToString();
     }
 
     public interface IDoubleProperty : IProperty { }

@@ -23,7 +23,7 @@ namespace telrara.Project
     }
 
     /// <summary>
-    /// XML: &lt;Objects&gt;&lt;Object id="" class="" parent=""&gt;&lt;Property name=""&gt;текст IProperty.ToString()&lt;/Property&gt;...
+    /// XML: &lt;Objects&gt;&lt;Object id="" class="" parent=""&gt;&lt;Property name=""&gt;текст IProperty.ToStorageString()&lt;/Property&gt;...
     /// После загрузки объекты получают родителей, добавляются в модель, ссылки восстанавливаются по идентификаторам,
     /// затем выполняется executeAfterLoad модели.
     /// </summary>
@@ -60,7 +60,7 @@ namespace telrara.Project
                     {
                         writer.WriteStartElement("Property");
                         writer.WriteAttributeString("name", p.Name);
-                        writer.WriteString(p.ToString());
+                        writer.WriteString(p.ToStorageString());
                         writer.WriteEndElement();
                     }
                     writer.WriteEndElement();
