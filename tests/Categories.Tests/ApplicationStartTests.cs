@@ -1,9 +1,13 @@
+using System;
 using System.Linq;
 
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Info;
+using telrara.Instruments;
+using telrara.Modules;
 using telrara.Objects;
+using telrara.Views;
 
 using categories.BaseClasses;
 using categories.Instruments;
@@ -49,6 +53,42 @@ namespace Categories.Tests
             Assert.NotNull(model.Cursor.Object);
             Assert.Equal(string.Empty, ParameterBus.getParameter<string>("ProjectFileName"));
             Assert.False(ParameterBus.getParameter<bool>("IsModelChanged"));
+        }
+
+        [Fact]
+        public void ControllersFindEveryConcreteInstrumentExecutorAndViewOnce()
+        {
+            string[] Found(Type type) => CModuleLoader.findTypes(type).Select(t => t.Name).ToArray();
+
+            string[] instruments = Found(typeof(IInstrument));
+            Assert.Superset(new[] {
+                "AddBuildingInstrument", "AddRoomInstrument", "AddPlacementInstrument", "AddGasLoadingInstrument", "AddLiquefiedGasLoadingInstrument",
+                "AddLiquidLoadingInstrument", "AddDustLoadingInstrument", "AddSolidLoadingInstrument", "AddNonburnableLoadingInstrument",
+                "AddCompositeLoadingInstrument", "CreateCompositeLoadingInstrument", "AddInPipelineInstrument", "AddOutPipelineInstrument",
+                "AddEvaporationSurfaceInstrument", "AddOutdoorInstGasInstrument", "AddOutdoorInstLiquefiedGasInstrument", "AddOutdoorInstLiquidInstrument",
+                "AddOutdoorInstDustInstrument", "AddOutdoorInstSolidInstrument", "AddNonburnableOutdoorInstrument", "AddCustomChartInstrument",
+                "AddRoomFromDescriptionInstrument", "ChangeBlockInstrument", "CopyObjectInstrument", "PasteObjectInstrument", "DeleteObjectInstrument",
+                "DeactivateObjectInstrument", "FindObjectsInstrument", "DBManagerInstrument", "UpdateCalculationInstrument", "ReportCreateInstrument",
+                "ExportBcfInstrument", "ExportDynamoInstrument", "ExportExcelInstrument", "ExportIdsInstrument", "ImportIfcInstrument",
+                "ShowSettingsInstrument", "ShowUserManualInstrument",
+                "NewProjectInstrument", "OpenProjectInstrument", "SaveProjectInstrument", "SaveAsProjectInstrument", "UndoInstrument", "RedoInstrument",
+                "AboutInstrument", "ExitInstrument" }.ToHashSet(), instruments.ToHashSet());
+            Assert.DoesNotContain("AddLoadingInstrument", instruments);
+
+            string[] executors = Found(typeof(IExecutor));
+            Assert.Superset(new[] {
+                "telraraCreateObjectExecutor", "telraraNewProjectExecutor", "telraraProjectRoutinsExecutor", "telraraUpdatesExecutor",
+                "DeleteObjectExecutor", "FocusObjectExecutor", "ImportIfcExecutor", "ExportBcfExecutor", "ExportExcelExecutor", "ExportIdsExecutor",
+                "ExportDynamoExecutor", "ObjectTreeContextMenuExecutor", "ReportCreateExecutor", "UpdateCalculationExecutor" }.ToHashSet(), executors.ToHashSet());
+            Assert.DoesNotContain("telraraFocusObjectExecutor", executors);
+
+            string[] views = Found(typeof(CView));
+            // cydetraObjectsTreeView и ObjectPropertiesView переопределяют методы с типами WPF в сигнатуре: без WPF их типы не загружаются
+            Assert.Superset(new[] { "CObjectReportView", "CCustomChartView", "CFileNameCategoriesView" }.ToHashSet(), views.ToHashSet());
+            Assert.DoesNotContain("CProgressView", views);
+
+            foreach (string[] found in new[] { instruments, executors, views })
+                Assert.Equal(found.Length, found.Distinct().Count());
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using telrara.Info;
 using telrara.Buses;
 using telrara.Controls;
 using telrara.Controls.Dialogs;
@@ -90,8 +91,8 @@ namespace categories.Controls
                 }
                 else
                 {
-                    MessageBus.sendMessage(MessageContents.PropertyValueChanged, Apparate);
-                    MessageBus.sendMessage(MessageContents.UpdateCategories, null);
+                    MessageBus.sendMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED, Apparate);
+                    MessageBus.sendMessage((int)MessageCode.UPDATE_ALL_VIEWS, null);
                 }
             }
             else

@@ -1,7 +1,6 @@
 using telrara.Buses;
 using telrara.Controls.PropertyEditors;
 using telrara.Exceptions;
-using telrara.Linq;
 using telrara.Objects;
 using telrara.Views;
 using categories.Exceptions;

@@ -1,5 +1,4 @@
 using telrara.Buses;
-using telrara.Linq;
 using telrara.Objects;
 using telrara.Controls.PropertyEditors;
 using telrara.Views;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using telrara.Info;
 using telrara.Buses;
 using telrara.Controls.PropertyEditors;
 using telrara.Model;
@@ -181,7 +182,7 @@ namespace categories.Controls.PropertyEditors
             {
                 _additionalProperty.LinkedObject.IsChangeNotificationEnabled = false;
                 _additionalProperty.setValue(exprArguments.Result);
-                MessageBus.sendMessage(MessageType.OBJECT_CHANGED, _additionalProperty.LinkedObject);
+                MessageBus.sendMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED, _additionalProperty.LinkedObject);
                 _additionalProperty.LinkedObject.IsChangeNotificationEnabled = true;
 
                 tbValue.Text = Value;

@@ -27,5 +27,19 @@ namespace categories.Controls.PropertyEditors
         public Double       WidthEditField          => LinkedProperty == null ? -1: LinkedProperty.WidthEditField;
 
         #endregion
+
+        /// <summary>
+        /// Выбор помещений, из которых помещение отбора воздуха забирает воздух.
+        /// </summary>
+        private void BtnOpenDialog_Click(object sender, RoutedEventArgs e)
+        {
+            if (LinkedProperty?.LinkedObject is not IRoom ventRoom) return;
+            var dialog = new Dialogs.VentilationRoomDialog(ventRoom) { Owner = Window.GetWindow(this) };
+            if (dialog.ShowDialog() != true) return;
+            var rooms = ventRoom.RoomsThatVentilationExtractingFrom;
+            rooms.Clear();
+            foreach (IRoom room in dialog.SelectedRooms) rooms[room.getId()] = room;
+            LinkedProperty.onValueChangedByUser();
+        }
     }
 }
