@@ -11,12 +11,14 @@ using System.Threading.Tasks;
 
 using telrara.Buses;
 using telrara.Executors;
+using telrara.Instruments;
 using telrara.Info;
 using telrara.Model;
 using telrara.Objects;
 using telrara.Project;
 
 using categories.BaseClasses;
+using categories.Controls.Dialogs;
 using categories.Executors;
 using categories.Instruments;
 using categories.Objects;
@@ -31,7 +33,7 @@ namespace Categories.Tests
     /// </summary>
     public class EditTests : IDisposable
     {
-        private readonly TestProgram _program = new TestProgram();
+        private readonly TestProgram _program = new TestProgram(new telraraUpdatesExecutor());
         private IModel model => _program.Model;
 
         public void Dispose() => _program.Dispose();
@@ -112,6 +114,178 @@ namespace Categories.Tests
 
             pasted[0].UpdateCategory();
             Assert.Equal(TRoomCategory.rcV2, pasted[0].Category);
+        }
+
+        [Fact]
+        public void DeactivatedPlacementLeavesTheCalculationUntilItIsActivated()
+        {
+            CRoom r = room(create("CBuilding"), wood(), 1200.0, 50.0);
+            List<CPlacement> placements = r.getChildsCast<CPlacement>();
+            IObject heavy = placements[0], loading = heavy.getChildsCast<IObject>()[0];
+            var instrument = new DeactivateObjectInstrument { Model = model };
+            instrument.initialize();
+
+            // DeactivateObjectInstrument.select: IsEnabled текущего объекта меняется на обратное
+            Assert.True((bool)call(instrument, "IsEnabledChangingAllowed", heavy));
+            Assert.False((bool)call(instrument, "IsHaveDeactivatedParent", loading));
+            placements[0].IsEnabled = false;
+            Assert.False(((IDeactivatableObject)loading).IsEnabled);
+            Assert.True((bool)call(instrument, "IsHaveDeactivatedParent", loading));
+            r.UpdateCategory();
+            Assert.Equal(TRoomCategory.rcV4, r.Category);
+
+            // группа: большинство неактивно (1 из 2) -> все становятся активными
+            var group = new CGroupObject(placements.Cast<IObject>().ToList());
+            var one = (IDeactivatableObject)call(instrument, "GetOneDeactivatableFromGroup", group);
+            Assert.False(one.IsEnabled);
+            foreach (IDeactivatableObject p in group.getObjects().Cast<IDeactivatableObject>()) p.IsEnabled = !one.IsEnabled;
+            r.UpdateCategory();
+            Assert.Equal(TRoomCategory.rcV1, r.Category);
+
+            // категория, заданная пользователем, запрещает менять активность участков помещения
+            r.CategoryByUser = TRoomCategory.rcD;
+            Assert.False((bool)call(instrument, "IsEnabledChangingAllowed", heavy));
+        }
+
+        [Fact]
+        public void ChangeBlockMovesARoomIntoANewGroupOfAnotherBuilding()
+        {
+            IObject first = create("CBuilding"), second = create("CBuilding");
+            CRoom r = room(first, wood(), 900.0);
+            IObject placement = r.getChildsCast<IObject>()[0];
+            var instrument = new ChangeBlockInstrument { Model = model };
+            instrument.initialize();
+            Assert.Same(first, call(instrument, "castToParent", r));
+            Assert.Null(call(instrument, "castToParent", placement));
+            Assert.Null(call(instrument, "castToParent", new CGroupObject(new List<IObject> { r, placement })));
+
+            // ChangeBlockDialog: «Создать новую группу» «Склады» во втором здании
+            var query = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBlock");
+            MessageBus.sendQuery(query);
+            var block = query.getParameter<IBlock>("Object");
+            block.setName("Склады");
+            block.setParent(second);
+            r.setParent(block);
+            MessageBus.sendMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED, block);
+
+            Assert.Equal(new IObject[] { second, block, r }, r.GetParentObjectsChain());
+            Assert.Empty(first.GetAllChildsCast<IRoom>());
+            Assert.Same(block, model.getObjectById(block.getId()));
+        }
+
+        [Fact]
+        public void UndoRestoresAChangedPropertyAndADeletedRoomAndRedoRepeatsTheChange()
+        {
+            IObject building = create("CBuilding"), substance = wood();
+            CRoom r = room(building, substance, 900.0);
+            string id = r.getId();
+            var undo = new UndoInstrument();
+            var redo = new RedoInstrument();
+
+            // панель свойств: PropertyEditor.apply
+            IProperty square = r.getProperty("Square");
+            Assert.True(square.parseWithCheckSetMemento("60"));
+            square.onValueChangedByUser();
+            // DeleteObjectExecutor после подтверждения
+            var removing = new List<IObject> { r };
+            ((ITransactionModel)model).OnMemento(removing);
+            model.removeObjects(removing);
+            Assert.Null(model.getObjectById(id));
+            Assert.DoesNotContain(model.getAllObjects(), o => o is IPlacement || o is ILoading);
+
+            undo.select();
+            var restored = (CRoom)model.getObjectById(id);
+            Assert.Same(building, restored.getParent());
+            Assert.Equal(60.0, restored.Square);
+            Assert.Same(substance, restored.GetAllChildsCast<ISingleSubstanceLoading>().Single().Substance);
+            restored.UpdateCategory();
+            Assert.Equal(TRoomCategory.rcV2, restored.Category);
+
+            undo.select();
+            Assert.Equal(100.0, restored.Square);
+            redo.select();
+            Assert.Equal(60.0, restored.Square);
+            // создания объектов тоже записаны (их отмена удаляет объекты через DELETE_OBJECT)
+            Assert.Contains("Создание объектов", ((ITransactionModel)model).GetUndoList());
+        }
+
+        [Fact]
+        public async Task RoomsFromANamesListBecomeRoomsOfTheChosenBlock()
+        {
+            IObject building = create("CBuilding");
+            var executor = new CreateRoomFromDescriptionExecutor();
+            executor.initialize();
+
+            // AddRoomFromDescriptionDialog, «только наименования»: перечень из экспликации
+            RoomDescriptionResult result = await CreateRoomFromDescriptionExecutor.describeRooms("1. узловая 125/1,\r\n\r\n8. щитовая 127\r\n", true, CancellationToken.None);
+            Assert.True(result.Success);
+            List<IObject> rooms = executor.addRooms(building, result.Rooms);
+
+            Assert.Equal(new[] { "1. узловая 125/1", "8. щитовая 127" }, rooms.Select(o => o.Name));
+            Assert.All(rooms, o =>
+            {
+                Assert.Same(building, o.getParent());
+                Assert.Same(o, model.getObjectById(o.getId()));
+                Assert.True(((IRoom)o).Square > 0 && ((IRoom)o).Height >= 2);
+            });
+
+            // полное описание разбирает только сервер FireCat: отказ и предложение создать помещения по наименованиям
+            RoomDescriptionResult full = await CreateRoomFromDescriptionExecutor.describeRooms("Склад 12 × 8 м, высота 6 м, картон 200 кг", false, CancellationToken.None);
+            Assert.False(full.Success);
+            Assert.True(full.CanRetryAsNames);
+            Assert.False(string.IsNullOrEmpty(full.ErrorMessage));
+        }
+
+        [Theory]
+        [InlineData("FireCategories;3;8;0", "", true)]
+        [InlineData("FireCategories;3;7;0", "", false)]
+        [InlineData("FireCategories;3;8;0", "FireCategories 3.8.0", false)]
+        public void UpdateCheckReadsTheVersionListFromTheUrlSettingAndReportsANewerVersion(string line, string skipped, bool reported)
+        {
+            ParameterBus.setParameter("ProgramShortName", "FireCategories");
+            ParameterBus.setParameter("ProgramVersion", 3);
+            ParameterBus.setParameter("ProgramSubversion", 7);
+            ParameterBus.setParameter("ProgramBuild", 0);
+            ConfigBus.setParameter("SkipUpdatesVersion", skipped);
+
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            using var server = new HttpListener { Prefixes = { url } };
+            server.Start();
+            Task<string> served = server.GetContextAsync().ContinueWith(t =>
+            {
+                HttpListenerContext context = t.Result;
+                byte[] body = Encoding.UTF8.GetBytes("OtherProgram;9;9;9\n" + line + "\n");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+                return context.Request.UserAgent;
+            });
+            ConfigBus.setParameter("UpdatesVersionUrl", url + "version.txt");
+
+            // окно «Обновление» открывается из showNeedUpdateMessage: здесь её вызов останавливает отсутствие WPF
+            int dialogs = 0;
+            EventHandler<System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs> onException = (s, e) =>
+            {
+                if (e.Exception is FileNotFoundException f && f.Message.Contains("PresentationFramework")) dialogs++;
+            };
+            AppDomain.CurrentDomain.FirstChanceException += onException;
+            try
+            {
+                // App.ShowStartTips
+                var query = new CQuery((int)QueryCode.CHECK_UPDATES, "url", ConfigBus.getParameter("UpdatesVersionUrl", string.Empty));
+                query.setParameter("UpdatesUrl", "");
+                MessageBus.sendQuery(query);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.FirstChanceException -= onException;
+                ConfigBus.setParameter("SkipUpdatesVersion", "");
+            }
+
+            Assert.Equal("FireCategories", served.Result);
+            Assert.Equal(reported, dialogs > 0);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using telrara.Buses;
 using telrara.Executors;
@@ -21,12 +22,12 @@ namespace Categories.Tests
     {
         private readonly CQueryController _controller = new CQueryController();
 
-        public TestProgram()
+        public TestProgram(params IExecutor[] executors)
         {
             Model = new CCategoriesModel();
             ParameterBus.setParameter("Model", Model);
             _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor(),
-                new telraraNewProjectExecutor(), new CCategoriesDefaultObjectsExecutor() });
+                new telraraNewProjectExecutor(), new CCategoriesDefaultObjectsExecutor() }.Concat(executors).ToArray());
         }
 
         public IModel Model { get; }

@@ -84,7 +84,7 @@ namespace telrara.Model
             foreach (IObject o in objects.Where(o => o != null && !_deleteProtected.Contains(o)))
             {
                 if (!result.Contains(o)) result.Add(o);
-                o.getAllChilds(result, c => !result.Contains(c) && !_deleteProtected.Contains(c), false);
+                o.getAllChilds(result, c => !result.Contains(c) && !_deleteProtected.Contains(c));
             }
             return result;
         }
