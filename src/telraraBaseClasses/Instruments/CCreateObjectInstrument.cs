@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Info;
+using telrara.Model;
 using telrara.Objects;
 
 namespace telrara.Instruments
@@ -43,15 +44,20 @@ namespace telrara.Instruments
             IObject current = getCurrentObject();
             IObject parent = (current != null ? castToParent(current) : null) ?? findParent();
 
-            CQuery query = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", _classNames[0]);
-            if (parent != null) query.setParameter("Parent", parent);
-            MessageBus.sendQuery(query);
+            IObject obj;
+            // создание и настройка после него (выбор вещества, отказ с удалением) отменяются одним шагом
+            using (CStartTransactionModel.Transaction(_model))
+            {
+                CQuery query = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", _classNames[0]);
+                if (parent != null) query.setParameter("Parent", parent);
+                MessageBus.sendQuery(query);
 
-            IObject obj = query.getParameter<IObject>("Object");
-            if (obj == null) return;
+                obj = query.getParameter<IObject>("Object");
+                if (obj == null) return;
 
-            _CreatingCancelled = false;
-            afterObjectCreate(obj);
+                _CreatingCancelled = false;
+                afterObjectCreate(obj);
+            }
             if (!_CreatingCancelled) MessageBus.sendQuery((int)QueryCode.FOCUS_OBJECT, "Object", obj);
         }
     }
