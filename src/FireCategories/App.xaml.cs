@@ -30,6 +30,9 @@ namespace FireCategories
         protected override void OnStartup(StartupEventArgs e)
         {
             ConfigBus.loadConfig(ConfigFileName);
+            // Встроенная база веществ - туда, где её открывает менеджер БД (копируется, если файлы различаются).
+            CCommonFunctions.CheckFileAndReplaceIfDifferent(CCommonFunctions.getFullFileNameFromExeApp("data/db/Categories.db"),
+                CCommonFunctions.getFullFileNameFromCommonApp("db/Categories.db"));
 
             CultureInfo culture = CultureInfo.GetCultureInfo(ConfigBus.getParameter("CultureName", "ru-RU"));
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
