@@ -1,16 +1,16 @@
 using System;
 using System.Globalization;
-using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Markup;
-using System.Windows.Media;
 
 using telrara.Buses;
 using telrara.Common;
 using telrara.Controllers;
 using telrara.Executors;
 using telrara.Info;
+using telrara.Model;
+using telrara.Objects;
 
 using categories.BaseClasses;
 using categories.Charts;
@@ -30,6 +30,9 @@ namespace FireCategories
         protected override void OnStartup(StartupEventArgs e)
         {
             ConfigBus.loadConfig(ConfigFileName);
+            // Встроенная база веществ - туда, где её открывает менеджер БД (копируется, если файлы различаются).
+            CCommonFunctions.CheckFileAndReplaceIfDifferent(CCommonFunctions.getFullFileNameFromExeApp("data/db/Categories.db"),
+                CCommonFunctions.getFullFileNameFromCommonApp("db/Categories.db"));
 
             CultureInfo culture = CultureInfo.GetCultureInfo(ConfigBus.getParameter("CultureName", "ru-RU"));
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
@@ -37,7 +40,6 @@ namespace FireCategories
             FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
 
             SetProgramParameters();
-            Resources["UIScale"] = ConfigBus.UIScale;
             ChartBus.Renderer = new CategoriesChartRenderer();
             CMainController.associateExtension(Environment.ProcessPath, ProjectFileExtension);
 
@@ -71,6 +73,11 @@ namespace FireCategories
                 new WhatsNewWindow().Show();
             else if (ConfigBus.getParameter("ShowLessonsVideosTip", true))
                 new LessonsVideosTip().Show();
+            else if (ConfigBus.getParameter("ShowAddRoomFromDescriptionTip", true))
+            {
+                IObject current = ParameterBus.getParameter<IModel>("Model", null)?.Cursor?.Object;
+                new AddRoomFromDescriptionTip(current?.getObjectCast<IBuilding>() is IBuilding { IsEnabled: true } ? current.getObjectCast<IBlock>() : null).Show();
+            }
 
             string versionUrl = ConfigBus.getParameter("UpdatesVersionUrl", string.Empty);
             if (ConfigBus.getParameter("IsCheckUpdatesEnabled", true) && !string.IsNullOrWhiteSpace(versionUrl))

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using telrara.Buses;
 using telrara.Executors;
@@ -15,17 +16,18 @@ namespace Categories.Tests
 {
     /// <summary>
     /// Что запускает CMainController без окна: модель программы в ParameterBus и контроллер запросов
-    /// с исполнителями пути создания объекта. Освобождение снимает контроллер с шины сообщений.
+    /// с исполнителями нового проекта и создания объекта. Освобождение снимает контроллер с шины сообщений.
     /// </summary>
     public sealed class TestProgram : IDisposable
     {
         private readonly CQueryController _controller = new CQueryController();
 
-        public TestProgram()
+        public TestProgram(params IExecutor[] executors)
         {
             Model = new CCategoriesModel();
             ParameterBus.setParameter("Model", Model);
-            _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor() });
+            _controller.initialize(new IExecutor[] { new telraraCreateObjectExecutor(), new telraraModelExecutor(), new FocusObjectExecutor(),
+                new telraraNewProjectExecutor(), new CCategoriesDefaultObjectsExecutor() }.Concat(executors).ToArray());
         }
 
         public IModel Model { get; }
