@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Packaging;
 using System.Linq;
 using System.Threading;
 
@@ -16,6 +17,7 @@ using telrara.Objects;
 using telrara.Objects.Properties;
 
 using Xunit;
+using static Categories.Tests.TestProgram;
 
 namespace Categories.Tests
 {
@@ -317,6 +319,50 @@ namespace Categories.Tests
             Assert.Contains(lsk.LatexReport, r.LatexCode_Lsk);
         }
 
+        // J6, теплота сгорания по формуле Менделеева (Земский): Qн = 418·(81·C·nC + 246·H·nH + 26·(N·nN + … − O·nO))/M, кДж/кг.
+        // Окно базы веществ создаёт расчёт без родителя: метан CH4 по умолчанию, M = 16,043:
+        //      418·(972,891·1 + 247,968·4)/16,043 = 51 191,9 кДж/кг = 51,192 МДж/кг.
+        // Расчёт свойства H вещества - дочерний объект вещества, M = его Mmolar: этанол C2H6O, M = 46,07:
+        //      418·(972,891·2 + 247,968·6 − 26·15,999·1)/46,07 = 418·3017,616/46,07 = 27 379,3 кДж/кг = 27,379 МДж/кг.
+        [Fact]
+        public void LowerHeatingValueFromTheElementComposition()
+        {
+            using var program = new TestProgram();
+            var methane = (CLowerHeatingValueCalculation)create("CLowerHeatingValueCalculation");
+            IObject liquid = create("CSingleLiquid", create("CSubstanceManager"), "Mmolar", 46.07);
+            var ethanol = (CLowerHeatingValueCalculation)create("CLowerHeatingValueCalculation", liquid, "nC", 2.0, "nH", 6.0, "nO", 1.0);
+
+            methane.Calculate();
+            ethanol.Calculate();
+
+            Assert.Equal(51.192, methane.Result, 3);
+            Assert.Equal(27.379, ethanol.Result, 3);
+            Assert.Equal(46.07, ethanol.getPropertyValue<double>("M"));
+        }
+
+        // J12: пользовательский график помещения с газом (ΔP = 30,697 кПа при S = 100 м², см. выше). Входной объект - помещение
+        // (AddCustomChartInstrument.afterObjectCreate), параметр - первый из списка, площадь; диапазон по умолчанию 0,8…1,2 её значения,
+        // пользователь задаёт 50…100 м², 2 шага. ΔP ∝ 1/Vсв, Vсв = 0,8·S·5: S = 50, 75, 100 -> 30,697·100/S = 61,393; 40,929; 30,697 кПа
+        // (ось Y - наибольшее ΔP участков). При S > 108 м² выполняется условие Д.1 (100m/(ρг·Vсв) < 0,5·Cнкпр) и Z считается по прил. Д.
+        [Fact]
+        public void CustomChartComputesPressureOverTheInputParameterRange()
+        {
+            CRoom r = room();
+            loading(placement(r), "gas");
+            var chart = (CCustomChart)add(r, "CCustomChart");
+            chart.InputParameterObject = r;
+            Assert.Same(r.getProperty("Square"), chart.InputParameter);
+            Assert.Equal((80.0, 120.0), (chart.InputParameterMinimum, chart.InputParameterMaximum));
+            foreach ((string name, object value) in new (string, object)[] { ("InputParameterMinimum", 50.0), ("InputParameterMaximum", 100.0), ("InputParameterSteps", 2) })
+                Assert.True(chart.setPropertyValue(name, value), name);
+
+            chart.Calc(); // CustomChartPanel, кнопка «Обновить»; CCustomChartRenderer рисует Points
+
+            Assert.Equal(new[] { 50.0, 75, 100 }, chart.Points.Select(p => p.Key));
+            Assert.Equal(new[] { 61.393, 40.929, 30.697 }, chart.Points.Select(p => Math.Round(p.Value, 3)));
+            Assert.Equal(100, r.Square);
+        }
+
         // J14: помещение из JSON без модели; метановая нагрузка как выше -> А; без расстояния между участками В4 - пояснение вместо категории
         [Fact]
         public void ProjectFileBuilderCalculatesARoomFromJson()
@@ -338,7 +384,18 @@ namespace Categories.Tests
 
             Assert.Equal(TRoomCategory.rcA.ToLocalizedString(), a.Category);
             Assert.Null(a.CalculationNote);
-            Assert.True(File.Exists(a.FileName));
+            // файл хранит рассчитанную категорию и открывается в программе (шаги OPEN_PROJECT: ProjectFileTests.open);
+            // после загрузки программа сбрасывает категории (CCategoriesModel.executeAfterLoad), расчёт даёт ту же
+            using (Package package = Package.Open(a.FileName, FileMode.Open, FileAccess.Read))
+                Assert.Contains(@"<Property name=""CategoryToString"">А</Property>",
+                    new StreamReader(package.GetPart(new Uri("/objects.xml", UriKind.Relative)).GetStream()).ReadToEnd());
+            using (var program = new TestProgram())
+            {
+                Assert.True(ProjectFileTests.open(a.FileName));
+                IRoom opened = program.Model.getFirstObject<IRoom>();
+                opened.UpdateCategory();
+                Assert.Equal(("Газовая", TRoomCategory.rcA), (opened.Name, opened.Category));
+            }
             Assert.Null(v4.Category);
             Assert.False(string.IsNullOrEmpty(v4.CalculationNote));
             Directory.Delete(folder, true);

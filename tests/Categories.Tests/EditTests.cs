@@ -24,6 +24,7 @@ using categories.Instruments;
 using categories.Objects;
 
 using Xunit;
+using static Categories.Tests.TestProgram;
 
 namespace Categories.Tests
 {
@@ -37,17 +38,6 @@ namespace Categories.Tests
         private IModel model => _program.Model;
 
         public void Dispose() => _program.Dispose();
-
-        private static IObject create(string className, IObject parent = null, params object[] values)
-        {
-            var query = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", className);
-            if (parent != null) query.setParameter("Parent", parent);
-            MessageBus.sendQuery(query);
-            IObject obj = query.getParameter<IObject>("Object");
-            for (int i = 0; i < values.Length; i += 2)
-                Assert.True(obj.setPropertyValue((string)values[i], values[i + 1]), className + "." + values[i]);
-            return obj;
-        }
 
         /// <summary>
         /// Закрытый метод инструмента (out-параметры возвращаются в args).
