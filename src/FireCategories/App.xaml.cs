@@ -61,7 +61,8 @@ namespace FireCategories
             ParameterBus.setParameter("MinProgramVersionString", "1.00");
             ParameterBus.setParameter("MaxProgramVersionString", "0.00");
             ParameterBus.setParameter("ProjectFileExtension", ProjectFileExtension);
-            ParameterBus.setParameter("IsSaveProjectAllowed", true);
+            // Без лицензии (демо-версия) сохранение проекта ограничено.
+            ParameterBus.setParameter("IsSaveProjectAllowed", Enigma_IDE64.EP_CheckupIsEnigmaOk() && Enigma_IDE64.EP_RegKeyDaysLeft() > 0);
         }
 
         /// <summary>
