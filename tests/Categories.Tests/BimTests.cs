@@ -18,6 +18,7 @@ using telrara.Model;
 using telrara.Objects;
 
 using Xunit;
+using static Categories.Tests.TestProgram;
 
 namespace Categories.Tests
 {
@@ -33,15 +34,6 @@ namespace Categories.Tests
         public BimTests() => create("CProjectSettings");
 
         public void Dispose() => _program.Dispose();
-
-        // запрос создания объекта, как его шлёт ImportIfcExecutor (CreateBuilding, CreateRoom, CreateIfcProps)
-        private IObject create(string className, IObject parent = null)
-        {
-            var q = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", className);
-            if (parent != null) q.setParameter("Parent", parent);
-            MessageBus.sendQuery(q);
-            return q.getParameter<IObject>("Object");
-        }
 
         // ImportIfcExecutor.execute после IfcRoomMappingDialog. Входы диалога: шаблон "LongNameName", разделитель " - ",
         // категория для всех В2; пространства с кодом назначения "не категорируется" получают rcUnavailable (BtnOK_Click),
