@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 
 using categories.BaseClasses;
 using categories.BIM;
+using categories.Executors;
 using ClosedXML.Excel;
 using telrara.Buses;
 using telrara.Executors;
@@ -35,7 +36,7 @@ namespace Categories.Tests
 
         public void Dispose() => _program.Dispose();
 
-        // ImportIfcExecutor.execute после IfcRoomMappingDialog. Входы диалога: шаблон "LongNameName", разделитель " - ",
+        // ImportIfcExecutor после IfcRoomMappingDialog (ApplyMappings). Входы диалога: шаблон "LongNameName", разделитель " - ",
         // категория для всех В2; пространства с кодом назначения "не категорируется" получают rcUnavailable (BtnOK_Click),
         // категорию получают только созданные помещения.
         private (IRoom existing, List<IfcRoomMapping> mappings) import()
@@ -60,34 +61,7 @@ namespace Categories.Tests
                 CategoryByUser = IfcSpaceUseCodes.IsNonCategorized(s.SpaceUseCode) ? TRoomCategory.rcUnavailable : TRoomCategory.rcV2
             }).ToList();
 
-            IBuilding parentBuilding = null;
-            foreach (var mapping in mappings)
-            {
-                IfcRoomDto ifcRoom = mapping.Source;
-                bool isNewRoom = mapping.TargetRoom == null;
-                if (isNewRoom)
-                    mapping.TargetRoom = (IRoom)create("CRoom", parentBuilding ??= (IBuilding)create("CBuilding"));
-                IIfcIdentification ifcData = mapping.TargetRoom.getChildCast<IIfcIdentification>()
-                    ?? (IIfcIdentification)create("IfcIdentification", mapping.TargetRoom);
-                ifcData.Guid = ifcRoom.GlobalId;
-                ifcData.Name = ifcRoom.Name;
-                ifcData.LongName = ifcRoom.LongName;
-                ifcData.Area = ifcRoom.Area;
-                ifcData.Height = ifcRoom.Height;
-                if (isNewRoom)
-                {
-                    if (!double.IsNaN(ifcRoom.Area) && ifcRoom.Area > 0)
-                        (mapping.TargetRoom.getProperty("Square") as CDoubleProperty)?.setValue(ifcRoom.Area);
-                    if (!double.IsNaN(ifcRoom.Height) && ifcRoom.Height > 0)
-                    {
-                        (mapping.TargetRoom.getProperty("Height") as CDoubleProperty)?.setValue(ifcRoom.Height);
-                        (mapping.TargetRoom.getProperty("CoverLowLevel") as CDoubleProperty)?.setValue(ifcRoom.Height);
-                    }
-                    mapping.TargetRoom.Name = ifcRoom.LongName + " - " + ifcRoom.Name;
-                    if (mapping.CategoryByUser != TRoomCategory.rcUnknown)
-                        mapping.TargetRoom.setPropertyValue("CategoryByUser", mapping.CategoryByUser);
-                }
-            }
+            new ImportIfcExecutor().ApplyMappings(new IfcImportResult { RoomNamePattern = "LongNameName", RoomNameSeparator = " - ", Mappings = mappings });
             return (existing, mappings);
         }
 

@@ -74,11 +74,19 @@ namespace categories.Executors
             if (mappingDialog.ShowDialog() != true)
                 return;
 
-            if (mappingDialog.Result.Mappings.Any())
+            ApplyMappings(mappingDialog.Result);
+        }
+
+        /// <summary>
+        /// Результат диалога сопоставления: новые помещения (в новом здании), их IFC-идентификация, площади, высоты, имена и категории.
+        /// </summary>
+        public void ApplyMappings(IfcImportResult result)
+        {
+            if (result.Mappings.Any())
             {
                 IBuilding parentBuilding = null;
 
-                foreach (var mapping in mappingDialog.Result.Mappings)
+                foreach (var mapping in result.Mappings)
                 {
                     IfcRoomDto ifcRoom = mapping.Source;
 
@@ -116,7 +124,7 @@ namespace categories.Executors
                                 coverLowLevelProperty.setValue(ifcRoom.Height);
                         }
 
-                        switch (mappingDialog.Result.RoomNamePattern)
+                        switch (result.RoomNamePattern)
                         {
                             case "NameOnly":
                                 mapping.TargetRoom.Name = ifcRoom.Name;
@@ -125,10 +133,10 @@ namespace categories.Executors
                                 mapping.TargetRoom.Name = ifcRoom.LongName;
                                 break;
                             case "NameLongName":
-                                mapping.TargetRoom.Name = ifcRoom.Name + mappingDialog.Result.RoomNameSeparator + ifcRoom.LongName;
+                                mapping.TargetRoom.Name = ifcRoom.Name + result.RoomNameSeparator + ifcRoom.LongName;
                                 break;
                             case "LongNameName":
-                                mapping.TargetRoom.Name = ifcRoom.LongName + mappingDialog.Result.RoomNameSeparator + ifcRoom.Name;
+                                mapping.TargetRoom.Name = ifcRoom.LongName + result.RoomNameSeparator + ifcRoom.Name;
                                 break;
                             default:
                                 mapping.TargetRoom.Name = ifcRoom.Name;
