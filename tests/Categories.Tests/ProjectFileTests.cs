@@ -1,17 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.IO.Packaging;
 using System.Linq;
 using System.Reflection;
 
 using telrara.Buses;
-using telrara.Data;
 using telrara.Executors;
 using telrara.Info;
 using telrara.Model;
 using telrara.Objects;
-using telrara.Project;
 
 using categories.BaseClasses;
 
@@ -21,14 +17,13 @@ using static Categories.Tests.TestProgram;
 namespace Categories.Tests
 {
     /// <summary>
-    /// Файлы проекта (J2). Запросы SAVE_PROJECT и OPEN_PROJECT с FileName здесь не выполняются: методы telraraProjectRoutinsExecutor
-    /// на их пути (saveProject, openProject, saveProjectAction, openProjectAction) обращаются к MessageBox, Window и Application (WPF).
-    /// Поэтому save и open выполняют шаги saveProjectAction и openProjectAction в том же порядке, теми же вызовами каркаса;
-    /// getProjectInfo и checkProgramVersion - закрытые методы самого исполнителя (через отражение).
+    /// Файлы проекта (J2). Запросы SAVE_PROJECT и OPEN_PROJECT с FileName здесь не выполняются: их методы в telraraProjectRoutinsExecutor
+    /// обращаются к MessageBox, Window и Application (WPF). Поэтому save и open вызывают то, что вызывают saveProjectAction и
+    /// openProjectAction, - закрытые методы самого исполнителя writeProject и readProject (через отражение).
     /// </summary>
     public sealed class ProjectFileTests : IDisposable
     {
-        private readonly TestProgram _program = new TestProgram();
+        private TestProgram _program = new TestProgram();
         private readonly string _file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".categories");
 
         public void Dispose()
@@ -37,61 +32,31 @@ namespace Categories.Tests
             File.Delete(_file);
         }
 
-        private static object step(string method, params object[] args) => typeof(telraraProjectRoutinsExecutor)
-            .GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(new telraraProjectRoutinsExecutor(), args);
-
-        private static Stream part(Package package, string name) => package.GetPart(new Uri(name, UriKind.Relative)).GetStream();
-
-        // saveProjectAction: объекты, записи данных, сведения о программе (ресурсов у объектов программы нет)
-        private static void save(IModel model, string file)
+        private static object step(string method, params object[] args)
         {
-            var packageManager = new ProjectPackageManager();
-            using (var objects = new MemoryStream())
-            {
-                new XmlObjectListSerializer().serialize(model.getAllObjects(), objects, null);
-                packageManager.saveToNewPackage(file, "/objects.xml", objects);
-            }
-            var data = new CQuery((int)QueryCode.GET_ALL_DATA);
-            MessageBus.sendQuery(data);
-            using (var csv = new MemoryStream())
-            {
-                new CSVDataSerializer().serialize(data.getParameter<Dictionary<string, List<IDataRecord>>>("Data"), csv);
-                packageManager.saveToPackageReplaceExisting(file, "/data.csv", csv);
-            }
-            using (var manifest = new MemoryStream())
-            using (var writer = new StreamWriter(manifest))
-            {
-                foreach (KeyValuePair<string, string> info in (Dictionary<string, string>)step("getProjectInfo"))
-                    writer.WriteLine(info.Key + " = " + info.Value);
-                writer.Flush();
-                packageManager.saveToPackageReplaceExisting(file, "/manifest.txt", manifest);
-            }
+            var executor = new telraraProjectRoutinsExecutor();
+            executor.initialize();
+            return typeof(telraraProjectRoutinsExecutor).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(executor, args);
         }
 
+        private static void save(string file) => step("writeProject", file, false);
+
         /// <summary>
-        /// openProject и openProjectAction; false - файл отклонён проверкой версии (исполнитель сообщает ProgramVersionError).
+        /// Чтение файла в пустую модель программы; false - файл отклонён проверкой версии (исполнитель сообщает ProgramVersionError).
         /// Исключение исполнитель показывает как OpenProjectError.
         /// </summary>
         internal static bool open(string file)
         {
-            MessageBus.sendQuery((int)QueryCode.CLEAR_MODEL);
-            MessageBus.sendQuery((int)QueryCode.REMOVE_ALL_RECORDS);
-            var projectInfo = new Dictionary<string, string>();
-            using (Package package = Package.Open(file, FileMode.Open, FileAccess.Read))
-            using (var reader = new StreamReader(part(package, "/manifest.txt")))
-                for (string line; (line = reader.ReadLine()) != null;)
-                    if (line.Split('=') is { Length: >= 2 } columns) projectInfo.Add(columns[0].Trim(), columns[1].Trim());
-            if (!(bool)step("checkProgramVersion", projectInfo)) return false;
+            try { return (bool)step("readProject", file); }
+            catch (TargetInvocationException e) { throw e.InnerException!; }
+        }
 
-            var data = new Dictionary<string, List<IDataRecord>>();
-            using (Package package = Package.Open(file, FileMode.Open, FileAccess.Read))
-            {
-                new XmlObjectListSerializer().deserialize(part(package, "/objects.xml"), null);
-                MessageBus.sendQuery((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
-                new CSVDataSerializer().deserialize(data, part(package, "/data.csv"));
-            }
-            MessageBus.sendQuery((int)QueryCode.SET_ALL_DATA, "Data", data);
-            return true;
+        // программа запущена заново: пустая модель, в которой открывается файл
+        private IModel restart()
+        {
+            _program.Dispose();
+            _program = new TestProgram();
+            return _program.Model;
         }
 
         [Fact]
@@ -105,8 +70,8 @@ namespace Categories.Tests
             var saved = model.getAllObjects().ToDictionary(o => o.getId(), o => (o.GetType(), o.getParent()?.getId() ?? "", string.Join("; ", o.getProperties().Select(p => p.Name + "=" + p.ToString()))));
 
             ParameterBus.setParameter("MinProgramVersionString", "3.07");
-            save(model, _file);
-            MessageBus.sendQuery((int)QueryCode.NEW_PROJECT);
+            save(_file);
+            model = restart();
             Assert.True(open(_file));
 
             Assert.Equal(saved.Keys.Order(), model.getAllObjects().Select(o => o.getId()).Order());
@@ -120,7 +85,8 @@ namespace Categories.Tests
 
             // файл более новой программы (3.08 > 3.07) отклоняется, повреждённый - ошибка
             ParameterBus.setParameter("MinProgramVersionString", "3.08");
-            save(model, _file);
+            save(_file);
+            model = restart();
             Assert.False(open(_file));
             Assert.Empty(model.getAllObjects());
             File.WriteAllBytes(_file, File.ReadAllBytes(_file)[..200]);

@@ -233,7 +233,7 @@ namespace telrara.Executors
             if (currentExc != null)
             {
                 LogBus.Error(currentExc, $"Не удалось сохранить файл {fileName}. Попыток: {tryCounter}");
-                MessageBox.Show($"Не удалось сохранить файл {fileName}. Попыток: {tryCounter}", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                ThreadHelper.RunInMainThreadWait(() => MessageBox.Show($"Не удалось сохранить файл {fileName}. Попыток: {tryCounter}", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error));
                 throw currentExc;
             }
         }
@@ -247,125 +247,121 @@ namespace telrara.Executors
                 fileName += ".backup";
             }
 
-            ProjectPackageManager packageManager = new ProjectPackageManager();
-
             try
             {
-                updateProgress("SavingProject", 0);
-
-                List<IObject> allObjects = _model.getAllObjects();
-
-                string tempFolder = Path.GetTempPath();
-                string tempFileName = tempFolder + Path.GetRandomFileName();
-                
-                // Сериализация объектов
-                using (FileStream objectStream = new FileStream(tempFileName, FileMode.Create))
+                writeProject(fileName, IsAutoSaveProject);
+            }
+            catch (Exception e)
+            {
+                ThreadHelper.RunInMainThreadWait(() => 
                 {
-                    // Директива позволяет выполнить закрытие объекта FileStream.
-                    ObjectListSerializer objectSerializer = new XmlObjectListSerializer();
-                    objectSerializer.serialize(allObjects, objectStream, onSaveObjectsProgress);
+                    Window mainWindow = ParameterBus.getParameter<Window>("MainWindow", null);
+                    string msg = Resources.SaveProjectError + ": " + e.Message;
+                    MessageBox.Show(mainWindow, msg);
+                });
+            }
+        }
 
-                    if (File.Exists(fileName))
-                    {
-                        safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, "/objects.xml", objectStream); }, fileName);
-                    }
-                    else
-                    {
-                        packageManager.saveToNewPackage(fileName, "/objects.xml", objectStream);
-                    }
+        /// <summary>
+        /// Запись объектов, записей, сведений о программе и ресурсов в пакет проекта
+        /// </summary>
+        private void writeProject(string fileName, bool IsAutoSaveProject)
+        {
+            ProjectPackageManager packageManager = new ProjectPackageManager();
+
+            updateProgress("SavingProject", 0);
+
+            List<IObject> allObjects = _model.getAllObjects();
+
+            string tempFolder = Path.GetTempPath();
+            string tempFileName = tempFolder + Path.GetRandomFileName();
+            
+            // Сериализация объектов
+            using (FileStream objectStream = new FileStream(tempFileName, FileMode.Create))
+            {
+                // Директива позволяет выполнить закрытие объекта FileStream.
+                ObjectListSerializer objectSerializer = new XmlObjectListSerializer();
+                objectSerializer.serialize(allObjects, objectStream, onSaveObjectsProgress);
+
+                if (File.Exists(fileName))
+                {
+                    safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, "/objects.xml", objectStream); }, fileName);
                 }
-
-                File.Delete(tempFileName);
-
-                // Загружаем записи
-                CQuery loadDataQuery = new CQuery((int)QueryCode.GET_ALL_DATA);
-                MessageBus.sendQuery(loadDataQuery);
-                Dictionary<string, List<IDataRecord>> Data = loadDataQuery.getParameter<Dictionary<string, List<IDataRecord>>>("Data");
-
-                tempFileName = tempFolder + Path.GetRandomFileName();
-
-                // Сериализация данных
-                using (FileStream dataStream = new FileStream(tempFileName, FileMode.Create))
+                else
                 {
-                    // Директива позволяет выполнить закрытие объекта FileStream.
-                    DataSerializer dataSerializer = new CSVDataSerializer();
-                    dataSerializer.serialize(Data, dataStream, onSaveDataProgress);
-
-                    safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, "/data.csv", dataStream); }, fileName);
+                    packageManager.saveToNewPackage(fileName, "/objects.xml", objectStream);
                 }
+            }
 
-                File.Delete(tempFileName);
+            File.Delete(tempFileName);
 
-                // Сериализация файла с информацией про программу - данные по которой установлен.
-                Dictionary<string, string> projectInfo = getProjectInfo();
-                using (MemoryStream projectInfoStream = new MemoryStream())
+            // Загружаем записи
+            CQuery loadDataQuery = new CQuery((int)QueryCode.GET_ALL_DATA);
+            MessageBus.sendQuery(loadDataQuery);
+            Dictionary<string, List<IDataRecord>> Data = loadDataQuery.getParameter<Dictionary<string, List<IDataRecord>>>("Data");
+
+            tempFileName = tempFolder + Path.GetRandomFileName();
+
+            // Сериализация данных
+            using (FileStream dataStream = new FileStream(tempFileName, FileMode.Create))
+            {
+                // Директива позволяет выполнить закрытие объекта FileStream.
+                DataSerializer dataSerializer = new CSVDataSerializer();
+                dataSerializer.serialize(Data, dataStream, onSaveDataProgress);
+
+                safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, "/data.csv", dataStream); }, fileName);
+            }
+
+            File.Delete(tempFileName);
+
+            // Сериализация файла с информацией про программу - данные по которой установлен.
+            Dictionary<string, string> projectInfo = getProjectInfo();
+            using (MemoryStream projectInfoStream = new MemoryStream())
+            {
+                // Директива позволяет выполнить закрытие объекта StreamWriter.
+                using (StreamWriter sw = new StreamWriter(projectInfoStream))
                 {
-                    // Директива позволяет выполнить закрытие объекта StreamWriter.
-                    using (StreamWriter sw = new StreamWriter(projectInfoStream))
+                    foreach (KeyValuePair<string, string> info in projectInfo)
                     {
-                        foreach (KeyValuePair<string, string> info in projectInfo)
+                        sw.WriteLine(info.Key + " = " + info.Value);
+                    }
+                    sw.Flush();
+                    projectInfoStream.Position = 0;
+                    safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, "/manifest.txt", projectInfoStream); }, fileName);
+                }
+            }
+
+            System.GC.Collect();
+
+            // Сбор ресурсов
+            Dictionary<string, string> resources = new Dictionary<string, string>();
+            resources.Add("/objects.xml", "/objects.xml");
+            resources.Add("/data.csv", "/data.csv");
+            resources.Add("/manifest.txt", "/manifest.txt");
+
+            List<string> partNames = new List<string>();
+            List<string> fileNames = new List<string>();
+
+            List<KeyValuePair<string, string>> dublicateParts = new List<KeyValuePair<string, string>>();
+            
+            for (int i = 0; i < allObjects.Count; i++)
+            {
+                IObject obj = allObjects[i];
+                CResourceProperty[] resourceProperties = obj.getProperties<CResourceProperty>();
+                if (resourceProperties != null)
+                {
+                    foreach (CResourceProperty resourceProperty in resourceProperties)
+                    {
+                        if (obj.isPropertySerializable(resourceProperty))
                         {
-                            sw.WriteLine(info.Key + " = " + info.Value);
-                        }
-                        sw.Flush();
-                        projectInfoStream.Position = 0;
-                        safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, "/manifest.txt", projectInfoStream); }, fileName);
-                    }
-                }
+                            string resourceKey = resourceProperty.getResourceKey();
+                            string resourcePath = resourceProperty.getResourcePath();
 
-                System.GC.Collect();
-
-                // Сбор ресурсов
-                Dictionary<string, string> resources = new Dictionary<string, string>();
-                resources.Add("/objects.xml", "/objects.xml");
-                resources.Add("/data.csv", "/data.csv");
-                resources.Add("/manifest.txt", "/manifest.txt");
-
-                List<string> partNames = new List<string>();
-                List<string> fileNames = new List<string>();
-
-                List<KeyValuePair<string, string>> dublicateParts = new List<KeyValuePair<string, string>>();
-                
-                for (int i = 0; i < allObjects.Count; i++)
-                {
-                    IObject obj = allObjects[i];
-                    CResourceProperty[] resourceProperties = obj.getProperties<CResourceProperty>();
-                    if (resourceProperties != null)
-                    {
-                        foreach (CResourceProperty resourceProperty in resourceProperties)
-                        {
-                            if (obj.isPropertySerializable(resourceProperty))
+                            if (!File.Exists(resourcePath) && !string.IsNullOrWhiteSpace(resourceProperty.ClonePrototypeResourceKey))
                             {
-                                string resourceKey = resourceProperty.getResourceKey();
-                                string resourcePath = resourceProperty.getResourcePath();
-
-                                if (!File.Exists(resourcePath) && !string.IsNullOrWhiteSpace(resourceProperty.ClonePrototypeResourceKey))
-                                {
-                                    dublicateParts.Add(new KeyValuePair<string, string>("/" + resourceProperty.ClonePrototypeResourceKey, "/" + resourceKey));
-                                    resourceProperty.ClonePrototypeResourceKey = string.Empty;
-                                }
-
-                                if (!string.IsNullOrWhiteSpace(resourcePath) && File.Exists(resourcePath))
-                                {
-                                    partNames.Add("/" + resourceKey);
-                                    fileNames.Add(resourcePath);
-                                }
-
-                                if (!string.IsNullOrWhiteSpace(resourceKey) && !resources.ContainsKey("/" + resourceKey))
-                                {
-                                    resources.Add("/" + resourceKey, resourcePath);
-                                }
+                                dublicateParts.Add(new KeyValuePair<string, string>("/" + resourceProperty.ClonePrototypeResourceKey, "/" + resourceKey));
+                                resourceProperty.ClonePrototypeResourceKey = string.Empty;
                             }
-                        }
-                    }
-
-                    CResourceListProperty resourceListProperty = obj.getProperty<CResourceListProperty>();
-                    if (resourceListProperty != null && obj.isPropertySerializable(resourceListProperty))
-                    {
-                        foreach (KeyValuePair<string, string> resource in resourceListProperty.getValue())
-                        {
-                            string resourceKey = resource.Key;
-                            string resourcePath = resource.Value;
 
                             if (!string.IsNullOrWhiteSpace(resourcePath) && File.Exists(resourcePath))
                             {
@@ -381,38 +377,50 @@ namespace telrara.Executors
                     }
                 }
 
-                // Сохранение ресурсов
-                safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, partNames.ToArray(), fileNames.ToArray(), onSaveResourcesProgress); }, fileName);
-
-                // Копирование дублированных ресурсов
-                safeSaveTryCount(() => { packageManager.dublicateParts(fileName, dublicateParts); }, fileName);
-
-                // Удаление неиспользуемых ресурсов
-                safeSaveTryCount(() => { packageManager.removeNonUsingParts(fileName, resources.Keys); }, fileName);
-
-                if (!IsAutoSaveProject)
+                CResourceListProperty resourceListProperty = obj.getProperty<CResourceListProperty>();
+                if (resourceListProperty != null && obj.isPropertySerializable(resourceListProperty))
                 {
-                    // Устанавливаем информацию о проекте
-                    FileInfo fileInfo = new FileInfo(fileName);
-                    string shortFileName = fileInfo.Name.Substring(0, fileInfo.Name.IndexOf(fileInfo.Extension));
+                    foreach (KeyValuePair<string, string> resource in resourceListProperty.getValue())
+                    {
+                        string resourceKey = resource.Key;
+                        string resourcePath = resource.Value;
 
-                    ParameterBus.setParameter("ProjectFileName", fileName);
-                    ParameterBus.setParameter("ProjectName", shortFileName);
+                        if (!string.IsNullOrWhiteSpace(resourcePath) && File.Exists(resourcePath))
+                        {
+                            partNames.Add("/" + resourceKey);
+                            fileNames.Add(resourcePath);
+                        }
 
-                    ParameterBus.setParameter("IsModelChanged", false);
+                        if (!string.IsNullOrWhiteSpace(resourceKey) && !resources.ContainsKey("/" + resourceKey))
+                        {
+                            resources.Add("/" + resourceKey, resourcePath);
+                        }
+                    }
                 }
+            }
 
-                updateProgress("SavingProject", 100);
-            }
-            catch (Exception e)
+            // Сохранение ресурсов
+            safeSaveTryCount(() => { packageManager.saveToPackageReplaceExisting(fileName, partNames.ToArray(), fileNames.ToArray(), onSaveResourcesProgress); }, fileName);
+
+            // Копирование дублированных ресурсов
+            safeSaveTryCount(() => { packageManager.dublicateParts(fileName, dublicateParts); }, fileName);
+
+            // Удаление неиспользуемых ресурсов
+            safeSaveTryCount(() => { packageManager.removeNonUsingParts(fileName, resources.Keys); }, fileName);
+
+            if (!IsAutoSaveProject)
             {
-                ThreadHelper.RunInMainThreadWait(() => 
-                {
-                    Window mainWindow = ParameterBus.getParameter<Window>("MainWindow", null);
-                    string msg = Resources.SaveProjectError + ": " + e.Message;
-                    MessageBox.Show(mainWindow, msg);
-                });
+                // Устанавливаем информацию о проекте
+                FileInfo fileInfo = new FileInfo(fileName);
+                string shortFileName = fileInfo.Name.Substring(0, fileInfo.Name.IndexOf(fileInfo.Extension));
+
+                ParameterBus.setParameter("ProjectFileName", fileName);
+                ParameterBus.setParameter("ProjectName", shortFileName);
+
+                ParameterBus.setParameter("IsModelChanged", false);
             }
+
+            updateProgress("SavingProject", 100);
         }
 
         private void onSaveObjectsProgress(Int32 progress)
@@ -441,120 +449,131 @@ namespace telrara.Executors
 
             try
             {
-                updateProgress("LoadingProject", 0);
-
-                Dictionary<string, string> projectInfo = new Dictionary<string, string>();
-
-                // Открываем Zip пакет
-                using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
+                if (!readProject(fileName))
                 {
-                    // Читаем файл с описанием проекта
-                    if (projectPackage.PartExists(new Uri("/manifest.txt", UriKind.Relative)))
-                    {
-                        Stream projectInfoStream = projectPackage.GetPart(new Uri("/manifest.txt", UriKind.Relative)).GetStream();
-                        projectInfoStream.Position = 0;
-
-                        // Директива позволяет выполнить закрытие объекта StreamReader.
-                        using (StreamReader reader = new StreamReader(projectInfoStream))
-                        {
-                            string str;
-                            while ((str = reader.ReadLine()) != null)
-                            {
-                                string[] columns = str.Split('=');
-                                if (columns.Length >= 2)
-                                {
-                                    string key = columns[0].Trim();
-                                    string value = columns[1].Trim();
-                                    projectInfo.Add(key, value);
-                                }
-                            }
-                        }
-                    }
-                }
-
-                if (!checkProgramVersion(projectInfo))
-                {
-                    ParameterBus.setParameter("IsModelChanged", false);
-                    updateProgress("LoadingProject", 100);
                     MessageBox.Show("ProgramVersionError");
-                    return;
                 }
-
-                // Открываем Zip пакет
-                using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
-                {
-                    // Открываем объекты
-                    Stream objectsStream = projectPackage.GetPart(new Uri("/objects.xml", UriKind.Relative)).GetStream();
-                    objectsStream.Position = 0;
-
-                    // Десериализуем файл формата xml. Кодировка берется из заголовка xml-файла/
-                    ObjectListSerializer objectSerializer = new XmlObjectListSerializer();
-                    objectSerializer.deserialize(objectsStream, onLoadObjectsProgress);
-                }
-
-                // Устанавливаем текущим первый объект
-                MessageBus.sendQuery((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
-
-                extractResources(fileName);
-
-                // Устанавливаем информацию о проекте
-                FileInfo fileInfo = new FileInfo(fileName);
-                string shortFileName = fileInfo.Name.Substring(0, fileInfo.Name.IndexOf(fileInfo.Extension));
-
-                ParameterBus.setParameter("ProjectFileName", fileName);
-                ParameterBus.setParameter("ProjectName", shortFileName);
-
-                // Загружаем записи
-                MessageBus.sendQuery((int)QueryCode.GET_RECORDS);
-
-                Dictionary<string, List<IDataRecord>> Data = new Dictionary<string, List<IDataRecord>>();
-
-                using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
-                {
-                    if (projectPackage.PartExists(new Uri("/data.xml", UriKind.Relative)))
-                    {
-                        PackagePart dataPart = projectPackage.GetPart(new Uri("/data.xml", UriKind.Relative));
-                        if (dataPart != null)
-                        {
-                            Stream dataStream = dataPart.GetStream();
-                            dataStream.Position = 0;
-
-                            // Десериализуем файл формата xml. Кодировка берется из заголовка xml-файла/
-                            DataSerializer dataSerializer = new XMLDataSerializer();
-                            dataSerializer.deserialize(Data, dataStream, onLoadDataProgress);
-                        }
-                    }
-                }
-
-                using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
-                {
-                    if (projectPackage.PartExists(new Uri("/data.csv", UriKind.Relative)))
-                    {
-                        // Открываем записи
-                        PackagePart dataPart = projectPackage.GetPart(new Uri("/data.csv", UriKind.Relative));
-                        if (dataPart != null)
-                        {
-                            Stream dataStream = dataPart.GetStream();
-                            dataStream.Position = 0;
-
-                            // Десериализуем файл формата csv
-                            DataSerializer dataSerializer = new CSVDataSerializer();
-                            dataSerializer.deserialize(Data, dataStream, onLoadDataProgress);
-                        }
-                    }
-                }
-
-                CQuery setDataQuery = new CQuery((int)QueryCode.SET_ALL_DATA);
-                setDataQuery.setParameter("Data", Data);
-                MessageBus.sendQuery(setDataQuery);
-
-                ParameterBus.setParameter("IsModelChanged", false);
-                updateProgress("LoadingProject", 100);
             }
             catch (Exception e)
             {
                 MessageBox.Show(Resources.OpenProjectError + ": " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// Чтение пакета проекта в модель и записи; false - файл более новой версии программы
+        /// </summary>
+        private bool readProject(string fileName)
+        {
+            updateProgress("LoadingProject", 0);
+
+            Dictionary<string, string> projectInfo = new Dictionary<string, string>();
+
+            // Открываем Zip пакет
+            using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
+            {
+                // Читаем файл с описанием проекта
+                if (projectPackage.PartExists(new Uri("/manifest.txt", UriKind.Relative)))
+                {
+                    Stream projectInfoStream = projectPackage.GetPart(new Uri("/manifest.txt", UriKind.Relative)).GetStream();
+                    if (projectInfoStream.CanSeek) projectInfoStream.Position = 0;
+
+                    // Директива позволяет выполнить закрытие объекта StreamReader.
+                    using (StreamReader reader = new StreamReader(projectInfoStream))
+                    {
+                        string str;
+                        while ((str = reader.ReadLine()) != null)
+                        {
+                            string[] columns = str.Split('=');
+                            if (columns.Length >= 2)
+                            {
+                                string key = columns[0].Trim();
+                                string value = columns[1].Trim();
+                                projectInfo.Add(key, value);
+                            }
+                        }
+                    }
+                }
+            }
+
+            if (!checkProgramVersion(projectInfo))
+            {
+                ParameterBus.setParameter("IsModelChanged", false);
+                updateProgress("LoadingProject", 100);
+                return false;
+            }
+
+            // Открываем Zip пакет
+            using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
+            {
+                // Открываем объекты
+                Stream objectsStream = projectPackage.GetPart(new Uri("/objects.xml", UriKind.Relative)).GetStream();
+                if (objectsStream.CanSeek) objectsStream.Position = 0;
+
+                // Десериализуем файл формата xml. Кодировка берется из заголовка xml-файла/
+                ObjectListSerializer objectSerializer = new XmlObjectListSerializer();
+                objectSerializer.deserialize(objectsStream, onLoadObjectsProgress);
+            }
+
+            // Устанавливаем текущим первый объект
+            MessageBus.sendQuery((int)QueryCode.SET_CURSOR_TO_DEFAULT_OBJECT);
+
+            extractResources(fileName);
+
+            // Устанавливаем информацию о проекте
+            FileInfo fileInfo = new FileInfo(fileName);
+            string shortFileName = fileInfo.Name.Substring(0, fileInfo.Name.IndexOf(fileInfo.Extension));
+
+            ParameterBus.setParameter("ProjectFileName", fileName);
+            ParameterBus.setParameter("ProjectName", shortFileName);
+
+            // Загружаем записи
+            MessageBus.sendQuery((int)QueryCode.GET_RECORDS);
+
+            Dictionary<string, List<IDataRecord>> Data = new Dictionary<string, List<IDataRecord>>();
+
+            using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
+            {
+                if (projectPackage.PartExists(new Uri("/data.xml", UriKind.Relative)))
+                {
+                    PackagePart dataPart = projectPackage.GetPart(new Uri("/data.xml", UriKind.Relative));
+                    if (dataPart != null)
+                    {
+                        Stream dataStream = dataPart.GetStream();
+                        if (dataStream.CanSeek) dataStream.Position = 0;
+
+                        // Десериализуем файл формата xml. Кодировка берется из заголовка xml-файла/
+                        DataSerializer dataSerializer = new XMLDataSerializer();
+                        dataSerializer.deserialize(Data, dataStream, onLoadDataProgress);
+                    }
+                }
+            }
+
+            using (ZipPackage projectPackage = (ZipPackage)Package.Open(fileName, FileMode.Open, FileAccess.Read))
+            {
+                if (projectPackage.PartExists(new Uri("/data.csv", UriKind.Relative)))
+                {
+                    // Открываем записи
+                    PackagePart dataPart = projectPackage.GetPart(new Uri("/data.csv", UriKind.Relative));
+                    if (dataPart != null)
+                    {
+                        Stream dataStream = dataPart.GetStream();
+                        if (dataStream.CanSeek) dataStream.Position = 0;
+
+                        // Десериализуем файл формата csv
+                        DataSerializer dataSerializer = new CSVDataSerializer();
+                        dataSerializer.deserialize(Data, dataStream, onLoadDataProgress);
+                    }
+                }
+            }
+
+            CQuery setDataQuery = new CQuery((int)QueryCode.SET_ALL_DATA);
+            setDataQuery.setParameter("Data", Data);
+            MessageBus.sendQuery(setDataQuery);
+
+            ParameterBus.setParameter("IsModelChanged", false);
+            updateProgress("LoadingProject", 100);
+            return true;
         }
 
         private void extractResources(string fileName)
