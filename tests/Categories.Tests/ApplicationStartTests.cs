@@ -119,6 +119,12 @@ namespace Categories.Tests
             building.IsEnabled = false;
             instrument.onCursorChanged();
             Assert.False(instrument.getEnabled());
+
+            // «Добавить здание» при выбранном помещении: здание верхнего уровня
+            var addBuilding = new AddBuildingInstrument { Model = model };
+            addBuilding.initialize();
+            addBuilding.select();
+            Assert.Null(Assert.Single(model.getObjectsCast<IBuilding>(), b => b != building).getParent());
         }
     }
 }

@@ -70,20 +70,16 @@ namespace Categories.Tests
             new XmlObjectListSerializer().serialize(copied.ToList(), clipboard, _ => { });
             typeof(ClipboardBus).GetField("_memoryStream", BindingFlags.Static | BindingFlags.NonPublic)!.SetValue(null, clipboard);
 
-            // PasteObjectInstrument.select под текущим вторым зданием, дважды
+            // PasteObjectInstrument.select под текущим вторым зданием, дважды (ClipboardBus.Read берёт поток из буфера обмена Windows и
+            // возвращает GetLastReadedDuplicate; настройка вставленного после вставки подаёт звук Windows)
             var paste = new PasteObjectInstrument { Model = model };
             paste.initialize();
             var pasted = new List<CRoom>();
             for (int n = 0; n < 2; n++)
             {
-                List<IObject> read = ClipboardBus.GetLastReadedDuplicate();
-                IObject root = Assert.Single((HashSet<IObject>)call(paste, "GetRootObjects", read));
-                object[] args = { root, second, null };
-                Assert.True((bool)call(paste, "FindParentForObject", args));
-                call(paste, "PasteRootObject", root, args[2]);
-                MessageBus.sendQuery((int)QueryCode.FOCUS_OBJECT, "Object", root);
-                Assert.Same(root, model.Cursor.Object);
-                pasted.Add((CRoom)root);
+                var results = new List<IObject>();
+                Assert.True((bool)call(paste, "PasteObjects", ClipboardBus.GetLastReadedDuplicate(), new[] { second }, results));
+                pasted.Add((CRoom)results.Single());
             }
 
             Assert.Equal(new[] { source.Name, source.Name + " (2)" }, pasted.Select(r => r.Name));
@@ -150,17 +146,19 @@ namespace Categories.Tests
             Assert.Null(call(instrument, "castToParent", new CGroupObject(new List<IObject> { r, placement })));
 
             // ChangeBlockDialog: «Создать новую группу» «Склады» во втором здании
-            var query = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBlock");
-            MessageBus.sendQuery(query);
-            var block = query.getParameter<IBlock>("Object");
-            block.setName("Склады");
-            block.setParent(second);
-            r.setParent(block);
-            MessageBus.sendMessage((int)MessageCode.OBJECT_PROPERTY_CHANGED, block);
-
+            call(instrument, "changeBlock", new List<IObject> { r }, second, true, "Склады");
+            IObject block = r.getParent();
             Assert.Equal(new IObject[] { second, block, r }, r.GetParentObjectsChain());
+            Assert.Equal("Склады", block.Name);
             Assert.Empty(first.GetAllChildsCast<IRoom>());
             Assert.Same(block, model.getObjectById(block.getId()));
+
+            // один шаг отмены: помещение с участком возвращается в первое здание, повтор переносит его снова
+            new UndoInstrument().select();
+            Assert.Equal(new IObject[] { first, r }, r.GetParentObjectsChain());
+            Assert.Same(placement, Assert.Single(r.getChildsCast<IObject>()));
+            new RedoInstrument().select();
+            Assert.Equal(new IObject[] { second, block, r }, r.GetParentObjectsChain());
         }
 
         [Fact]
@@ -174,6 +172,7 @@ namespace Categories.Tests
 
             // панель свойств: PropertyEditor.apply
             IProperty square = r.getProperty("Square");
+            Assert.True(square.setValue(123.456));
             Assert.True(square.parseWithCheckSetMemento("60"));
             square.onValueChangedByUser();
             // DeleteObjectExecutor после подтверждения
@@ -192,9 +191,17 @@ namespace Categories.Tests
             Assert.Equal(TRoomCategory.rcV2, restored.Category);
 
             undo.select();
-            Assert.Equal(100.0, restored.Square);
+            Assert.Equal(123.456, restored.Square);
             redo.select();
             Assert.Equal(60.0, restored.Square);
+
+            // «Указать категорию»: новое помещение - «рассчитать»; выбор «Д» отменяется
+            IProperty byUser = restored.getProperty("CategoryByUser");
+            Assert.Equal("рассчитать", byUser.ToString());
+            Assert.True(byUser.parseWithCheckSetMemento("Д"));
+            Assert.Equal(TRoomCategory.rcD, restored.CategoryByUser);
+            undo.select();
+            Assert.Equal("рассчитать", byUser.ToString());
             // создания объектов тоже записаны (их отмена удаляет объекты через DELETE_OBJECT)
             Assert.Contains("Создание объектов", ((ITransactionModel)model).GetUndoList());
         }

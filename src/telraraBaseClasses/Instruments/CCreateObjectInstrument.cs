@@ -32,6 +32,12 @@ namespace telrara.Instruments
             return null;
         }
 
+        // родитель из текущего объекта задают инструменты, создающие вложенные объекты; иначе объект верхнего уровня
+        protected override IObject castToParent(IObject obj)
+        {
+            return null;
+        }
+
         protected virtual void afterObjectCreate(IObject obj)
         {
         }

@@ -2,6 +2,7 @@ using telrara.Info;
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Instruments;
+using telrara.Model;
 using telrara.Objects;
 using categories.BaseClasses;
 using categories.Controls.Dialogs;
@@ -56,17 +57,31 @@ namespace categories.Instruments
             var dlg = new ChangeBlockDialog(objs);
             if (dlg.ShowDialog().Value)
             {
-                var block = dlg.SelectedBlock;
+                changeBlock(objs, dlg.SelectedBlock, dlg.IsNewBlockChecked, dlg.NewBlockName);
+            }
+        }
 
-                if (dlg.IsNewBlockChecked)
+        /// <summary>
+        /// Перемещение объектов в выбранную группу (или в новую группу внутри неё); создание группы и перемещения отменяются одним шагом
+        /// </summary>
+        internal void changeBlock(List<IObject> objs, IBlock selectedBlock, bool isNewBlockChecked, string newBlockName)
+        {
+            var transactionModel = _model as ITransactionModel;
+            using (CStartTransactionModel.Transaction(_model))
+            {
+                var block = selectedBlock;
+
+                if (isNewBlockChecked)
                 {
                     var queryBlock = new CQuery((int)QueryCode.CREATE_OBJECT, "ClassName", "CBlock");
                     MessageBus.sendQuery(queryBlock);
                     IBlock newBlock = queryBlock.getParameter<IBlock>("Object");
                     if (newBlock != null)
                     {
-                        newBlock.setName(dlg.NewBlockName);
-                        newBlock.setParent(dlg.SelectedBlock);
+                        transactionModel?.OnMemento(newBlock.getProperty("Name"));
+                        newBlock.setName(newBlockName);
+                        transactionModel?.OnMemento(newBlock);
+                        newBlock.setParent(selectedBlock);
                         block = newBlock;
                     }
                     // добавляем новый блок 
@@ -79,6 +94,7 @@ namespace categories.Instruments
 
                 foreach (var obj in objs)
                 {
+                    transactionModel?.OnMemento(obj);
                     obj.setParent(block);
                 }
 

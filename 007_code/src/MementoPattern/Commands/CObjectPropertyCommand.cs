@@ -15,7 +15,7 @@ namespace MementoPattern.Commands
         {
             _object_id = property.LinkedObject.getId();
             _property_name = property.Name;
-            _property_value = property.ToString();
+            _property_value = property.ToStorageString();
             Model = property.LinkedObject.Model;
         }
 

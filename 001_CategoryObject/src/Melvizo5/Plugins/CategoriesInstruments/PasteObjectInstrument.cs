@@ -55,7 +55,7 @@ namespace categories.Instruments
                 return;
             }
 
-            var autosaveDisabler = new AutoSaveDisabler(this._model);
+            using var autosaveDisabler = new AutoSaveDisabler(this._model);
 
             IObject currentObject = getCurrentObject();
             var currentObjects = currentObject is CGroupObject currentObjectGroup
@@ -69,59 +69,8 @@ namespace categories.Instruments
                 Application.Current.MainWindow.Cursor = Cursors.Wait;
 
                 var readedObjects = ClipboardBus.Read();
-                var roots = this.GetRootObjects(readedObjects);
 
-                List<Tuple<IObject, HashSet<int>>> rootsPairs = new List<Tuple<IObject, HashSet<int>>>();
-                bool isAllPasted = true;
-
-                #region Поиск пар родителей с рутовыми объектами для вставки
-                for (int i = 0; i < readedObjects.Count; i++)
-                {
-                    if (roots.Contains(readedObjects[i]))
-                    {
-                        foreach (var current in currentObjects)
-                        {
-                            if (this.FindParentForObject(readedObjects[i], current, out var parent))
-                            {
-                                var parentPair = rootsPairs.FirstOrDefault(x => x.Item1 == parent);
-                                if (parentPair != null)
-                                {
-                                    parentPair.Item2.Add(i);
-                                }
-                                else
-                                {
-                                    rootsPairs.Add(new Tuple<IObject, HashSet<int>>(parent, new HashSet<int> { i }));
-                                }
-                            }
-                            else
-                            {
-                                isAllPasted = false;
-                            }
-                        }
-                    }
-                }
-                #endregion
-
-                foreach (var pair in rootsPairs)
-                {
-                    // Мы не можем за один раз вставить один исходный объект под разные родительские без создания дубликата с ClipboardBus, поэтому создавайем дубликат, если нужно
-                    if (readedObjects == null)
-                    {
-                        readedObjects = ClipboardBus.GetLastReadedDuplicate();
-                    }
-
-                    foreach (int root in pair.Item2)
-                    {
-                        var pasted = readedObjects[root];
-
-                        this.PasteRootObject(pasted, pair.Item1);
-                        pasteResults.Add(pasted);
-                    }
-
-                    readedObjects = null;
-                }
-
-                if (!isAllPasted)
+                if (!this.PasteObjects(readedObjects, currentObjects, pasteResults))
                 {
                     SystemSounds.Asterisk.Play();
                 }
@@ -141,6 +90,66 @@ namespace categories.Instruments
 
                 MessageBus.sendQuery((int)QueryCode.FOCUS_OBJECT, "Object", pasteResults.Skip(1).Any() ? (object)pasteResults : pasteResults[0]);
             }
+        }
+        /// <summary>
+        /// Вставка прочитанных из буфера обмена объектов под текущие объекты
+        /// </summary>
+        /// <returns>false, если не для всех объектов найден родитель</returns>
+        private bool PasteObjects(List<IObject> readedObjects, IList<IObject> currentObjects, List<IObject> pasteResults)
+        {
+            var roots = this.GetRootObjects(readedObjects);
+
+            List<Tuple<IObject, HashSet<int>>> rootsPairs = new List<Tuple<IObject, HashSet<int>>>();
+            bool isAllPasted = true;
+
+            #region Поиск пар родителей с рутовыми объектами для вставки
+            for (int i = 0; i < readedObjects.Count; i++)
+            {
+                if (roots.Contains(readedObjects[i]))
+                {
+                    foreach (var current in currentObjects)
+                    {
+                        if (this.FindParentForObject(readedObjects[i], current, out var parent))
+                        {
+                            var parentPair = rootsPairs.FirstOrDefault(x => x.Item1 == parent);
+                            if (parentPair != null)
+                            {
+                                parentPair.Item2.Add(i);
+                            }
+                            else
+                            {
+                                rootsPairs.Add(new Tuple<IObject, HashSet<int>>(parent, new HashSet<int> { i }));
+                            }
+                        }
+                        else
+                        {
+                            isAllPasted = false;
+                        }
+                    }
+                }
+            }
+            #endregion
+
+            foreach (var pair in rootsPairs)
+            {
+                // Мы не можем за один раз вставить один исходный объект под разные родительские без создания дубликата с ClipboardBus, поэтому создавайем дубликат, если нужно
+                if (readedObjects == null)
+                {
+                    readedObjects = ClipboardBus.GetLastReadedDuplicate();
+                }
+
+                foreach (int root in pair.Item2)
+                {
+                    var pasted = readedObjects[root];
+
+                    this.PasteRootObject(pasted, pair.Item1);
+                    pasteResults.Add(pasted);
+                }
+
+                readedObjects = null;
+            }
+
+            return isAllPasted;
         }
         /// <summary>
         /// Получить корневые узлы
