@@ -298,25 +298,44 @@ namespace Categories.Tests
         // Sотк = 0,105·0,154·6,044·6,55·1·0,9921·400^(2/3)·√1,0372/√5 = 15,70 м²;
         // остекление 1×1,2 м, 4 мм: Sст = 1,012·1,212 = 1,2265 -> KSh = 0,472; λ = 0,835 -> Kλ = 1,0275; ΔP* = 5/(0,472·1,0275) = 10,31 кПа
         // -> Kвскр = 0,534 + 0,125·0,309 = 0,5726; Sлск = 15,70/0,5726 = 27,43 м²
+        // Ацетон (данные базы веществ), 200 л, разлив на участке 40 м², 25 °C; помещение 30×12×6 м: Vпом = 2160 м³, Vсв = 1728 м³.
+        // Расчёт категории: во взрыве пары m = m_for_Z = 33,53 кг (не 158 кг разлитой жидкости), Z = 0,3 по табл. А.1 (способ расчёта Z – по таблице).
+        // Ацетон по прил. 2: Uнmax = 0,44; Cнкпр/Cmax = 59/121 г/м³; εр = 5,3/8,1; εс = 6,4/9,7; ρ = 1,22/1,24.
+        // Uнр = 0,242; εс = 8,05; μv = 2000·33,53·0,3/(1728·180) = 0,0647; μ1 = 0,0071 < μv < μ2 = 0,1615 -> βμ = 0,373;
+        // Vпл = 0,5·0,0647·2160·13,4 = 936,1 < Vпом -> α = 0,4·9,72 + 0,6·5,86 = 7,40; Kф = 0,5·(144 + 36)/2160^(2/3) = 0,539,
+        // по μv между 1 и 0,539: Kф = 0,833; μv* = 0,216; ρ0 = 1,190; Sотк = 0,105·0,242·7,40·7,05·0,373·0,833·1728^(2/3)·√1,190/√5 = 28,96 м²;
+        // то же остекление: Sлск = 28,96/0,5726 = 50,58 м² (по массе разлитой жидкости 158 кг выходило 99,30 м²)
         [Fact]
         public void LskAreaForCategoryARoom()
         {
-            CRoom r = room();
-            loading(placement(r), "gas");
-            r.UpdateCategory();
-            Assert.Equal(TRoomCategory.rcA, r.Category);
-
             // как LskAdditionalCalculationEditor: включить расчёт, задать данные в диалоге, рассчитать, записать результат
-            var property = r.getProperty<CDoublePropertyWithAdditionalCalculation>();
-            property.IsCalculated = true;
-            var lsk = (CLskCalculation)property.GetAdditionalCalculation();
-            Assert.True(lsk.setPropertyValue("Apr", 1.0));
-            Assert.True(lsk.setPropertyValue("Bpr", 1.2));
-            lsk.Calculate();
-            Assert.True(property.setValue(lsk.Result));
+            CLskCalculation lsk(CRoom r)
+            {
+                r.UpdateCategory();
+                Assert.Equal(TRoomCategory.rcA, r.Category);
+                var property = r.getProperty<CDoublePropertyWithAdditionalCalculation>();
+                property.IsCalculated = true;
+                var calculation = (CLskCalculation)property.GetAdditionalCalculation();
+                Assert.True(calculation.setPropertyValue("Apr", 1.0));
+                Assert.True(calculation.setPropertyValue("Bpr", 1.2));
+                calculation.Calculate();
+                Assert.True(property.setValue(calculation.Result));
+                return calculation;
+            }
 
-            Assert.Equal(27.43, (double)r.getProperty("SLsk").getValueAsObject(), 2);
-            Assert.Contains(lsk.LatexReport, r.LatexCode_Lsk);
+            CRoom gas = room();
+            loading(placement(gas), "gas");
+            Assert.Contains(lsk(gas).LatexReport, gas.LatexCode_Lsk);
+            Assert.Equal(27.43, (double)gas.getProperty("SLsk").getValueAsObject(), 2);
+
+            IObject acetone = add(_liquid.getParent(), "CSingleLiquid", "SubstanceName", "Ацетон", "H", 31.36, "Mmolar", 58.08, "Clow", 2.7,
+                "Tvsp", -18.0, "Tkip", 56.2, "Ro_liquid", 790.0, "A", 6.37551, "B", 1281.721, "Ca", 237.088, "Pmax", 572.0, "beta", 4.0,
+                "SpecificSquareInRoom", 1.0);
+            CRoom liquid = room(null, 360, "Length", 30.0, "Height", 6.0, "T", 25.0);
+            add(add(liquid, "CPlacement", "Square", 40.0, "Height", 1.0), "CLiquidLoading", "SubstanceName", acetone, "V", 0.2, "FullVolume", 0.2,
+                "isLimitedByPlacement", true, "CalcZMethod", (int)ECalcZMethod.ByTable);
+            lsk(liquid);
+            Assert.Equal(50.58, (double)liquid.getProperty("SLsk").getValueAsObject(), 2);
         }
 
         // J6, теплота сгорания по формуле Менделеева (Земский): Qн = 418·(81·C·nC + 246·H·nH + 26·(N·nN + … − O·nO))/M, кДж/кг.
