@@ -100,7 +100,7 @@ namespace categories.Views
             if( property is CIntProperty )
                 return new IntPropertyEditor();
 
-            if( property is CLinkProperty )
+            if( property is CLinkProperty || property is CComboBoxLinkToPropertyProperty )
                 return new LinkPropertyEditor();
 
             return base.getPropertyEditor(property);
