@@ -46,6 +46,7 @@ namespace telrara.Objects
         public string getName() => _name;
         public string Name { get => _name; set => setName(value); }
         public virtual string ObviousName => Name;
+        public override string ToString() => ObviousName;
 
         public void setName(string name)
         {
