@@ -134,16 +134,17 @@ namespace Categories.Tests
             settings.Report.ReportAuthorName = "А.А. Иванов";
             settings.StoredInProject.FactoryName = "Лесопилка «Бор»";
             settings.Save();
-            string dir = TempDir(), temp = Environment.GetEnvironmentVariable("TMPDIR");
+            string dir = TempDir(), temp = Environment.GetEnvironmentVariable("TMPDIR"), config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
             FileNotFoundException ui;
             using (Executor())
                 try
                 {
                     Environment.SetEnvironmentVariable("TMPDIR", dir);
+                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir); // данные пользователя с нуля: шаблон титула — поставляемый
                     ui = Assert.Throws<FileNotFoundException>(() => MessageBus.sendQuery((int)CategoriesQueryCode.CREATE_REPORT_TITLEPAGE, "FileName", Path.Combine(dir, "Титул.docx")));
                 }
-                finally { Environment.SetEnvironmentVariable("TMPDIR", temp); }
+                finally { Environment.SetEnvironmentVariable("TMPDIR", temp); Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config); }
 
             // копия в файл пользователя (TryToCopyFile) предлагает повтор в окне WPF: заполненный шаблон — во временном файле
             Assert.StartsWith("PresentationFramework", ui.FileName);
@@ -152,6 +153,7 @@ namespace Categories.Tests
             Assert.Contains("А.А. Иванов", xml);
             Assert.Contains("Лесопилка «Бор»", xml);
             Assert.Contains(DateTime.Today.Year.ToString(), xml);
+            Assert.Contains(">/Город/, " + DateTime.Today.Year + "</w:t>", xml); // строка города — поле «Город, год» без второго года
             Assert.DoesNotMatch("ReportOrganizationName|ReportAuthorName|FactoryName|ReportCity", xml);
         }
 
