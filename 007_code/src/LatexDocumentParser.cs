@@ -857,6 +857,7 @@ namespace LaTeX.Document
                         target.Add(link);
                         i = position;
                         continue;
+                    case "text":
                     case "texttt":
                     case "textrm":
                     case "mbox":

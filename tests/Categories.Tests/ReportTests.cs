@@ -183,6 +183,12 @@ namespace Categories.Tests
                 // метан обращается в помещении и в наружной установке: ссылки app://object/ на них ловит CategoriesBrowserRequestHandler
                 string substance = Preview(_methane);
                 Assert.Equal(2, Regex.Matches(substance, "<a href=\"app://object/[^\"]+\">").Count);
+                // здание с помещением без участков: категория помещения не определена, его площадь в таблице здания — в м²
+                IObject shed = Add(null, "CBuilding", "Name", "Навес", "Square", 100.0);
+                Add(shed, "CRoom", "Name", "Кладовая", "Square", 15.0);
+                ((IBuilding)shed).UpdateCategory(new List<Exception>(), CancellationToken.None);
+                string building = Preview(shed);
+                Assert.Contains("<td>Кладовая</td><td>15&#160;м&#178;</td>", building);
             }
         }
     }
