@@ -35,11 +35,14 @@ DATA;
 #20=IFCQUANTITYAREA('NetFloorArea',$,$,20000000.,$);
 #21=IFCQUANTITYLENGTH('Height',$,$,3000.,$);
 #22=IFCQUANTITYAREA('GrossFloorArea',$,$,1.2E7,$);
-#23=IFCELEMENTQUANTITY('1',$,'BaseQuantities',$,$,(#20,#21));
+#23=IFCELEMENTQUANTITY('1',$,'Qto_SpaceBaseQuantities',$,$,(#20,#21,#27,#28));
 #24=IFCELEMENTQUANTITY('2',$,'BaseQuantities',$,$,(#22));
 #25=IFCRELDEFINESBYPROPERTIES('3',$,$,$,(#10),#23);
 #26=IFCRELDEFINESBYPROPERTIES('4',$,$,$,
   (#11),#24);
+/* у первого помещения ещё площадь стен и площадь брутто после нетто: площадь помещения — нетто пола */
+#27=IFCQUANTITYAREA('NetWallArea',$,$,8.8E7,$);
+#28=IFCQUANTITYAREA('GrossFloorArea',$,$,2.2E7,$);
 #30=IFCPROPERTYSINGLEVALUE('RUS_SpaceUseCode',$,IFCLABEL('{X2("ПЗ")} 06'),$);
 #31=IFCPROPERTYSET('5',$,'Pset_RUS',$,(#30));
 #32=IFCRELDEFINESBYPROPERTIES('6',$,$,$,(#10),#31);

@@ -47,6 +47,7 @@ namespace categories.BIM
                     parseStage.Advance();
 
                     double area = double.NaN;
+                    double grossArea = double.NaN;
                     double height = double.NaN;
 
                     var quantities = space.IsDefinedBy
@@ -57,12 +58,12 @@ namespace categories.BIM
                     {
                         if (quantity is IIfcQuantityArea qa)
                         {
+                            // the room area: NetFloorArea, else GrossFloorArea (wall and ceiling areas are not room areas)
                             string name = qa.Name.ToString();
-                            if (name.IndexOf("Gross", StringComparison.InvariantCultureIgnoreCase) >= 0
-                                || name.IndexOf("Net", StringComparison.InvariantCultureIgnoreCase) >= 0)
-                            {
+                            if (name.Equals("NetFloorArea", StringComparison.InvariantCultureIgnoreCase))
                                 area = (double)qa.AreaValue * areaFactor;
-                            }
+                            else if (name.Equals("GrossFloorArea", StringComparison.InvariantCultureIgnoreCase))
+                                grossArea = (double)qa.AreaValue * areaFactor;
                         }
                         else if (quantity is IIfcQuantityLength ql)
                         {
@@ -78,7 +79,7 @@ namespace categories.BIM
                         GlobalId = space.GlobalId,
                         Name = space.Name.HasValue ? (string)space.Name.Value : null,
                         LongName = longName.HasValue ? (string)longName.Value : null,
-                        Area = area,
+                        Area = double.IsNaN(area) ? grossArea : area,
                         Height = height,
                         SpaceUseCode = FindPropertyValue(space, "RUS_SpaceUseCode")
                     });
