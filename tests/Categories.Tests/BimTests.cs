@@ -39,7 +39,7 @@ namespace Categories.Tests
         // ImportIfcExecutor после IfcRoomMappingDialog (ApplyMappings). Входы диалога: шаблон "LongNameName", разделитель " - ",
         // категория для всех В2; пространства с кодом назначения "не категорируется" получают rcUnavailable (BtnOK_Click),
         // категорию получают только созданные помещения.
-        private (IRoom existing, List<IfcRoomMapping> mappings) import()
+        private (IRoom existing, List<IfcRoomMapping> mappings) import(bool createNewBuilding = false)
         {
             IObject corpus = create("CBuilding");
             var existing = (IRoom)create("CRoom", corpus);
@@ -61,7 +61,7 @@ namespace Categories.Tests
                 CategoryByUser = IfcSpaceUseCodes.IsNonCategorized(s.SpaceUseCode) ? TRoomCategory.rcUnavailable : TRoomCategory.rcV2
             }).ToList();
 
-            new ImportIfcExecutor().ApplyMappings(new IfcImportResult { RoomNamePattern = "LongNameName", RoomNameSeparator = " - ", Mappings = mappings });
+            new ImportIfcExecutor().ApplyMappings(new IfcImportResult { CreateNewBuilding = createNewBuilding, RoomNamePattern = "LongNameName", RoomNameSeparator = " - ", Mappings = mappings });
             return (existing, mappings);
         }
 
@@ -91,6 +91,25 @@ namespace Categories.Tests
             // повторный импорт сопоставляет по GlobalId, даже если помещение переименовано
             existing.Name = "Склад 1";
             Assert.Equal(new[] { existing, created }, IfcRoomMatcher.Match(mappings.Select(m => m.Source).ToList(), new[] { created, existing }));
+        }
+
+        // «Создать новое здание»: диалог передаёт и сопоставленные помещения, но все пространства становятся новыми помещениями нового здания
+        [Fact]
+        public void NewBuildingModeCreatesEveryRoomInANewBuilding()
+        {
+            var (existing, mappings) = import(createNewBuilding: true);
+
+            IObject building = mappings[0].TargetRoom.getParent();
+            Assert.Equal(2, _model.getObjectsCastSorted<IBuilding>().Count());
+            Assert.NotSame(existing.getParent(), building);
+            Assert.Equal(mappings.Select(m => m.TargetRoom), building.getChildsCast<IRoom>());
+            Assert.Equal(new[] { "Склад 'А' ° - 101", "Венткамера - Венткамера" }, mappings.Select(m => m.TargetRoom.Name));
+            Assert.Equal("Склад 'А' ° - 101", mappings[0].TargetRoom.ToString()); // текст объекта в списках «Найти» и выбора составной нагрузки — его имя
+            Assert.Equal(20.0, mappings[0].TargetRoom.getPropertyValue<double>("Square"), 9);
+            Assert.Equal(TRoomCategory.rcUnavailable, mappings[0].TargetRoom.CategoryByUser);
+            // помещение проекта не тронуто
+            Assert.Equal(("Склад 'А' °", 18.0, TRoomCategory.rcUnknown), (existing.Name, existing.getPropertyValue<double>("Square"), existing.CategoryByUser));
+            Assert.Null(existing.getChildCast<IIfcIdentification>());
         }
 
         [Fact]

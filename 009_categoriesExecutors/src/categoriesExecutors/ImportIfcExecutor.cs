@@ -90,7 +90,7 @@ namespace categories.Executors
                 {
                     IfcRoomDto ifcRoom = mapping.Source;
 
-                    bool isNewRoom = mapping.TargetRoom == null;
+                    bool isNewRoom = result.CreateNewBuilding || mapping.TargetRoom == null; // «Создать новое здание»: сопоставления диалога не берутся
                     if (isNewRoom)
                     {
                         if (parentBuilding == null)
