@@ -58,7 +58,7 @@ namespace categories.BIM
                     {
                         if (quantity is IIfcQuantityArea qa)
                         {
-                            // the room area: NetFloorArea, else GrossFloorArea (wall and ceiling areas are not room areas)
+                            // площадь помещения: NetFloorArea, иначе GrossFloorArea (площади стен и потолка - не площадь помещения)
                             string name = qa.Name.ToString();
                             if (name.Equals("NetFloorArea", StringComparison.InvariantCultureIgnoreCase))
                                 area = (double)qa.AreaValue * areaFactor;
