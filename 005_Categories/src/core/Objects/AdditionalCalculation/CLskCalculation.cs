@@ -505,7 +505,7 @@ namespace categories.Objects.AdditionalCalculation
 
                 // масса во взрыве по расчету категории нагрузки (m_for_Z: у жидкости - пары, а не разлитая жидкость);
                 // GetSafe: m/M/T/nkpv могут бросить исключение в производ. классах при m=0
-                _mTotal += GetSafe(() => (double)loading.getProperty("m_for_Z").getValueAsObject(), 0.0) * kv.Value;
+                _mTotal += GetSafe(() => loading.getPropertyValue<double>("m_for_Z"), 0.0) * kv.Value;
 
                 LskTables.LskSubstanceData data = LskTables.FindSubstance(substance.SubstanceName)
                                         ?? LskTables.FindSubstance(substance.Alias);
