@@ -71,7 +71,8 @@ namespace categories.Instruments
                 if (!(obj is ICustomChart))
                     foreach (var link in obj.getProperties().OfType<CLinkProperty>())
                     {
-                        result.UnionWith(GetObjectsToWriteRecursive(link.getValue()));
+                        if (link.getValue() != null)
+                            result.UnionWith(GetObjectsToWriteRecursive(link.getValue()));
                     }
                 foreach (var child in obj.getChildsCast<IObject>())
                 {
