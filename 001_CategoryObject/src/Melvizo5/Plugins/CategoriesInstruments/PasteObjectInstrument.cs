@@ -22,6 +22,8 @@ namespace categories.Instruments
     /// </summary>
     public partial class PasteObjectInstrument : CPushButtonInstrument
     {
+        private IObject _newCompositeLoadingManager;
+
         #region Методы
 
         /// <summary>
@@ -98,6 +100,7 @@ namespace categories.Instruments
         private bool PasteObjects(List<IObject> readedObjects, IList<IObject> currentObjects, List<IObject> pasteResults)
         {
             var roots = this.GetRootObjects(readedObjects);
+            this._newCompositeLoadingManager = null;
 
             List<Tuple<IObject, HashSet<int>>> rootsPairs = new List<Tuple<IObject, HashSet<int>>>();
             bool isAllPasted = true;
@@ -200,9 +203,9 @@ namespace categories.Instruments
             }
             if (obj is ICompositeLoading)
             {
-                if (this._model.getFirstObject<ICompositeLoadingManager>() == null)
+                if (this._newCompositeLoadingManager != null || this._model.getFirstObject<ICompositeLoadingManager>() == null)
                 {
-                    parent = Utils.CreateObject("CCompositeLoadingManager");
+                    parent = this._newCompositeLoadingManager ??= Utils.CreateObject("CCompositeLoadingManager");
                     return parent != null;
                 }
                 else
@@ -419,7 +422,7 @@ namespace categories.Instruments
                     {
                         if (uniqueName != propValue.ObviousName)
                         {
-                            if (obj is ISubstance objSubstance)
+                            if (propValue is ISubstance objSubstance)
                             {
                                 objSubstance.SubstanceName = uniqueName;
                             }
