@@ -141,7 +141,7 @@ namespace telrara.Executors
                     telrara.Buses.LogBus.Logger.Error(task.Exception, "Ошибка загрузки обновления");
                 }
 
-                onDownloadFinished(updatesUrl);
+                onDownloadFinished(task.IsFaulted ? null : updatesUrl);
             }, System.Threading.Tasks.TaskScheduler.Default);
 
             // Шлем запрос на показ индикатора процесса загрузки обновлений
@@ -216,7 +216,7 @@ namespace telrara.Executors
             }
             catch (System.Exception)
             {
-
+                throw;
             }
         }//downloadUpdates()
 
