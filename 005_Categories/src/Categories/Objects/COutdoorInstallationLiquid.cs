@@ -821,7 +821,7 @@ namespace categories.Objects
 
         protected void Calc_R()
         {
-            if (Liquid.Tvsp < 61 && t < Liquid.Tkip)
+            if (Liquid.Tvsp < 61 && t >= Liquid.Tvsp && t < Liquid.Tkip)
             {
                 _K = _maxVaporingTime / 3600;
                 _ro_by_tatm = Liquid.getRo(Tatm);
