@@ -283,7 +283,7 @@ namespace categories.Objects
 
             if (t > Gas.Tkip)// дополнительная масса за счёт перегрева СУГ до температуры окружающей среды
             {
-                _m_vapor_Tkip = Math.Min(0.8 * _m, 2 * _Cp * (t - Gas.Tkip) * _m / (Gas.L_Jperkg / Gas.M * 1000));
+                _m_vapor_Tkip = Math.Min(0.8 * _m, 2 * _Cp * (t - Gas.Tkip) * _m / Gas.L_Jperkg);
                 _t2 = Gas.Tkip;
 
                 _latexCategory.AddParagraph(@"Поскольку температура сжиженного газа ($" + this.StrF("t") + @"$) выше температуры его кипения ($" + Gas.StrF("SUG_Tkip") + @"$), масса испарившегося СУГ увеличивается на массу перегретого СУГ, определяемую по формуле (В.9):");
