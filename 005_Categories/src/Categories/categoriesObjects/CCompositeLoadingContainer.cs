@@ -134,7 +134,7 @@ namespace categories.Objects
                         {
                             if (!childComposites.Contains(composite))
                             {
-                                AddChildsBottomUpRecursive(composite.getChildsCast<ICompositeLoadingContainer>().Where(x => x.IsEnabled).Select(x => x.CompositeLoading));
+                                AddChildsBottomUpRecursive(composite.getChildsCast<ICompositeLoadingContainer>().Where(x => x.IsEnabled && x.CompositeLoading != null).Select(x => x.CompositeLoading));
                                 childComposites.Add(composite);
                             }
                         }
@@ -176,7 +176,7 @@ namespace categories.Objects
         public override IObject CloneWithoutAddingToModel()
         {
             var clone = base.CloneWithoutAddingToModel() as CCompositeLoadingContainer;
-            clone.CompositeLoading = CompositeLoading.CloneWithoutAddingToModel() as CCompositeLoading;
+            clone.CompositeLoading = CompositeLoading?.CloneWithoutAddingToModel() as CCompositeLoading;
             return clone;
         }
         #endregion
