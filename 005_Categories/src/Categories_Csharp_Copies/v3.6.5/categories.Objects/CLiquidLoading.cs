@@ -907,11 +907,11 @@ namespace categories.Objects
                     tbl.AddRow(headers);
                     foreach (var p in inPipelines)
                     {
-                        tbl.AddRow(p.Name, "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$", "$" + p.Str("q") + "$");
+                        tbl.AddRow(p.Name.ToLatexValidString(), "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$", "$" + p.Str("q") + "$");
                     }
                     foreach (var p in outPipelines)
                     {
-                        var l = new List<string>(new string[] { p.Name, "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$" });
+                        var l = new List<string>(new string[] { p.Name.ToLatexValidString(), "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$" });
                         if (inPipelines.Count > 0)
                         {
                             l.Add("–");
@@ -1039,7 +1039,7 @@ namespace categories.Objects
                             _m_vapor_without_vent += evaporationSurface.Mvapor;
                         }
                     }
-                    if (_Tspraying > this._maxVaporingTime)
+                    if (_bWithSpraying && _Tspraying > this._maxVaporingTime)
                     {
                         _maxVaporingTime = _Tspraying;
                     }
@@ -1172,7 +1172,7 @@ namespace categories.Objects
                                 }
                             }
 
-                            if (_Tspraying > _maxVaporingTime)
+                            if (_bWithSpraying && _Tspraying > _maxVaporingTime)
                             {
                                 _maxVaporingTime = _Tspraying;
                             }
