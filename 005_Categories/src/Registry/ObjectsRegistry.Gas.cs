@@ -179,7 +179,7 @@ namespace categories.Objects
                 _latexCategory.AddParagraph(categories.Properties.Resources.Ventilation_ToReport_2);
 
                 _A_sec = room.A_hour / 3600;
-                _maxVaporingTime = getChildsCast<IInPipeline>().Any() ? SwitchOffTime : _GasDiffusionTime;
+                _maxVaporingTime = inp.Any() ? SwitchOffTime : _GasDiffusionTime;
 
                 _K = _A_sec * _maxVaporingTime + 1;
 
