@@ -188,7 +188,7 @@ namespace categories.Objects
             double x = 101 / P;
             string sp = this.Str("P");
 
-            if (x >= 0.402) // докритическое истечение, условие $\frac{P_a}{P_V} \geqslant {\left( \frac{2}{\gamma + 1} \right)}^{\gamma / (\gamma - 1)}$
+            if (x >= Math.Pow(2 / (1.4 + 1), 1.4 / (1.4 - 1))) // докритическое истечение, условие $\frac{P_a}{P_V} \geqslant {\left( \frac{2}{\gamma + 1} \right)}^{\gamma / (\gamma - 1)}$
             {
                 report.AddParagraph($"Массовая скорость истечения сжатого газа из трубопровода «{Name.ToLatexValidString()}» (при $\\frac{{P_a}}{{P_V}} \\geqslant {{\\left( \\frac{{2}}{{\\gamma + 1}} \\right)}}^{{\\gamma / (\\gamma - 1)}}$ -- докритическое истечение):");
                 G = F * 0.8 * Math.Pow(P * 1000 * Ro * (2 * 1.4 / (1.4 - 1)) * Math.Pow(x, 2 / 1.4) * (1 - Math.Pow(x, (1.4 - 1) / 1.4)), 0.5);
