@@ -573,7 +573,7 @@ namespace categories.Objects.AdditionalCalculation
             if (!double.IsNaN(stoechY))
                 candidate.Cmax = (10.0 * molarMass * stoechY) / (22.413 * t0k);
             else if (!double.IsNaN(betaL))
-                candidate.Cmax = (44.62 * molarMass) / (t0k * (1.0 + 4.484 * betaL));
+                candidate.Cmax = (44.62 * molarMass) / (t0k * (1.0 + 4.84 * betaL));
         }
 
         /// <summary>Строим варианты выбора расчетного вещества. «Авто» – вещество с максимальной Uр.</summary>
@@ -590,8 +590,14 @@ namespace categories.Objects.AdditionalCalculation
                     substanceChoice.Items.Add(name, i);
             }
 
-            if (_SubstanceChoice.Value >= _candidates.Count)
-                _SubstanceChoice = new KeyValuePair<string, int>(AutoSubstanceItem, -1);
+            if (_SubstanceChoice.Value >= 0)
+            {
+                string chosenName = _SubstanceChoice.Key;
+                int index = _candidates.FindIndex(c => c.Name == chosenName);
+                _SubstanceChoice = index >= 0
+                    ? new KeyValuePair<string, int>(chosenName, index)
+                    : new KeyValuePair<string, int>(AutoSubstanceItem, -1);
+            }
         }
 
         /// <summary>
