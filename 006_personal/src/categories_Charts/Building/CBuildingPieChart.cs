@@ -17,8 +17,7 @@ namespace categories.Charts
             _pieChart = new NPieChart();
 
             _chartControl = chartControl as NChartControl;
-            if (_chartControl == null)
-                CreateChartControl();
+            CreateChartControl();
         }
 
         #region IDisposable Members
@@ -91,9 +90,12 @@ namespace categories.Charts
             const int pieChartHeight = 800;
 
             // create the Nevron Chart control
-            _chartControl = new NChartControl();
-            _chartControl.Width = pieChartWidth;
-            _chartControl.Height = pieChartHeight;
+            if (_chartControl == null)
+            {
+                _chartControl = new NChartControl();
+                _chartControl.Width = pieChartWidth;
+                _chartControl.Height = pieChartHeight;
+            }
             _chartControl.Panels.Clear();
             _chartControl.BackgroundStyle.FrameStyle.Visible = false;
 
