@@ -29,6 +29,10 @@ namespace categories.Charts
             {
                 CreateChartControl();
             }
+            else
+            {
+                _chartControl.Charts.Add(_chart);
+            }
         }
 
         private void CreateChartControl()
