@@ -26,7 +26,7 @@ namespace telrara.Common
                 tokenX = this.GetNextToken(a, tokenX);
                 if (tokenX == null)
                 {
-                    return -1;
+                    return this.GetNextToken(b, tokenY) == null ? string.CompareOrdinal(a, b) : -1;
                 }
                 tokenY = this.GetNextToken(b, tokenY);
                 if (tokenY == null)
@@ -61,7 +61,7 @@ namespace telrara.Common
             {
                 token = new DigitsToken
                 {
-                    Number = int.Parse(chunk)
+                    Number = int.TryParse(chunk, out int number) ? number : int.MaxValue
                 };
             }
             token.FirstIndex = startOfChunk;
@@ -92,7 +92,13 @@ namespace telrara.Common
             {
                 if (other is DigitsToken digitsOkt)
                 {
-                    return this.Number.CompareTo(digitsOkt.Number);
+                    string x = this.Content.TrimStart('0');
+                    string y = digitsOkt.Content.TrimStart('0');
+                    if (x.Length != y.Length)
+                    {
+                        return x.Length.CompareTo(y.Length);
+                    }
+                    return string.CompareOrdinal(x, y);
                 }
                 return base.CompareTo(other);
             }
