@@ -14,7 +14,7 @@ namespace telrara.Common
     {
         public static bool TryStrToDouble(this string str, out double value)
         {
-            if (double.TryParse(str.Replace(",", "."), out value))
+            if (double.TryParse(str.Replace(",", "."), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 return true;
             }
