@@ -317,13 +317,17 @@ namespace LaTeX.Document
         {
             FlushParagraph();
             StringBuilder content = new StringBuilder();
-            _i++;
+            string begin = "\\begin{" + env + "}";
+            string first = _lines[_i];
+            _lines[_i] = first.Substring(first.IndexOf(begin, StringComparison.Ordinal) + begin.Length);
             string end = "\\end{" + env + "}";
             while (_i < _lines.Count)
             {
                 string line = _lines[_i];
-                if (line.Trim().StartsWith(end, StringComparison.Ordinal))
+                int endIndex = line.IndexOf(end, StringComparison.Ordinal);
+                if (endIndex >= 0)
                 {
+                    content.Append(' ').Append(line.Substring(0, endIndex));
                     _i++;
                     _document.Blocks.Add(new DocEquation("\\begin{" + env + "}" + content + "\\end{" + env + "}"));
                     return;
@@ -758,6 +762,12 @@ namespace LaTeX.Document
                     flush();
                     target.Add(new DocMath(source.Substring(i + 1, close - i - 1)));
                     i = close + 1;
+                    continue;
+                }
+                if (ch == '%')
+                {
+                    int lineEnd = source.IndexOf('\n', i);
+                    i = lineEnd < 0 ? source.Length : lineEnd;
                     continue;
                 }
                 if (ch == '~')
