@@ -610,7 +610,7 @@ namespace LaTeX.Omml
                 }
                 break;
             }
-            if (row.Count > 0) matrix.Rows.Add(row);
+            if (matrix.Rows.Count == 0 || row.Count > 1 || ((TexList)row[0]).Items.Count > 0) matrix.Rows.Add(row);
 
             if (IsCommand("end"))
             {
