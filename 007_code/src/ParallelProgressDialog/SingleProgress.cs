@@ -37,7 +37,7 @@ namespace telrara.Controls.Dialogs.ParallelProgressDialog
             {
                 Volatile.Write(ref pendingCaption, value);
 
-                if (Interlocked.Exchange(ref isCaptionUpdateQueued, 1) == 0)
+                if (owner != null && Interlocked.Exchange(ref isCaptionUpdateQueued, 1) == 0)
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                     {
