@@ -27,6 +27,7 @@ namespace cydetra.Views
         void _closeTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             _closeTimer.Enabled = false;
+            closeDialog();
         }
 
         void closeDialog()
