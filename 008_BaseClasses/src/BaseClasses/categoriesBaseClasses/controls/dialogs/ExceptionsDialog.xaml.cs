@@ -104,7 +104,7 @@ namespace categories.Controls.Dialogs
 					var rootObject = group.Key;
 					stpProperties.Children.Add(new Label
 					{
-						Content = rootObject.Name
+						Content = rootObject?.Name
 					});
 					var topLevelErrors = group.Where(x => GetSourceObjectOfException(x) == rootObject);
 					foreach (var error in topLevelErrors)
