@@ -49,9 +49,10 @@ namespace categories.Controls.Dialogs {
       DataContext = this;
     }
     private bool IsHaveCyclicLink(ICompositeLoading compositeLoading, ICompositeLoading cycleRoot) {
+      if (ReferenceEquals(compositeLoading, cycleRoot)) return true;
       var childLoadings = compositeLoading.getChildsCast<ICompositeLoadingContainer>();
       foreach (var childLoadingContainer in childLoadings) {
-        if (childLoadingContainer.CompositeLoading == null) return true;
+        if (childLoadingContainer.CompositeLoading == null) continue;
         else if (IsHaveCyclicLink(childLoadingContainer.CompositeLoading, cycleRoot)) return true;
       }
       return false;
