@@ -108,6 +108,7 @@ namespace categories
 			encoder.Frames.Add(BitmapFrame.Create(bmp));
 			MemoryStream stream = new MemoryStream();
 			encoder.Save(stream);
+			stream.Position = 0;
 
 			var returnImage = Image.FromStream(stream);
 
