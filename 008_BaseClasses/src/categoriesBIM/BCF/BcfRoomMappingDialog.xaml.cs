@@ -71,6 +71,7 @@ namespace categories.BIM
 				if (_hasIfcIdentification == value) return;
 				_hasIfcIdentification = value;
 				OnPropertyChanged("HasIfcIdentification");
+				OnPropertyChanged("IsSelected");
 				OnPropertyChanged("IsCheckBoxEnabled");
 				if (value) TryAutoSelect();
 			}
