@@ -213,9 +213,13 @@ namespace categories.Executors
             }
 
             Stack<IRoom> links = new Stack<IRoom>();
+            HashSet<IRoom> visited = new HashSet<IRoom>();
 
             bool isHaveLinkToRoot(IRoom cur, IRoom root, Stack<IRoom> linkList)
             {
+                if (!visited.Add(cur))
+                    return false;
+
                 if (cur.CategoryByUser == TRoomCategory.rcUnknown && cur.RoomFeature.IsVentilationRoom())
                 {
                     foreach (var servedRoom in cur.RoomsThatVentilationExtractingFrom.Select(kv => kv.Value as IRoom).Where(r => r.IsEnabled))
@@ -233,6 +237,7 @@ namespace categories.Executors
 
             foreach (var room in rooms)
             {
+                visited.Clear();
                 if (isHaveLinkToRoot(room, room, links))
                 {
                     string message = room.Name + " -> " + string.Join(" -> ", from r in links select r.Name);
