@@ -170,7 +170,7 @@ namespace categories.Instruments
                 // Не добавляем пользовательские графики, так как на данный момент они не имеют прямой связи с родителем
                 if (!(parent is ICustomChart))
                 {
-                    childs = childs.Concat(parent.getProperties().OfType<CLinkProperty>().Select(x => x.getValue())).ToList();
+                    childs = childs.Concat(parent.getProperties().OfType<CLinkProperty>().Select(x => x.getValue()).Where(x => x != null)).ToList();
                 }
 
                 foreach (var child in childs)
@@ -402,7 +402,7 @@ namespace categories.Instruments
                 return;
             }
 
-            var linkProperties = obj.getProperties().OfType<CLinkProperty>();
+            var linkProperties = obj.getProperties().OfType<CLinkProperty>().Where(x => x.getValue() != null);
 
             foreach (var property in linkProperties)
             {
