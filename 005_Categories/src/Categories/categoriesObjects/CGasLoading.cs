@@ -970,7 +970,7 @@ namespace categories.Objects
                 _latexCategory.AddParagraph(categories.Properties.Resources.Ventilation_ToReport_2);
 
                 _A_sec = room.A_hour / 3600.0;
-                _maxVaporingTime = getChildsCast<IInPipeline>().Any() ? SwitchOffTime : GasDiffusionTime;
+                _maxVaporingTime = xInPipelines.Any() ? SwitchOffTime : GasDiffusionTime;
                 _K = _A_sec * _maxVaporingTime + 1;
                 _m = _msum_without_vent / _K;
                 _latexCategory.AddParagraph($"Коэффициент $K$ определяется по формуле:");
