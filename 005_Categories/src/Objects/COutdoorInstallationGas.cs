@@ -217,11 +217,11 @@ namespace categories.Objects
 					table.AddRow(headers);
 					foreach (CInPipelineGas p in pipesIn)
 					{
-						table.AddRow(p.Name, "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$", "$" + p.Str("P") + "$", "$" + p.Str("q") + "$");
+						table.AddRow(p.Name.ToLatexValidString(), "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$", "$" + p.Str("P") + "$", "$" + p.Str("q") + "$");
 					}
 					foreach (IOutPipelineGas p in pipesOut)
 					{
-						List<string> row = new List<string>(new string[] { p.Name, "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$", "$" + p.Str("P") + "$" });
+						List<string> row = new List<string>(new string[] { p.Name.ToLatexValidString(), "$" + p.Str("d") + "$", "$" + p.Str("L") + "$", "$" + p.V.ToString("0.####").ToLatexEquationString() + "$", "$" + p.Str("P") + "$" });
 						if (pipesIn.Count > 0)
 							row.Add("–");
 						table.AddRow(row);

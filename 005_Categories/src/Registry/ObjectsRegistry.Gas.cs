@@ -124,7 +124,7 @@ namespace categories.Objects
 
                     foreach (var p in inp)
                     {
-                        table.AddRow(new string[] { p.Name
+                        table.AddRow(new string[] { p.Name.ToLatexValidString()
                                         , "$" + p.Str(nameof(p.d)) + "$"
                                         , "$" + p.Str(nameof(p.L)) + "$"
                                         , "$" + p.V.ToString("0.####").ToLatexEquationString() + "$"
@@ -133,7 +133,7 @@ namespace categories.Objects
                     }
                     foreach (var p in outP)
                     {
-                        var line = new List<string> {   p.Name
+                        var line = new List<string> {   p.Name.ToLatexValidString()
                                         , "$" + p.Str(nameof(p.d)) + "$"
                                         , "$" + p.Str(nameof(p.L)) + "$"
                                         , "$" + p.V.ToString("0.####").ToLatexEquationString() + "$"

@@ -916,7 +916,7 @@ namespace categories.Objects
                     foreach (var xInPipeline in xInPipelines)
                     {
                         ltable.AddRow(
-                            xInPipeline.Name,
+                            xInPipeline.Name.ToLatexValidString(),
                             $"${xInPipeline.Str(nameof(xInPipeline.d))}$",
                             $"${xInPipeline.Str(nameof(xInPipeline.L))}$",
                             $"${xInPipeline.V.ToString("0.####").ToLatexEquationString()}$",
@@ -927,7 +927,7 @@ namespace categories.Objects
                     {
                         List<String> xcolumns = new List<String>
                         {
-                            xOutPipeline.Name,
+                            xOutPipeline.Name.ToLatexValidString(),
                             $"${xOutPipeline.Str(nameof(xOutPipeline.d))}$",
                             $"${xOutPipeline.Str(nameof(xOutPipeline.L))}$",
                             $"${xOutPipeline.V.ToString("0.####").ToLatexEquationString()}$",
