@@ -254,6 +254,7 @@ namespace Categories.Tests
         // газ: m = 0,01·1000·10·0,6667 = 66,67 кг; mпр = 50·66,67·0,1/4,52 = 73,75 кг (В.21);
         //      ΔP = 101·(0,8·73,75^0,33/30 + 3·73,75^0,66/900 + 5·73,75/27000) = 18,27 кПа > 5 (В.22) -> АН
         // СУГ: газовая фаза 0,01·1700·(1 − 0,8)·50·ρ(−42 °C) = 170·44,1/(22,413·0,8459) = 395,4 кг уже даёт ΔP = 44,6 кПа > 5 -> АН
+        // СУГ при 20 °C, перегрев 62 °C (В.9): Lисп = 19000/44,1·1000 = 430 839 Дж/кг; mпер = min(0,8·20000; 2·2650·62·20000/430 839) = 15 254 кг
         // жидкость: Fи = min(1000 л·0,1; 100) = 100 м², W = 10⁻³, T = 3600 с -> mп = 360 кг; mпр = 43·360·0,1/4,52 = 342,5 кг;
         //      ΔP = 40,74 кПа > 5, tвсп = 40 > 28 °C -> БН
         // пыль: m = 50·1 + 0,9·5 = 54,5 кг; mпр = 54,5·0,1·16/4,52 = 19,29 кг; ΔP = 9,888 кПа > 5 -> БН
@@ -264,6 +265,7 @@ namespace Categories.Tests
         [Theory]
         [InlineData("COutdoorInstallationGas", TOutdoorCategory.ocA, "dP", 18.267)]
         [InlineData("COutdoorInstallationLiquefiedGas", TOutdoorCategory.ocA, "mgas", 395.45)]
+        [InlineData("COutdoorInstallationLiquefiedGas", TOutdoorCategory.ocA, "m_vapor_Tkip", 15254)]
         [InlineData("COutdoorInstallationLiquid", TOutdoorCategory.ocB, "dP", 40.74)]
         [InlineData("COutdoorInstallationDust", TOutdoorCategory.ocB, "dP", 9.888)]
         [InlineData("COutdoorInstallationSolid", TOutdoorCategory.ocV, "QBurning", 5.195)]
@@ -275,7 +277,7 @@ namespace Categories.Tests
             var installation = (IOutdoorInstallation)(className switch
             {
                 "COutdoorInstallationGas" => add(null, className, "SubstanceName", _methane, "V", 10.0, "P", 1000.0, "T_by_atm", false, "t", 20.0),
-                "COutdoorInstallationLiquefiedGas" => add(null, className, "SubstanceName", propane, "t", -42.0),
+                "COutdoorInstallationLiquefiedGas" => add(null, className, "SubstanceName", propane, "t", valueName == "mgas" ? -42.0 : 20.0),
                 "COutdoorInstallationLiquid" => add(null, className, "SubstanceName", _liquid, "V", 1.0, "T_by_atm", false, "t", 50.0),
                 "COutdoorInstallationDust" => add(null, className, "SubstanceName", _flour, "Mdust", 50.0),
                 "COutdoorInstallationSolid" => add(null, className, "SubstanceName", _wood, "Ffire", 400.0),

@@ -64,11 +64,15 @@ namespace Categories.Tests
             int substances = model.getObjectsCast<ISubstance>().Count;
 
             // CopyObjectInstrument.select -> ClipboardBus.Write: объект, потомки и объекты его ссылок
-            var copied = (HashSet<IObject>)call(new CopyObjectInstrument(), "GetObjectsToWriteRecursive", source);
-            Assert.Contains(substance, copied);
-            var clipboard = new MemoryStream();
-            new XmlObjectListSerializer().serialize(copied.ToList(), clipboard, _ => { });
-            typeof(ClipboardBus).GetField("_memoryStream", BindingFlags.Static | BindingFlags.NonPublic)!.SetValue(null, clipboard);
+            HashSet<IObject> copyToClipboard(IObject obj)
+            {
+                var copied = (HashSet<IObject>)call(new CopyObjectInstrument(), "GetObjectsToWriteRecursive", obj);
+                var clipboard = new MemoryStream();
+                new XmlObjectListSerializer().serialize(copied.ToList(), clipboard, _ => { });
+                typeof(ClipboardBus).GetField("_memoryStream", BindingFlags.Static | BindingFlags.NonPublic)!.SetValue(null, clipboard);
+                return copied;
+            }
+            Assert.Contains(substance, copyToClipboard(source));
 
             // PasteObjectInstrument.select под текущим вторым зданием, дважды (ClipboardBus.Read берёт поток из буфера обмена Windows и
             // возвращает GetLastReadedDuplicate; настройка вставленного после вставки подаёт звук Windows)
@@ -100,6 +104,14 @@ namespace Categories.Tests
 
             pasted[0].UpdateCategory();
             Assert.Equal(TRoomCategory.rcV2, pasted[0].Category);
+
+            // нагрузка, вещество которой ещё не выбрано: пустая ссылка не копируется и не вставляется
+            IObject unfinished = create("CRoom", first);
+            create("CSolidLoading", create("CPlacement", unfinished));
+            Assert.Equal(3, copyToClipboard(unfinished).Count);
+            var unfinishedResults = new List<IObject>();
+            Assert.True((bool)call(paste, "PasteObjects", ClipboardBus.GetLastReadedDuplicate(), new[] { second }, unfinishedResults));
+            Assert.Equal(2, unfinishedResults.Single().GetAllChildsCast<IObject>().Count);
         }
 
         [Fact]
