@@ -24,7 +24,7 @@ using static Categories.Tests.TestProgram;
 namespace Categories.Tests
 {
     /// <summary>
-    /// BIM (J8): импорт IFC (4100) и экспорт BCF (4101), Excel (4102), IDS (4103), Dynamo (4108). Исполнители сначала открывают
+    /// BIM: импорт IFC (4100) и экспорт BCF (4101), Excel (4102), IDS (4103), Dynamo (4108). Исполнители сначала открывают
     /// диалоги WPF; тесты вызывают то, что исполнитель вызывает после диалога, в том же порядке, с входами диалога.
     /// </summary>
     public sealed class BimTests : IDisposable

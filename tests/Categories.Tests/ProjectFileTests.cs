@@ -17,7 +17,7 @@ using static Categories.Tests.TestProgram;
 namespace Categories.Tests
 {
     /// <summary>
-    /// Файлы проекта (J2). Запросы SAVE_PROJECT и OPEN_PROJECT с FileName здесь не выполняются: их методы в telraraProjectRoutinsExecutor
+    /// Файлы проекта. Запросы SAVE_PROJECT и OPEN_PROJECT с FileName здесь не выполняются: их методы в telraraProjectRoutinsExecutor
     /// обращаются к MessageBox, Window и Application (WPF). Поэтому save и open вызывают то, что вызывают saveProjectAction и
     /// openProjectAction, - закрытые методы самого исполнителя writeProject и readProject (через отражение).
     /// </summary>

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Categories.Tests
 {
-    // Отчёт (J7) по проекту, построенному и рассчитанному в тесте
+    // Отчёт по проекту, построенному и рассчитанному в тесте
     public class ReportTests
     {
         private sealed class Stages : IOperationProgress
