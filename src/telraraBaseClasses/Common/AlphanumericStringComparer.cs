@@ -59,10 +59,7 @@ namespace telrara.Common
             }
             else
             {
-                token = new DigitsToken
-                {
-                    Number = int.TryParse(chunk, out int number) ? number : int.MaxValue
-                };
+                token = new DigitsToken();
             }
             token.FirstIndex = startOfChunk;
             token.Length = i - startOfChunk;
@@ -86,14 +83,12 @@ namespace telrara.Common
 
         private class DigitsToken : SymbolsToken
         {
-            public int Number;
-
             public override int CompareTo(SymbolsToken other)
             {
-                if (other is DigitsToken digitsOkt)
+                if (other is DigitsToken otherDigits)
                 {
                     string x = this.Content.TrimStart('0');
-                    string y = digitsOkt.Content.TrimStart('0');
+                    string y = otherDigits.Content.TrimStart('0');
                     if (x.Length != y.Length)
                     {
                         return x.Length.CompareTo(y.Length);
