@@ -69,9 +69,9 @@ namespace categories.BIM
                 TRoomCategory.rcV1, TRoomCategory.rcV2, TRoomCategory.rcV3, TRoomCategory.rcV4,
                 TRoomCategory.rcG, TRoomCategory.rcD, TRoomCategory.rcUnavailable
             }.Select(c => new { Value = c, Display = c.ToLocalizedString() }).ToList();
-            cbRoomCategory.SelectedValue = TRoomCategory.rcUnknown;
             cbRoomCategory.DisplayMemberPath = "Display";
             cbRoomCategory.SelectedValuePath = "Value";
+            cbRoomCategory.SelectedValue = TRoomCategory.rcUnknown;
 
             // Строки
             for (int i = 0; i < _ifcSpaces.Count; i++)
