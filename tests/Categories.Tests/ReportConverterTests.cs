@@ -93,7 +93,8 @@ namespace Categories.Tests
             string latex = "\\title{ }\\subsection{Определение категории помещения}\n" +
                            "Масса $m_{п} = 2{,}5$~кг, $\\theta = 20~\\text{%} = 20 %$.\n\n\\href{app://object/a1b2}{Насос \\_1}\n\n" +
                            "\\[\nP = \\left( \\frac{a}{b} \\right) \\geqslant 5\n\\]\n" +
-                           "\\begin{figure}[h]\n\\includegraphics[width=16cm]{" + ChartFile(dir) + "}\n\\end{figure}\n";
+                           "\\begin{figure}[h]\n\\includegraphics[width=16cm]{" + ChartFile(dir) + "}\n\\end{figure}\n" +
+                           "\\begin{itemize}\n\\item Склад\n\\begin{enumerate}\n\\item Стеллаж\n\\item Поддон\n\\end{enumerate}\n\\item Цех\n\\end{itemize}\nКонец\n";
             string html = Path.Combine(dir, "preview.html");
             string mathJax = AppPaths.FromBaseDirectory("3rdparty", "MathJax", "es5", "tex-mml-chtml.js");
 
@@ -111,6 +112,8 @@ namespace Categories.Tests
             Assert.Contains("<a href=\"app://object/a1b2\">Насос _1</a>", page);
             Assert.Contains("<img src=\"data:image/png;base64,", page);
             Assert.DoesNotContain("{{", page);
+            // вложенный список остаётся в своём пункте и не закрывает внешний
+            Assert.Contains("<ul>\n<li>Склад<br>1. Стеллаж<br>2. Поддон</li>\n<li>Цех</li>\n</ul>", page);
         }
 
         [Fact]

@@ -403,13 +403,35 @@ namespace LaTeX.Document
             _i++;
             StringBuilder current = new StringBuilder();
             bool inItem = false;
+            // вложенные списки остаются в текущем пункте, их пункты — с новой строки; -1 — маркированный, иначе номер пункта
+            List<int> nested = new List<int>();
             while (_i < _lines.Count)
             {
                 string trimmed = _lines[_i].Trim();
+                if (inItem && (trimmed.StartsWith("\\begin{itemize}") || trimmed.StartsWith("\\begin{enumerate}")))
+                {
+                    nested.Add(trimmed.StartsWith("\\begin{enumerate}") ? 0 : -1);
+                    _i++;
+                    continue;
+                }
+                if (nested.Count > 0 && (trimmed.StartsWith("\\end{itemize}") || trimmed.StartsWith("\\end{enumerate}")))
+                {
+                    nested.RemoveAt(nested.Count - 1);
+                    _i++;
+                    continue;
+                }
                 if (trimmed.StartsWith("\\end{" + env + "}"))
                 {
                     _i++;
                     break;
+                }
+                if (trimmed.StartsWith("\\item") && nested.Count > 0)
+                {
+                    int level = nested.Count - 1;
+                    if (nested[level] >= 0) nested[level]++;
+                    current.Append("\\newline").Append(nested[level] < 0 ? "–" : nested[level] + ".").Append(' ').Append(trimmed.Substring(5).TrimStart());
+                    _i++;
+                    continue;
                 }
                 if (trimmed.StartsWith("\\item"))
                 {
